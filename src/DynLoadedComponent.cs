@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Shared base for dynamically loaded references to components.
+/// </summary>
+public abstract class DynLoadedComponent : DynLoadedRes
+{
+}

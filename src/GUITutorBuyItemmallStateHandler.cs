@@ -1,0 +1,9 @@
+/// <summary>
+/// Tutorial handler with no steps of its own.
+/// </summary>
+public class GUITutorBuyItemmallStateHandler : GUITutorBaseHandler
+{
+	public GUITutorBuyItemmallStateHandler()
+	{
+	}
+}

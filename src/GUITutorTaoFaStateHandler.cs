@@ -1,0 +1,6 @@
+public class GUITutorTaoFaStateHandler : GUITutorBaseHandler
+{
+	public GUITutorTaoFaStateHandler()
+	{
+	}
+}
