@@ -1621,8 +1621,8 @@ public class EndStageMenu : MonoBehaviour
         {
             DialogHandle dialog = dialogStack[i];
             int diaout = drawDialog(dialogStack[i]);
-            if (diaout == (int)DialogMenu.DialogAction.BUTTON_YES
-                || diaout == (int)DialogMenu.DialogAction.BUTTON_DONE)
+            if (diaout == DialogMenu.RESULT_YES
+                || diaout == DialogMenu.RESULT_OK)
             {
                 // The callback is read before closeDialog runs. The callback is allowed to open a
                 // new dialog, and that new dialog must stay on the stack.
@@ -1636,7 +1636,7 @@ public class EndStageMenu : MonoBehaviour
                 // the close or by the callback.
                 break;
             }
-            else if (diaout == (int)DialogMenu.DialogAction.BUTTON_NO)
+            else if (diaout == DialogMenu.RESULT_NO)
             {
                 OnButtonDelegate callback = dialog.denyCallback;
                 closeDialog(dialog);

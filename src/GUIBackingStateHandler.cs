@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using GameConfig;
 
 /// <summary>
 /// Screen where the player picks another player's character to back them, then asks the server to
@@ -54,7 +53,7 @@ public class GUIBackingStateHandler : GUIStateHandler, PopupHandler
 	/// </summary>
 	void setGameConnectionEventHandler(bool flag)
 	{
-		if (!GameConfig.GameConfig.OnlineMode) {
+		if (!GameConfig.OnlineMode) {
 			return;
 		}
 
@@ -182,7 +181,7 @@ public class GUIBackingStateHandler : GUIStateHandler, PopupHandler
 
 				} else {
 					
-					PopupInfo popupInfo = PopupInfo.Create (this, "chooseBackingPlayer", TextResLang.get (GameConfig.GameConfig.TextResGroupEnum.Popup, 148), PopupType.MANUAL_CANCEL, PopupButtonType.OK, PopupButtonType.CANCEL);
+					PopupInfo popupInfo = PopupInfo.Create (this, "chooseBackingPlayer", TextResLang.get (GameConfig.TextResGroupEnum.Popup, 148), PopupType.MANUAL_CANCEL, PopupButtonType.OK, PopupButtonType.CANCEL);
 					
 					GUIPopupStateHandler.Instance.addPopup (popupInfo);
 				}
@@ -446,12 +445,12 @@ public class GUIBackingStateHandler : GUIStateHandler, PopupHandler
 				return true;
 
 			} else if (componentName == "backingType") {
-				GUI.Label (componentRect, itemData._isAlly > 0 ? TextResLang.get (GameConfig.GameConfig.TextResGroupEnum.Extra, 90) : TextResLang.get (GameConfig.GameConfig.TextResGroupEnum.Extra, 91), GUIMain._middleCenterLabel);
+				GUI.Label (componentRect, itemData._isAlly > 0 ? TextResLang.get (GameConfig.TextResGroupEnum.Extra, 90) : TextResLang.get (GameConfig.TextResGroupEnum.Extra, 91), GUIMain._middleCenterLabel);
 				
 				return true;
 			} else if (componentName == "allyPoint") {
 				// Ally backers show +10 and others +5 after the label text.
-				GUI.Label (componentRect, TextResLang.get (GameConfig.GameConfig.TextResGroupEnum.Extra, 92) + (itemData._isAlly > 0 ? "+10" : "+5"), GUIMain._middleCenterLabel);
+				GUI.Label (componentRect, TextResLang.get (GameConfig.TextResGroupEnum.Extra, 92) + (itemData._isAlly > 0 ? "+10" : "+5"), GUIMain._middleCenterLabel);
 				
 				return true;
 				
@@ -475,7 +474,7 @@ public class GUIBackingStateHandler : GUIStateHandler, PopupHandler
 
 	void loadAllyBackingList() {
 
-		if (GameConfig.GameConfig.OnlineMode) {
+		if (GameConfig.OnlineMode) {
 
 			GameLoadAllyBackingListCmd cmd = new GameLoadAllyBackingListCmd ();
 			
@@ -530,7 +529,7 @@ public class GUIBackingStateHandler : GUIStateHandler, PopupHandler
                 return;
             }
 
-            PopupInfo popupInfo = PopupInfo.Create(this, "zhengTao", TextResLang.get(GameConfig.GameConfig.TextResGroupEnum.Popup, 11), PopupType.MANUAL_CANCEL);
+            PopupInfo popupInfo = PopupInfo.Create(this, "zhengTao", TextResLang.get(GameConfig.TextResGroupEnum.Popup, 11), PopupType.MANUAL_CANCEL);
 
             GUIPopupStateHandler.Instance.addPopup(popupInfo);
         }

@@ -1,5 +1,4 @@
 using UnityEngine;
-using GameConfig;
 
 /// <summary>
 /// Team formation screen: shows team totals, the selected slot's card or 3D model, its weapon and
@@ -614,7 +613,7 @@ public class GUIBuZhengStateHandler : GUIStateHandler
 			if (itemCharSupporterInfo != null && itemCharSupporterInfo._isChar) {
 				_unitPreviewer.enabled = true;
 				
-				_unitPreviewer.setPendingCharAttrib (itemCharSupporterInfo.CharAttrib);
+				_unitPreviewer.setPendingCharAttrib (itemCharSupporterInfo.CharAttrib, null);
 			} else {
 				_unitPreviewer.enabled = false;
 			}

@@ -1,5 +1,4 @@
 using UnityEngine;
-using GameConfig;
 
 /// <summary>
 /// Screen that turns the required characters of one composition recipe into a new character. It

@@ -1,8 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using GameConfig;
-using ExtensionMethods;
 using System.Linq;
 
 /// <summary>

@@ -429,7 +429,7 @@ public class GUIDrawEggStateHandler : GUIStateHandler, PopupHandler, IWebViewPlu
 			}
 			else
 			{
-				Inventory.mainInstance.removeInvItemQty(Inventory.mainInstance.invItemInfoRes.getItemInfo(GameConfig.DrawEggTicketItemInfoId), count);
+				Inventory.mainInstance.removeInvItemQty(Inventory.mainInstance.invItemInfoRes.getItemInfo(GameConfig.DrawEggTicketItemInfoId), count, false);
 				updateDrawButton();
 				return true;
 			}

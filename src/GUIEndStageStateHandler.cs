@@ -227,7 +227,7 @@ public class GUIEndStageStateHandler : GUIStateHandler, PopupHandler, ItemmallPa
 				if (this._itemReward != null)
 				{
 					this._charIconHandler.drawCard(rect, this._itemReward._itemCharSupporterInfo, true, true, false);
-					if (ItemCharSupporterInfo.canDisplayPopupCard(this._itemReward._itemCharSupporterInfo) && GUIMain.Instance.drawDummyButton(rect, null))
+					if (ItemCharSupporterInfo.canDisplayPopupCard(this._itemReward._itemCharSupporterInfo) && GUIMain.Instance.drawDummyButton(rect))
 					{
 						GUIPopupCardStateHandler.Instance.display(this._itemReward._itemCharSupporterInfo, false);
 					}
@@ -268,7 +268,7 @@ public class GUIEndStageStateHandler : GUIStateHandler, PopupHandler, ItemmallPa
 			}
 			if (name == "btnDummy")
 			{
-				if (GUIMain.Instance.drawDummyButton(rect, null))
+				if (GUIMain.Instance.drawDummyButton(rect))
 				{
 					GUIMain.Instance.onButtonPressed(componentGroup, listItemIndex, component);
 				}

@@ -1,8 +1,5 @@
 using UnityEngine;
 using System;
-using drabetor.obroza.platform.framework.resultcode;
-using drabetor.obroza.platform.framework.cmd;
-using drabetor.obroza.platform.framework.domain;
 
 public class GUILoginStateHandler : GUIStateHandler, PopupHandler
 {

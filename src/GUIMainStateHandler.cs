@@ -1,7 +1,5 @@
 using UnityEngine;
 using System;
-using GameEnum;
-using MiniJSON;
 
 // 游戏的主窗口面板
 public class GUIMainStateHandler : GUIStateHandler, PopupHandler {

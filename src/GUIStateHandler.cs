@@ -85,20 +85,20 @@ public class GUIStateHandler : MonoBehaviour
 	}
 	
 	// 绑定组件
-	public static Component attachComponentTo<T> (GameObject gameObject) where T : Component
+	public static T attachComponentTo<T> (GameObject gameObject) where T : Component
 	{
 		if (gameObject != null) {
 			// An existing component is returned as it is and is not initialized again.
 			Component script = (Component)gameObject.GetComponent<T>();
 			if (script != null) {
-				return script;
+				return (T)script;
 			}
 			
 			script = (Component)gameObject.AddComponent<T>();
 			if (script is GUIStateHandler) {
 				((GUIStateHandler)script).init();
 			}
-			return script;
+			return (T)script;
 		}
 		return null;
 	}

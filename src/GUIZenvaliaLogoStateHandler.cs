@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using GameConfig;
 
 /// <summary>
 /// Opening screen that fades logos in and out over an alpha curve and draws a loading bar. Callers
@@ -55,7 +54,7 @@ public class GUIZenvaliaLogoStateHandler : GUIStateHandler
 
     public override void enterState(EnterStateParam enterStateParam)
     {
-        if (GameConfig.GameConfig.EnableLogoDisplay)
+        if (GameConfig.EnableLogoDisplay)
         {
             _logoIndex = 1;
             StartCoroutine(waitLogoDisplay());
@@ -160,11 +159,11 @@ public class GUIZenvaliaLogoStateHandler : GUIStateHandler
     IEnumerator waitLogoDisplay()
     {
         _displayLogo = false;
-        if (GameConfig.GameConfig.ENABLE_360_LOGO)
+        if (GameConfig.ENABLE_360_LOGO)
         {
             yield return new WaitForSeconds(1.5f);
         }
-        if (GameConfig.GameConfig.EnableAlvoRoOpeningPage)
+        if (GameConfig.EnableAlvoRoOpeningPage)
         {
             _logoIndex++;
             yield return new WaitForSeconds(1.5f);

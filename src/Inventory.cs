@@ -551,7 +551,7 @@ public class Inventory : MonoBehaviour , ISaveSerializable
 			for( count = 0; count < newgameEquipment.Length; count++ )
 			{
 				InvItemData tempInvItemData = InvItemData.createItemData(newgameEquipment[count], 1,0);
-				if( tempCharAttrib.equipItem( tempInvItemData, -1, out replacedItemData ) >= 0 )
+				if( tempCharAttrib.equipItem( tempInvItemData, -1, out replacedItemData, false ) >= 0 )
 				{
 					addInvItemNewSlot( tempInvItemData );
 					

@@ -131,7 +131,6 @@ public abstract class DynLoadedRes : MonoBehaviour, IStoreAssetPath
 				if (!errorFlag)
 				{
 					DynLoadedRes dynLoadedRes3 = this;
-					int num;
 					loadVars.loadResStep = (num = 2);
 					dynLoadedRes3.loadResStepDebug = num;
 					loadVars.loadingParent = 0;
@@ -198,7 +197,6 @@ public abstract class DynLoadedRes : MonoBehaviour, IStoreAssetPath
 				{
 					loadVars.loadRefCount = 1;
 					DynLoadedRes dynLoadedRes4 = this;
-					int num;
 					loadVars.loadResStep = (num = -3);
 					dynLoadedRes4.loadResStepDebug = num;
 					this.onLoadResSuccess();
@@ -225,7 +223,6 @@ public abstract class DynLoadedRes : MonoBehaviour, IStoreAssetPath
 						}
 					}
 					DynLoadedRes dynLoadedRes5 = this;
-					int num;
 					loadVars.loadResStep = (num = -1);
 					dynLoadedRes5.loadResStepDebug = num;
 					// This static flag is only ever set here, never cleared, so one failure stays

@@ -1,8 +1,6 @@
 using UnityEngine;
 using System;
 using System.Collections;
-using calvobex.Array;
-using calvobex;
 using System.Collections.Generic;
 
 [AddComponentMenu("versus/Soldier")]

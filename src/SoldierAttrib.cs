@@ -63,26 +63,26 @@ public class SoldierAttrib
 	{
 		// Low attack also takes AVE_ATTACK and high attack takes FIX_ATTACK. spMax never drops
 		// below 1.
-		spMax = attribAddGain(srcAttrib.spMax, modifierVector[(int)ModifierStat.SP_MAX],
-			modifierVector[(int)ModifierStat.SP_MAX_GAIN], 1); 
+		spMax = attribAddGain(srcAttrib.spMax, modifierVector[(int)UnitAttribModifierEnum.SP_MAX_ADD],
+			modifierVector[(int)UnitAttribModifierEnum.SP_MAX_GAIN], 1); 
 		
 		phyAtkLow = attribAddGain(srcAttrib.phyAtkLow,
-			modifierVector[(int)ModifierStat.PHY_ATTACK] +
-			modifierVector[(int)ModifierStat.AVE_ATTACK],
-			modifierVector[(int)ModifierStat.PHY_ATTACK_GAIN], 0);
+			modifierVector[(int)UnitAttribModifierEnum.PHY_ATK_ADD] +
+			modifierVector[(int)UnitAttribModifierEnum.ATK_RANDOM_MIN_ADD],
+			modifierVector[(int)UnitAttribModifierEnum.PHY_ATK_GAIN], 0);
 		phyAtkHigh = attribAddGain(srcAttrib.phyAtkHigh,
-			modifierVector[(int)ModifierStat.PHY_ATTACK] + 
-			modifierVector[(int)ModifierStat.FIX_ATTACK],
-			modifierVector[(int)ModifierStat.PHY_ATTACK_GAIN], 0);
+			modifierVector[(int)UnitAttribModifierEnum.PHY_ATK_ADD] + 
+			modifierVector[(int)UnitAttribModifierEnum.ATK_RANDOM_MAX_ADD],
+			modifierVector[(int)UnitAttribModifierEnum.PHY_ATK_GAIN], 0);
 		phyDef = attribAddGain(srcAttrib.phyDef,
-			modifierVector[(int)ModifierStat.PHY_DEFEND],
-			modifierVector[(int)ModifierStat.PHY_DEFEND_GAIN], 0);
+			modifierVector[(int)UnitAttribModifierEnum.PHY_DEF_ADD],
+			modifierVector[(int)UnitAttribModifierEnum.PHY_DEF_GAIN], 0);
 		critical = attribAddGain(srcAttrib.critical,
-			modifierVector[(int)ModifierStat.CRITICAL],
-			modifierVector[(int)ModifierStat.CRITICAL_GAIN], 0);
+			modifierVector[(int)UnitAttribModifierEnum.CRITICAL_ADD],
+			modifierVector[(int)UnitAttribModifierEnum.CRITICAL_GAIN], 0);
 		orderSpeed = attribAddGain(srcAttrib.orderSpeed,
-			modifierVector[(int)ModifierStat.ORDER_SPEED],
-			modifierVector[(int)ModifierStat.ORDER_SPEED_GAIN], 0);
+			modifierVector[(int)UnitAttribModifierEnum.ORDER_SPEED_ADD],
+			modifierVector[(int)UnitAttribModifierEnum.ORDER_SPEED_GAIN], 0);
 	} 
 	
 	

@@ -103,7 +103,7 @@ public class SupporterAttrib : ISaveSerializable
 		
 		// Integer math with multiplication before division, e.g. 10 * 8 * 20 / 400 gives 4; the
 		// indices must lie within both tables.
-		modifierVector[(int)UnitAttribModifierType.MP_ABSORB] +=
+		modifierVector[(int)UnitAttribModifierEnum.MP_ABSORB] +=
 			UnitAttrib.mpAbsorbTable[supporterInfo.rare] * UnitAttrib.qualityMultiTable[quality] * pct / 400;
 
         foreach (InvItemData item in equipment)

@@ -2794,7 +2794,7 @@ public class Unit : MonoBehaviour, IAttacker, IAttacked
         {
             target.UnitAttribComponent.addBuff(skillEvent.paraBuffInfo, true);
         }
-        if (skillEvent.paraDamageType != UnitDamageEnum.NONE)
+        if (skillEvent.paraDamageType != DamageType.NONE)
         {
             damageResult = target.UnitAttribComponent.sufferAttackDamage(
                 this,
