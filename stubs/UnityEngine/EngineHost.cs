@@ -72,6 +72,9 @@ namespace UnityEngine
             s_Scenes[name] = build;
         }
 
+        // An object that is not in the scene (a prefab or asset): it gets no messages until instantiated.
+        public static GameObject NewPrefab(string name) => new GameObject(name, true);
+
         public static bool HasScene(string name) => name != null && s_Scenes.ContainsKey(name);
 
         internal static int SceneIndex(string name) => name == null ? -1 : s_SceneOrder.IndexOf(name);

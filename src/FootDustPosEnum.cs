@@ -1,0 +1,8 @@
+/// <summary>
+/// Where FootDustArea places its dust particles.
+/// </summary>
+public enum FootDustPosEnum
+{
+	Foot,
+	HalfCharacterHeight,
+}

@@ -1,0 +1,9 @@
+/// <summary>
+/// What an ItemCharSupporterPackage creates.
+/// </summary>
+public enum ItemCharSupporterPackageEnum
+{
+	ITEM,
+	CHAR,
+	SUPPORTER,
+}
