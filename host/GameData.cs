@@ -46,14 +46,18 @@ namespace Host
 		// A data table prefab (Data/<Type>.json), read once per program like an asset.
 		public static T Table<T>() where T : MonoBehaviour
 		{
-			MonoBehaviour table;
-			if (!tables.TryGetValue(typeof(T), out table))
+			if (tables.Count == 0)
 			{
-				table = EngineHost.NewPrefab(typeof(T).Name).AddComponent<T>();
-				tables[typeof(T)] = table;
-				Populate("Data/" + typeof(T).Name + ".json", table);
+				// Later tables refer to the entries of earlier ones by id.
+				foreach (Type type in new[] { typeof(CharInfoRes), typeof(SupporterInfoRes), typeof(InvItemInfoRes), typeof(StageInfoRes),
+					typeof(CharCompositionInfoRes), typeof(ItemCompoundInfoRes), typeof(SlotItemCompoundInfoRes) })
+				{
+					MonoBehaviour table = (MonoBehaviour)EngineHost.NewPrefab(type.Name).AddComponent(type);
+					tables[type] = table;
+					Populate("Data/" + type.Name + ".json", table);
+				}
 			}
-			return (T)table;
+			return (T)tables[typeof(T)];
 		}
 
 		// Serialized fields are never null in Unity: arrays and lists are empty, strings "", plain

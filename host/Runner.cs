@@ -10,6 +10,7 @@ namespace Host
 	// as taps and text, and prints what the screen shows. Tests drive the same class.
 	public partial class Runner
 	{
+		static Runner current;	// the runner whose game is running (the engine is one static world)
 		readonly TextWriter output;
 		float holdX, holdY;
 
@@ -32,8 +33,12 @@ namespace Host
 				Directory.CreateDirectory(dataDir);
 				EngineHost.PersistentDataPath = dataDir;
 			}
-			EngineHost.LevelLoaded -= OnLevelLoaded;
-			EngineHost.LevelLoaded += OnLevelLoaded;
+			if (current == null)
+			{
+				EngineHost.LevelLoaded += name => current.Print("scene: " + name);
+				EngineHost.FrameEnding += () => current.AfterFrame();
+			}
+			current = this;
 			RegisterScenes();
 			SetOnline(onlineUrl);
 			string first = scene ?? "Rfo_chi_begin";
@@ -46,17 +51,11 @@ namespace Host
 			Frames(3);
 		}
 
-		void OnLevelLoaded(string name)
-		{
-			Print("scene: " + name);
-		}
-
 		public void Frames(int count)
 		{
 			for (int i = 0; i < count && !EngineHost.QuitRequested; i++)
 			{
 				EngineHost.Step();
-				AfterFrame();
 			}
 		}
 

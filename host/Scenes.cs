@@ -11,7 +11,12 @@ namespace Host
 			EngineHost.RegisterScene("Rfo_chi_begin", BuildBegin);
 			EngineHost.RegisterScene("Rfo_chi_camp", BuildCamp);
 			EngineHost.RegisterScene(GUILoadindPageEventHandler.LOADING_LEVEL_NAME, BuildLoading);
+			RegisterBattleScenes();
+			RegisterDebugScenes();
 		}
+
+		partial void RegisterBattleScenes();
+		partial void RegisterDebugScenes();
 
 		static T Add<T>(GameObject go) where T : Component
 		{
@@ -38,19 +43,20 @@ namespace Host
 			gui._dummyTexture = Art("dummy");
 			gui._eventHandler = root;
 			GameData.Populate("Layout/" + layout + ".json", gui);
-			SizeTextureLists(gui._guiComponentGroupList);
+			SizeTextureLists(gui._guiComponentGroupList, false);
 			foreach (GUIMain.NonFreezableGUIComponentGroup overlay in gui._nonFreezableComponentGroupList)
 			{
 				if (overlay._guiComponentGroupData != null)
 				{
-					SizeTextureLists(overlay._guiComponentGroupData._componentGroupdList);
+					SizeTextureLists(overlay._guiComponentGroupData._componentGroupdList, true);
 				}
 			}
 			return gui;
 		}
 
-		// Each component has a texture slot per path, filled by GUIMain when its group shows.
-		static void SizeTextureLists(GUIMain.GUIComponentGroup[] groups)
+		// Each component has a texture slot per path, filled by GUIMain when its group shows; an
+		// overlay's or shared group's data asset holds its textures itself.
+		static void SizeTextureLists(GUIMain.GUIComponentGroup[] groups, bool loaded)
 		{
 			foreach (GUIMain.GUIComponentGroup group in groups)
 			{
@@ -58,10 +64,14 @@ namespace Host
 				foreach (GUIMain.GUIComponent component in group._guiComponentList)
 				{
 					component._texture2DList = new Texture2D[component._texturePathList.Length];
+					for (int i = 0; loaded && i < component._texture2DList.Length; i++)
+					{
+						component._texture2DList[i] = Art("GUIMain/" + component._texturePathList[i]);
+					}
 				}
 				if (group._shareGUIComponentGroupData != null)
 				{
-					SizeTextureLists(group._shareGUIComponentGroupData._componentGroupdList);
+					SizeTextureLists(group._shareGUIComponentGroupData._componentGroupdList, true);
 				}
 			}
 		}
@@ -86,6 +96,10 @@ namespace Host
 
 			GameLangTranslator translator = Add<GameLangTranslator>(new GameObject("GameLangTranslator"));
 			translator._share = Resources.Load("Text/TranslatorShare", typeof(TextAsset)) as TextAsset;
+			translator._chsSortByChs = Resources.Load("Text/TranslatorChsSortByChs", typeof(TextAsset)) as TextAsset;
+			translator._chtSortByChs = Resources.Load("Text/TranslatorChtSortByChs", typeof(TextAsset)) as TextAsset;
+			translator._chsSortByCht = Resources.Load("Text/TranslatorChsSortByCht", typeof(TextAsset)) as TextAsset;
+			translator._chtSortByCht = Resources.Load("Text/TranslatorChtSortByCht", typeof(TextAsset)) as TextAsset;
 			Add<LoginDialogMsgHandler>(new GameObject("LoginDialogMsgHandler"));
 			Add<RankingManager>(new GameObject("RankingManager"));
 		}

@@ -568,7 +568,6 @@ public class CharAttrib : IStoreAssetPath, ISaveSerializable
         {
             addUnitAttrib = new UnitAttrib();
         }
-        // May return null if the whole array was saved as null.
         equipment = deserializer.readClassObjectArray(InvItemData.LoadSaveStringA, CharAttrib.EQUIP_SLOT_COUNT);
 
         // Checked only after the whole record is read, so the stream stays aligned when the error

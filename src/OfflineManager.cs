@@ -73,7 +73,7 @@ public class OfflineManager
 		{
 		case "item":
 		{
-			InvItemInfo itemInfo = inventory.invItemInfoRes.getItemInfo(infoId);
+			InvItemInfo itemInfo = inventory.invItemInfoRes != null ? inventory.invItemInfoRes.getItemInfo(infoId) : null;
 			if (itemInfo == null)
 			{
 				Debug.LogWarning("OfflineManager.addItemCharSupporter: no item " + infoId);
@@ -84,7 +84,7 @@ public class OfflineManager
 		}
 		case "char":
 		{
-			CharInfo charInfo = inventory.charInfoRes.getCharInfo(infoId);
+			CharInfo charInfo = inventory.charInfoRes != null ? inventory.charInfoRes.getCharInfo(infoId) : null;
 			if (charInfo == null)
 			{
 				Debug.LogWarning("OfflineManager.addItemCharSupporter: no char " + infoId);
@@ -99,7 +99,7 @@ public class OfflineManager
 		}
 		case "supporter":
 		{
-			SupporterInfo supporterInfo = inventory.supporterInfoRes.getSupporterInfo(infoId);
+			SupporterInfo supporterInfo = inventory.supporterInfoRes != null ? inventory.supporterInfoRes.getSupporterInfo(infoId) : null;
 			if (supporterInfo == null)
 			{
 				Debug.LogWarning("OfflineManager.addItemCharSupporter: no supporter " + infoId);

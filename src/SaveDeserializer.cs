@@ -244,16 +244,16 @@ public class SaveDeserializer
 
 	/// <summary>
 	/// An array of exactly count elements: the saved elements in order (the ones past count are read
-	/// and dropped, missing ones stay null). A null written in place of the array gives null.
+	/// and dropped, missing ones stay null). A null written in place of the array gives count nulls.
 	/// </summary>
 	public T[] readClassObjectArray<T>(Func<SaveDeserializer, T> loader, int count)
 	{
 		int savedCount = readArrayStart();
+		T[] result = new T[count];
 		if (savedCount < 0)
 		{
-			return null;
+			return result;
 		}
-		T[] result = new T[count];
 		for (int i = 0; i < savedCount; i++)
 		{
 			T obj = readClassObject(loader);

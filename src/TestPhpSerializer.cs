@@ -33,10 +33,10 @@ public class TestPhpSerializer : MonoBehaviour
             // Direct casts assume the deserializer gives back exactly these runtime types. Any
             // other type throws InvalidCastException.
             a = (int)al[0];
-            b = (float)al[1];
+            b = Convert.ToSingle(al[1]);
             c = (bool)al[2];
             d = (string)al[3];
-            e = (char)al[4];
+            e = Convert.ToChar(al[4]);
         }
     }
     void Start()

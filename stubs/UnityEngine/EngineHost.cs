@@ -23,6 +23,8 @@ namespace UnityEngine
         public static int FrameCount { get; private set; }
         public static string CurrentScene { get; private set; }
         public static event Action<string> LevelLoaded;
+        // Raised at the end of each frame, before destroyed objects go and pending levels load.
+        public static event Action FrameEnding;
 
         // ---- state ----------------------------------------------------------------------------
 
@@ -517,6 +519,19 @@ namespace UnityEngine
             }
         }
 
+        // Cameras render after LateUpdate (nothing is drawn): scripts on an enabled camera's object get OnPostRender.
+        static void RunPostRender()
+        {
+            foreach (MonoBehaviour mb in s_Behaviours.ToArray())
+            {
+                if (!CanRun(mb)) continue;
+                MethodInfo mi = Messages.Find(mb.GetType(), "OnPostRender");
+                if (mi == null) continue;
+                Camera camera = mb.m_GameObject.GetComponent<Camera>();
+                if (camera != null && camera.enabled) Messages.Invoke(mb, mi, null);
+            }
+        }
+
         static void RunStarts()
         {
             for (int pass = 0; pass < 16; pass++)
@@ -623,12 +638,14 @@ namespace UnityEngine
 
                 s_Phase = Phase.LateUpdate;
                 CallAll("LateUpdate");
+                RunPostRender();
 
                 s_Phase = Phase.GUI;
                 RunGUI();
 
                 s_Phase = Phase.EndOfFrame;
                 RunCoroutines(Coroutine.Wait.EndOfFrame);
+                FrameEnding?.Invoke();
                 ProcessDelayedDestroys();
                 ProcessDestroyQueue();
                 while (s_PendingLoads.Count > 0)

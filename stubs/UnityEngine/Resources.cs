@@ -31,7 +31,7 @@ namespace UnityEngine
                 if (file == null) return null;
                 return new TextAsset(path, File.ReadAllBytes(file));
             }
-            if (type == typeof(Object) || type == typeof(GameObject)) return new GameObject(path, true);
+            if (type == typeof(Object) || type == typeof(GameObject)) return PlaceholderPrefab(path);
             if (typeof(Component).IsAssignableFrom(type))
             {
                 if (type.IsAbstract) return null;
@@ -52,6 +52,16 @@ namespace UnityEngine
                 if (File.Exists(f)) return f;
             }
             return null;
+        }
+
+        // A prefab that is not shipped (a model): a blank object with what a model prefab holds, an
+        // Animation (placeholder clips) and a SkinnedMeshRenderer (no mesh), as DynLoaded* refs take them.
+        static GameObject PlaceholderPrefab(string path)
+        {
+            var go = new GameObject(path, true);
+            go.AddComponent<Animation>();
+            go.AddComponent<SkinnedMeshRenderer>();
+            return go;
         }
 
         // A blank object of the asked type, named after the path.
