@@ -19,6 +19,7 @@ namespace Host
 			public int dashPt;
 			public bool dead;
 			public ActionEnum action;
+			public int skillMp = -1;
 		}
 
 		readonly Dictionary<Unit, Seen> units = new Dictionary<Unit, Seen>();
@@ -131,7 +132,12 @@ namespace Host
 				CharInfo info = attrib.getCharInfo();
 				string kind = info != null && !string.IsNullOrEmpty(info.gameObjectName) ? info.gameObjectName : "Char" + (info != null ? info.charInfoId : 0);
 				string label = kind;
-				if (unit.sideId != Unit.PLAYER_SIDEID)
+				string name = info != null ? TextResLang.get(GameConfig.TextResGroupEnum.Char, info.charUniqueNameId) : null;
+				if (unit.sideId == Unit.PLAYER_SIDEID)
+				{
+					label = string.IsNullOrEmpty(name) ? kind : name;
+				}
+				else
 				{
 					int count;
 					kindCount.TryGetValue(kind, out count);
@@ -141,9 +147,18 @@ namespace Host
 				Seen seen = new Seen { label = label, hp = attrib.CurHp, mp = attrib.CurMp, dashPt = attrib.CurDashPt, action = unit.LatestActionEnum };
 				units[unit] = seen;
 				unit.beingHitEvent += attacker => OnHit(unit, attacker);
-				Print(string.Format("{0}: {1} appears at {2}, hp {3}, mp {4}/{5}, attack {6}, defence {7}",
-					unit.sideId == Unit.PLAYER_SIDEID ? "team" : "enemy", label, Pos(unit.transform.position),
-					attrib.CurHp, attrib.CurMp, attrib.CurAttrib.mpMax, attrib.CurAttrib.phyAtk, attrib.CurAttrib.phyDef));
+				if (unit.sideId == Unit.PLAYER_SIDEID)
+				{
+					Print(string.Format("team: {0} ({1}) appears at {2}, hp {3}, mp {4}/{5}, attack {6}, defence {7}",
+						label, kind, Pos(unit.transform.position), attrib.CurHp, attrib.CurMp, attrib.CurAttrib.mpMax,
+						attrib.CurAttrib.phyAtk, attrib.CurAttrib.phyDef));
+				}
+				else
+				{
+					Print(string.Format("enemy: {0} appears at {1}, hp {2}, attack {3}, defence {4}{5}",
+						label, Pos(unit.transform.position), attrib.CurHp, attrib.CurAttrib.phyAtk, attrib.CurAttrib.phyDef,
+						info != null && info.nameHGraph != null ? " (boss)" : ""));
+				}
 			}
 			foreach (KeyValuePair<Unit, Seen> pair in new List<KeyValuePair<Unit, Seen>>(units))
 			{
@@ -203,16 +218,25 @@ namespace Host
 
 		void WatchPlayer(Unit unit, Seen seen)
 		{
+			UnitAttribCPN attrib = unit.unitAttribComponent;
+			SkillInfo skill = unit.CurActionSkillInfo;
+			if (seen.skillMp >= 0 && skill != null)
+			{
+				string skillName = TextResLang.get(GameConfig.TextResGroupEnum.Skill, skill.skillNameId);
+				Print(string.Format("skill: {0} uses {1}, mp {2} -> {3}", seen.label,
+					string.IsNullOrEmpty(skillName) ? skill.animationName : skillName, seen.skillMp, attrib.CurMp));
+				seen.skillMp = -1;
+			}
 			ActionEnum action = unit.LatestActionEnum;
 			if (action == seen.action)
 			{
 				return;
 			}
-			UnitAttribCPN attrib = unit.unitAttribComponent;
 			switch (action)
 			{
 			case ActionEnum.SKILL_ATTACK:
-				Print(string.Format("skill: {0} uses {1}, mp {2} -> {3}", seen.label, unit.CurActionSkillInfo != null ? unit.CurActionSkillInfo.animationName : "skill", seen.mp, attrib.CurMp));
+				// the cost is paid when the skill is ordered; it is printed when it starts
+				seen.skillMp = seen.mp;
 				break;
 			case ActionEnum.DASH_STEP:
 				Print(string.Format("dash: {0}, dash points {1} -> {2}", seen.label, seen.dashPt, attrib.CurDashPt));

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Object = UnityEngine.Object;
 
 namespace Host
 {
@@ -43,6 +42,10 @@ namespace Host
 			GameObject guiObject = new GameObject("GUIMain");
 			GUIEndStageEventHandler root = Add<GUIEndStageEventHandler>(guiObject);
 			AddGUIMain(guiObject, "Battle", root);
+			// the number font of the results screens (no glyph art: drawn as labels)
+			root._itemQtyFont = Add<GuiTextureFont>(new GameObject("fontItemQty"));
+			root._audioUpLevelEquip = Resources.Load("Sound/upLevelEquip", typeof(AudioClip)) as AudioClip;
+			root._audioUpLevelRobot = Resources.Load("Sound/upLevelRobot", typeof(AudioClip)) as AudioClip;
 			Add<AudioSource>(guiObject);
 			Add<GUIPopupStateHandler>(guiObject);
 			Add<GUITutorStateHandler>(guiObject);

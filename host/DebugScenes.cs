@@ -63,7 +63,7 @@ namespace Host
 			TestDrawCard test = Add<TestDrawCard>(new GameObject("TestDrawCard"));
 			test.carMenu = Add<CardMenu>(new GameObject("CardMenu"));
 			GameData.Populate("Data/CardMenu.json", test.carMenu);
-			test.langString = EngineHost.NewPrefab("textRes").AddComponent<LanguageString>();
+			test.langString = Add<LanguageString>(new GameObject("textRes"));
 			List<CharAttrib> chars = new List<CharAttrib>();
 			foreach (CharInfo info in GameData.Table<CharInfoRes>().charInfoArray)
 			{
@@ -153,14 +153,25 @@ namespace Host
 			inventory.versusRightPlayerName = "Right";
 			inventory.versusLeftChars = new[] { VersusChar(infos[0], "L1"), VersusChar(infos[1 % infos.Count], "L2") };
 			inventory.versusRightChars = new[] { VersusChar(infos[2 % infos.Count], "R1"), VersusChar(infos[3 % infos.Count], "R2") };
+			// L1 hits R1, R2 hits L1, L2's skill finishes R1, L1 finishes R2; the left side wins.
+			int l1 = Sp(inventory.versusLeftChars[0]), r1 = Sp(inventory.versusRightChars[0]), r2 = Sp(inventory.versusRightChars[1]);
+			int hit = r1 / 3, back = l1 / 4;
 			replay.log = new List<VersusLogRec>
 			{
-				Rec(VersusAction.ATTACK, 0, "L1", "R1", DamageResult.HIT | (DamageResult)300, -300, 700),
-				Rec(VersusAction.ATTACK, 0, "R2", "L1", DamageResult.HIT | (DamageResult)250, -250, 750),
-				Rec(VersusAction.SKILL, 1, "L2", "R1", DamageResult.HIT | DamageResult.CRITICAL | DamageResult.KILL | (DamageResult)700, -700, 0),
-				Rec(VersusAction.ATTACK, 0, "L1", "R2", DamageResult.HIT | DamageResult.KILL | (DamageResult)1000, -1000, 0),
+				Rec(VersusAction.ATTACK, 0, "L1", "R1", DamageResult.HIT, hit, r1 - hit),
+				Rec(VersusAction.ATTACK, 0, "R2", "L1", DamageResult.HIT, back, l1 - back),
+				Rec(VersusAction.SKILL, 1, "L2", "R1", DamageResult.HIT | DamageResult.CRITICAL | DamageResult.KILL, r1 - hit, 0),
+				Rec(VersusAction.ATTACK, 0, "L1", "R2", DamageResult.HIT | DamageResult.KILL, r2, 0),
 				Rec(VersusAction.END, 0, null, null, DamageResult.NOEFFECT, 0, 0),
 			};
+		}
+
+		// A side's soldier points: its general's spMax (what SoldierGroup.CurSp starts from).
+		static int Sp(CharAttrib charAttrib)
+		{
+			UnitAttrib attrib = new UnitAttrib();
+			charAttrib.calcCurAttrib(attrib, null);
+			return attrib.spMax;
 		}
 
 		static CharAttrib VersusChar(CharInfo info, string uniqueId)
@@ -170,15 +181,15 @@ namespace Host
 			return attrib;
 		}
 
-		static VersusLogRec Rec(VersusAction action, int para, string source, string target, DamageResult damage, int spChange, int spResult)
+		static VersusLogRec Rec(VersusAction action, int para, string source, string target, DamageResult flags, int damage, int spResult)
 		{
 			VersusLogRec rec = new VersusLogRec();
 			rec.actionType = action;
 			rec.actionPara = para;
 			rec.sourceUniqueId = source;
 			rec.targetUniqueId = target;
-			rec.targetDamageResult = damage;
-			rec.targetSpChange = spChange;
+			rec.targetDamageResult = flags | (DamageResult)damage;
+			rec.targetSpChange = -damage;
 			rec.targetSpResult = spResult;
 			return rec;
 		}

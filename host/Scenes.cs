@@ -133,7 +133,15 @@ namespace Host
 			Add<GUIGameConnectionEventHandler>(go);
 			Add<GUIPopupCardStateHandler>(go);
 			root._carMenu = Add<CardMenu>(new GameObject("CardMenu"));
+			GameData.Populate("Data/CardMenu.json", root._carMenu);
 			root._unitPreviewer = Add<UnitPreviewer>(new GameObject("UnitPreviewer"));
+			root._unitPreviewer.playerUnitPrefab = BattlePrefabs.Get().playerUnit;
+			GameObject previewCamera = new GameObject("PreviewCamera");
+			previewCamera.transform.parent = root._unitPreviewer.transform;
+			root._unitPreviewer.viewCamera = Add<Camera>(previewCamera);
+			// The number fonts the camp screens ask the root for by name (no glyph art: drawn as labels).
+			root._guiTextureFontList = new GuiTextureFont[] {
+				Add<GuiTextureFont>(new GameObject("fontCardNum")), Add<GuiTextureFont>(new GameObject("fontItemQty")) };
 			AddShared();
 		}
 

@@ -1,10 +1,10 @@
 using System;
 
 /// <summary>
-/// One step of an EnemySpawnProgramme: at eventSpawnTime (seconds since the previous step ran)
-/// spawn headCount of spawnNPCInfo and headCount2 of spawnNPCInfo2, optionally a chest and a
-/// nested programme, provided the living head count and enemy weight stay within the limits
-/// (0 = the programme's initial limit).
+/// One step of an EnemySpawnProgramme: at eventSpawnTime (seconds on the programme's clock, which
+/// stops while a step waits for the limits) spawn headCount of spawnNPCInfo and headCount2 of
+/// spawnNPCInfo2, optionally a chest and a nested programme, provided the living head count and
+/// enemy weight stay within the limits (0 = the programme's initial limit).
 /// </summary>
 [Serializable]
 public class EnemySpawnEvent

@@ -13,7 +13,11 @@ using UnityEngine;
 ///   _isFilterXiangQian  open QiangFa "XiangQian" with the card;
 ///   _isFilterBaoZhu     the gem goes back to QiangFa "XiangQian" of _selectedItemCharSupporterInfo;
 ///   none                show the card popup.
-/// Groups: "cangKuA" (btnWuJiang, btnJunShi, btnWuQi, btnJunXu, btnBaoZhu, btnBack, count),
+/// A character or supporter already in the team, or an item a team member already wears, cannot be
+/// picked again (Inventory.isBattleCharUniqueId / isBattleSupporterUniqueId / isItemEquiped): the
+/// press is ignored. btnSort opens the sort popup (GUIPopupSortStateHandler) for the tab's kind of
+/// cards; its OK replaces the list with the filtered and sorted one, Cancel keeps the list.
+/// Groups: "cangKuA" (btnWuJiang, btnJunShi, btnWuQi, btnJunXu, btnBaoZhu, btnSort, btnBack, count),
 /// "cangKuScrollList" (list, one row = two cards, the second _item2DeltaX to the right: icon,
 /// name, level, btnEquip - all drawn here, btnEquip presses go through GUIMain.onButtonPressed).
 /// </summary>
@@ -69,11 +73,60 @@ public class GUICangKuStateHandler : GUIStateHandler
 		{
 			GUIMain.Instance.selectGUIComponent(_cangKuGroup, tab);
 		}
+		updateRowCount();
+		// A new list: the sort popup starts from its defaults again on its next opening.
+		if (GUIPopupSortStateHandler.Instance != null)
+		{
+			GUIPopupSortStateHandler.Instance.resetHashCode();
+		}
+	}
+
+	void updateRowCount()
+	{
 		if (_scrollListGroup != null && _scrollListGroup._listItemDetail != null)
 		{
 			_scrollListGroup._listItemDetail._curItemCount = (_cardList.Count + CARDS_PER_ROW - 1) / CARDS_PER_ROW;
 			GUIMain.Instance.fixScrollPos(_scrollListGroup, true);
 		}
+	}
+
+	/// <summary>
+	/// The sort popup's mode for the current tab: characters and supporters, equipment (its armour
+	/// check boxes; weapons and accessories always pass), gems and accessories, battle supplies.
+	/// </summary>
+	GUIPopupSortStateHandler.FilterMethod getFilterMethod()
+	{
+		if (_tab == "btnWuJiang" || _tab == "btnJunShi")
+		{
+			return GUIPopupSortStateHandler.FilterMethod.CANG_KU_JIANG_FU;
+		}
+		else if (_tab == "btnWuQi")
+		{
+			return GUIPopupSortStateHandler.FilterMethod.CANG_KU_ARMOR;
+		}
+		else if (_tab == "btnBaoZhu")
+		{
+			return GUIPopupSortStateHandler.FilterMethod.CANG_KU_BAO_ZANG;
+		}
+		else if (_tab == "btnJunXu")
+		{
+			return GUIPopupSortStateHandler.FilterMethod.CANG_KU_JUN_XU;
+		}
+		return GUIPopupSortStateHandler.FilterMethod.DEFAULT;
+	}
+
+	/// <summary>
+	/// Called by the sort popup's OK with its filtered and sorted list.
+	/// </summary>
+	public void sortDelegate(List<ItemCharSupporterInfo> sortedList)
+	{
+		if (sortedList == null)
+		{
+			return;
+		}
+		_cardList.Clear();
+		_cardList.AddRange(sortedList);
+		updateRowCount();
 	}
 
 	void updateCardList()
@@ -235,6 +288,12 @@ public class GUICangKuStateHandler : GUIStateHandler
 				selectTab(componentName);
 				return true;
 			}
+			else if (componentName == "btnSort")
+			{
+				// The popup keeps its check boxes while the list stays the same one (same hash).
+				GUIPopupSortStateHandler.Instance.display(getFilterMethod(), GetHashCode(), _cardList, sortDelegate);
+				return true;
+			}
 		}
 		else if (groupName == "cangKuScrollList")
 		{
@@ -251,10 +310,26 @@ public class GUICangKuStateHandler : GUIStateHandler
 		return base.onButtonPressed(componentGroup, listItemIndex, component);
 	}
 
+	/// <summary>
+	/// For the team screen: a card already in the team, or an item a team member already wears,
+	/// cannot be picked (again).
+	/// </summary>
+	bool isInTeam(ItemCharSupporterInfo info)
+	{
+		Inventory inventory = Inventory.mainInstance;
+		return (info._isChar && inventory.isBattleCharUniqueId(info.CharAttrib.charUniqueId))
+			|| (info._isSupporter && inventory.isBattleSupporterUniqueId(info.SupporterAttrib.charUniqueId))
+			|| (info._isItem && inventory.isItemEquiped(info.ItemData));
+	}
+
 	void pickCard(ItemCharSupporterInfo info)
 	{
 		if (_param._isFilterZhuangBei)
 		{
+			if (isInTeam(info))
+			{
+				return;
+			}
 			equipForTeam(info);
 			GUIMainEventHandler.Instance.updateState(attachComponentTo<GUIBuZhengStateHandler>(gameObject));
 		}
@@ -291,6 +366,16 @@ public class GUICangKuStateHandler : GUIStateHandler
 		{
 			ItemCharSupporterInfo owner = _param._selectedItemCharSupporterInfo;
 			InvItemData replaced;
+			// An item is worn by one owner at a time: one left on a character outside the team
+			// comes off it first.
+			foreach (CharAttrib charAttrib in inventory.charAttribArray)
+			{
+				charAttrib.unequipItem(info.ItemData);
+			}
+			foreach (SupporterAttrib supporterAttrib in inventory.supporterAttribArray)
+			{
+				supporterAttrib.unequipItem(info.ItemData);
+			}
 			if (owner != null && owner._isChar)
 			{
 				owner.CharAttrib.equipItem(info.ItemData, -1, out replaced, true);
@@ -316,18 +401,13 @@ public class GUICangKuStateHandler : GUIStateHandler
 			}
 			else if (info._isChar && slot >= 0)
 			{
+				// The character takes the slot's place (pickCard has refused team members).
 				string uniqueId = info.CharAttrib.charUniqueId;
-				int oldIndex = inventory.battleCharUniqueIds.IndexOf(uniqueId);
 				if (slot < inventory.battleCharUniqueIds.Count)
 				{
-					// A member already in the team swaps places with the one in the slot.
-					if (oldIndex >= 0)
-					{
-						inventory.battleCharUniqueIds[oldIndex] = inventory.battleCharUniqueIds[slot];
-					}
 					inventory.battleCharUniqueIds[slot] = uniqueId;
 				}
-				else if (oldIndex < 0)
+				else
 				{
 					inventory.battleCharUniqueIds.Add(uniqueId);
 				}

@@ -2,13 +2,16 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// Achievements screen ("ChengJiu"): lists the player's achievement counters
-/// (Inventory.achievementQuestArray). Groups: "chengJiuA" (btnBack), "chengJiuScrollList"
-/// (list: id, counter, state).
+/// Achievements screen ("ChengJiu", menu btnChengJiu, gift screen radChengJiu): the characters and
+/// supporters the player has ever owned, as Inventory.achievementOwnCharSupporterArray holds them
+/// (one record per type and info id, counted by OfflineManager.updateAchievementOwnCharSupporter,
+/// ordered by _id: characters first, then supporters).
+/// Groups: "chengJiuA" (btnBack), "chengJiuScrollList" (list: name, type, counter).
 /// </summary>
 public class GUIChengJiuStateHandler : GUIStateHandler
 {
-	List<AchievementQuest> _questList = new List<AchievementQuest>();
+	public const int TEXT_OBTAINED = 265;
+
 	GUIMain.GUIComponentGroup _scrollGroup;
 
 	public override string getName()
@@ -21,17 +24,16 @@ public class GUIChengJiuStateHandler : GUIStateHandler
 		_scrollGroup = GUIMain.Instance.getGUIComponentGroup("chengJiuScrollList");
 	}
 
+	List<AchievementOwnCharSupporter> OwnList
+	{
+		get { return Inventory.mainInstance.achievementOwnCharSupporterArray; }
+	}
+
 	public override void enterState(EnterStateParam param)
 	{
-		_questList.Clear();
-		if (Inventory.mainInstance.achievementQuestArray != null)
-		{
-			_questList.AddRange(Inventory.mainInstance.achievementQuestArray);
-			_questList.Sort();
-		}
 		if (_scrollGroup != null && _scrollGroup._listItemDetail != null)
 		{
-			_scrollGroup._listItemDetail._curItemCount = _questList.Count;
+			_scrollGroup._listItemDetail._curItemCount = OwnList != null ? OwnList.Count : 0;
 			GUIMain.Instance.fixScrollPos(_scrollGroup, true);
 		}
 	}
@@ -46,31 +48,56 @@ public class GUIChengJiuStateHandler : GUIStateHandler
 		return base.onButtonPressed(componentGroup, listItemIndex, component);
 	}
 
+	static string getOwnName(AchievementOwnCharSupporter own)
+	{
+		Inventory inventory = Inventory.mainInstance;
+		if (own._type == OfflineManager.OWN_TYPE_CHAR)
+		{
+			CharInfo charInfo = inventory.charInfoRes.getCharInfo(own._charInfoId);
+			if (charInfo != null)
+			{
+				return TextResLang.get(GameConfig.TextResGroupEnum.Char, charInfo.charNickNameId);
+			}
+		}
+		else if (own._type == OfflineManager.OWN_TYPE_SUPPORTER)
+		{
+			SupporterInfo supporterInfo = inventory.supporterInfoRes.getSupporterInfo(own._charInfoId);
+			if (supporterInfo != null)
+			{
+				return TextResLang.get(GameConfig.TextResGroupEnum.Char, supporterInfo.charNickNameId);
+			}
+		}
+		return own._charInfoId.ToString();
+	}
+
 	public override bool onDummyDrawComponent(GUIMain.GUIComponentGroup componentGroup, int listItemIndex, GUIMain.GUIComponent component)
 	{
 		if (componentGroup._groupName == "chengJiuScrollList")
 		{
-			if (listItemIndex < 0 || listItemIndex >= _questList.Count)
+			if (OwnList == null || listItemIndex < 0 || listItemIndex >= OwnList.Count)
 			{
 				return true;
 			}
-			AchievementQuest quest = _questList[listItemIndex];
-			if (component._name == "id")
+			// List components share one template rect; each row is shifted by its index.
+			Rect rect = component._rect;
+			rect.x += listItemIndex * componentGroup._listItemDetail._nextItemDeltaX;
+			rect.y += listItemIndex * componentGroup._listItemDetail._nextItemDeltaY;
+
+			AchievementOwnCharSupporter own = OwnList[listItemIndex];
+			if (component._name == "name")
 			{
-				GUI.Label(component._rect, quest._id.ToString(), GUIMain._middleLeftLabel);
+				GUI.Label(rect, getOwnName(own), GUIMain._middleLeftLabel);
+				return true;
+			}
+			else if (component._name == "type")
+			{
+				// Attribute 20 "Character", 70 "Supporter"
+				GUI.Label(rect, TextResLang.get(GameConfig.TextResGroupEnum.Attribute, own._type == OfflineManager.OWN_TYPE_SUPPORTER ? 70 : 20), GUIMain._middleLeftLabel);
 				return true;
 			}
 			else if (component._name == "counter")
 			{
-				GUI.Label(component._rect, quest._counter.ToString(), GUIMain._middleCenterNumLabel);
-				return true;
-			}
-			else if (component._name == "state")
-			{
-				if (quest._gotReward > 0 && component._texture2DList != null && component._texture2DList.Length > 0)
-				{
-					GUI.DrawTexture(component._rect, component._texture2DList[0]);
-				}
+				GUI.Label(rect, string.Format(TextResLang.get(GameConfig.TextResGroupEnum.Extra, TEXT_OBTAINED), own._counter), GUIMain._middleLeftLabel);
 				return true;
 			}
 		}

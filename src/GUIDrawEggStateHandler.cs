@@ -96,8 +96,6 @@ public class GUIDrawEggStateHandler : GUIStateHandler, PopupHandler, IWebViewPlu
 			_btnEventGainTicket._visible = false;
 		}
 
-		// currently remove from the event
-		_btnEventGainTicket._visible = false;
 		// This must run before the pools are built. It needs only the button references fetched
 		// above.
 		updateDrawButton();
@@ -211,7 +209,10 @@ public class GUIDrawEggStateHandler : GUIStateHandler, PopupHandler, IWebViewPlu
 			{
 				if(_drawMode == DrawMode.DEFAULT)
 				{
-					Application.OpenURL("http://downloads.example:18000/");
+					// The event page opens in the web view; its answer comes back through
+					// WebViewPluginMsgManager to OnWebViewComplete.
+					WebViewPluginMsgManager.Instance.setListener(this);
+					WebViewPlugin.open("http://downloads.example:18000/");
 				}
 			}
 		}

@@ -136,6 +136,10 @@ public class GUIEndStageEventHandler : GUIStateHandler
 
 	public override bool onButtonPressed(GUIMain.GUIComponentGroup componentGroup, int listItemIndex, GUIMain.GUIComponent component)
 	{
+		if (onCashGoldChangePressed(componentGroup, component))
+		{
+			return true;
+		}
 		// Overlays only answer their own groups, and while one is up the rest of the GUI is frozen.
 		foreach (GUIStateHandler overlay in getOverlayHandlers())
 		{
@@ -150,6 +154,31 @@ public class GUIEndStageEventHandler : GUIStateHandler
 			return true;
 		}
 		return base.onButtonPressed(componentGroup, listItemIndex, component);
+	}
+
+	/// <summary>
+	/// The CashGoldChange box (GUIMain.callBuyCashBox / callBuyGoldBox, over the results screens):
+	/// btnClose closes it; btnBuy closes it and goes back to the camp, which opens the shop on the
+	/// page the box offers (as the level-up screen's chargeGoldcoin / chargeCash popups do).
+	/// </summary>
+	bool onCashGoldChangePressed(GUIMain.GUIComponentGroup componentGroup, GUIMain.GUIComponent component)
+	{
+		string shopPage = GUIShangChengStateHandler.cashGoldChangeShopPage(componentGroup._groupName);
+		if (shopPage == null)
+		{
+			return false;
+		}
+		if (component._name == "btnBuy" || component._name == "btnClose")
+		{
+			GUIMain.Instance.setNonFreezableComponentGroup(string.Empty);
+			GUIMain.Instance.setFreezeGUI(false);
+		}
+		if (component._name == "btnBuy")
+		{
+			GUIMainEventHandler.DefaultState(shopPage);
+			GUIEndStageUpLevelStateHandler.back();
+		}
+		return true;
 	}
 
 	public override bool onListItemPressed(GUIMain.GUIComponentGroup componentGroup, int listItemIndex, GUIMain.GUIComponent component)
@@ -182,6 +211,10 @@ public class GUIEndStageEventHandler : GUIStateHandler
 			{
 				return true;
 			}
+		}
+		if (GUIShangChengStateHandler.drawCashGoldChangeTips(componentGroup, component))
+		{
+			return true;
 		}
 		return base.onDummyDrawComponent(componentGroup, listItemIndex, component);
 	}

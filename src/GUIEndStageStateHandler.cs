@@ -166,7 +166,7 @@ public class GUIEndStageStateHandler : GUIStateHandler, PopupHandler, ItemmallPa
 					}
 					else
 					{
-						PopupInfo popupInfo2 = PopupInfo.Create(null, "RequireVIP", string.Format(TextResLang.get(GameConfig.TextResGroupEnum.Popup, 156), 1), PopupType.MANUAL_CANCEL, PopupButtonType.OK, PopupButtonType.NONE, 1f, -1);
+						PopupInfo popupInfo2 = PopupInfo.Create(this, "RequireVIP", string.Format(TextResLang.get(GameConfig.TextResGroupEnum.Popup, 156), 1), PopupType.MANUAL_CANCEL, PopupButtonType.OK, PopupButtonType.NONE, 1f, -1);
 						GUIPopupStateHandler.Instance.addPopup(popupInfo2);
 					}
 				}

@@ -234,6 +234,10 @@ public class GUIMainEventHandler : GUIStateHandler
 
 	public override bool onButtonPressed(GUIMain.GUIComponentGroup componentGroup, int listItemIndex, GUIMain.GUIComponent component)
 	{
+		if (onCashGoldChangePressed(componentGroup, component))
+		{
+			return true;
+		}
 		// Overlays only answer their own groups, and while one is up the rest of the GUI is frozen.
 		foreach (GUIStateHandler overlay in getOverlayHandlers())
 		{
@@ -252,6 +256,33 @@ public class GUIMainEventHandler : GUIStateHandler
 			return true;
 		}
 		return base.onButtonPressed(componentGroup, listItemIndex, component);
+	}
+
+	/// <summary>
+	/// The CashGoldChange box (GUIMain.callBuyCashBox / callBuyGoldBox, over any camp screen):
+	/// btnBuy closes it and opens the shop on the page it offers (chargeCash / chargeGoldcoin),
+	/// btnClose closes it and leaves the screen below as it was.
+	/// </summary>
+	bool onCashGoldChangePressed(GUIMain.GUIComponentGroup componentGroup, GUIMain.GUIComponent component)
+	{
+		string shopPage = GUIShangChengStateHandler.cashGoldChangeShopPage(componentGroup._groupName);
+		if (shopPage == null)
+		{
+			return false;
+		}
+		if (component._name == "btnBuy" || component._name == "btnClose")
+		{
+			GUIMain.Instance.setNonFreezableComponentGroup(string.Empty);
+			GUIMain.Instance.setFreezeGUI(false);
+		}
+		if (component._name == "btnBuy")
+		{
+			GUIStateHandler shop = attachComponentTo<GUIShangChengStateHandler>(gameObject);
+			EnterStateStringParam param = new EnterStateStringParam();
+			param._stringParam = shopPage;
+			updateState(shop, param);
+		}
+		return true;
 	}
 
 	public override bool onListItemPressed(GUIMain.GUIComponentGroup componentGroup, int listItemIndex, GUIMain.GUIComponent component)
@@ -294,6 +325,50 @@ public class GUIMainEventHandler : GUIStateHandler
 		{
 			return true;
 		}
+		if (componentGroup._groupName == "playerInfo" && drawPlayerInfo(component))
+		{
+			return true;
+		}
+		if (GUIShangChengStateHandler.drawCashGoldChangeTips(componentGroup, component))
+		{
+			return true;
+		}
 		return base.onDummyDrawComponent(componentGroup, listItemIndex, component);
+	}
+
+	/// <summary>
+	/// The player's status on the lobby (group "playerInfo"): name, level, cash, gold coins and
+	/// battle energy against its maximum.
+	/// </summary>
+	bool drawPlayerInfo(GUIMain.GUIComponent component)
+	{
+		Inventory inventory = Inventory.mainInstance;
+		if (inventory == null)
+		{
+			return false;
+		}
+		string text;
+		switch (component._name)
+		{
+		case "playerName":
+			text = inventory.playerName;
+			break;
+		case "level":
+			text = TextResLang.get(GameConfig.TextResGroupEnum.Attribute, 18) + " " + inventory.kingLevel;
+			break;
+		case "cash":
+			text = TextResLang.get(GameConfig.TextResGroupEnum.Attribute, 8) + " " + inventory.cash;
+			break;
+		case "goldcoin":
+			text = TextResLang.get(GameConfig.TextResGroupEnum.Attribute, 9) + " " + inventory.goldcoin;
+			break;
+		case "energy":
+			text = TextResLang.get(GameConfig.TextResGroupEnum.Attribute, 10) + " " + inventory.battleEnergy + "/" + inventory.BattleEnergyMax;
+			break;
+		default:
+			return false;
+		}
+		GUI.Label(component._rect, text, GUIMain._middleLeftLabel);
+		return true;
 	}
 }

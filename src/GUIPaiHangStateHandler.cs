@@ -1,9 +1,12 @@
 using UnityEngine;
 
 /// <summary>
-/// Ranking screen ("PaiHang"): the player's own ranking scores (Inventory.rankingScoreArray, one row
-/// per RankingScoreEnum value). Groups: "paiHangA" (btnBack, playerName), "paiHangScrollList"
-/// (list: name, score); row names are Extra texts TEXT_SCORE_NAME_BASE + score index.
+/// Ranking screen ("PaiHang", menu btnPaiHang): the player's own ranking scores as the game keeps
+/// them (Inventory.rankingScoreArray, one row per RankingScoreEnum value, kept by
+/// Inventory.updateRankingScore: the team screen reports the team's total power, the survival
+/// result the kills and the survival score). Offline there is no list of other players.
+/// Groups: "paiHangA" (btnBack, playerName), "paiHangScrollList" (list: name, score); row names
+/// are Extra texts TEXT_SCORE_NAME_BASE + score index.
 /// </summary>
 public class GUIPaiHangStateHandler : GUIStateHandler
 {
@@ -23,10 +26,6 @@ public class GUIPaiHangStateHandler : GUIStateHandler
 
 	public override void enterState(EnterStateParam param)
 	{
-		// The team power is brought up to date before it is shown.
-		int totalPower;
-		Inventory.mainInstance.calcTeamTotalPower(out totalPower);
-		Inventory.mainInstance.updateRankingScore(RankingScoreEnum.TOTAL_ZHAN_LI, totalPower);
 		if (_scrollGroup != null && _scrollGroup._listItemDetail != null)
 		{
 			_scrollGroup._listItemDetail._curItemCount = Inventory.mainInstance.rankingScoreArray != null ? Inventory.mainInstance.rankingScoreArray.Count : 0;
@@ -57,14 +56,18 @@ public class GUIPaiHangStateHandler : GUIStateHandler
 			{
 				return true;
 			}
+			// List components share one template rect; each row is shifted by its index.
+			Rect rect = component._rect;
+			rect.x += listItemIndex * componentGroup._listItemDetail._nextItemDeltaX;
+			rect.y += listItemIndex * componentGroup._listItemDetail._nextItemDeltaY;
 			if (component._name == "name")
 			{
-				GUI.Label(component._rect, TextResLang.get(GameConfig.TextResGroupEnum.Extra, TEXT_SCORE_NAME_BASE + listItemIndex), GUIMain._middleLeftLabel);
+				GUI.Label(rect, TextResLang.get(GameConfig.TextResGroupEnum.Extra, TEXT_SCORE_NAME_BASE + listItemIndex), GUIMain._middleLeftLabel);
 				return true;
 			}
 			else if (component._name == "score")
 			{
-				GUI.Label(component._rect, Inventory.mainInstance.rankingScoreArray[listItemIndex].ToString(), GUIMain._middleRightNumLabel);
+				GUI.Label(rect, Inventory.mainInstance.rankingScoreArray[listItemIndex].ToString(), GUIMain._middleRightNumLabel);
 				return true;
 			}
 		}

@@ -162,8 +162,8 @@ public class GUIQiangFaStateHandler : GUIStateHandler
 
         _charIconHandler.enterState(param);
 
-        // Clears the previous card before reading the parameters. Without a parameter of type
-        // EnterStateQiangFaParam, the card stays null while changeMode and the draw code read it.
+        // Clears the previous card before reading the parameters: the card comes with an
+        // EnterStateQiangFaParam, or back from the sacrifice pick with its EnterStateJiSiParam.
         reset();
 
         // parameter handling
@@ -190,6 +190,10 @@ public class GUIQiangFaStateHandler : GUIStateHandler
                 _selectedSlotItemData = enterStateQiangFaParam._embedItemCharSupporterInfo.ItemData;
             }
 
+        }
+        else if (param is EnterStateJiSiParam)
+        {
+            _itemCharSupporterInfo = ((EnterStateJiSiParam)param)._itemCharSupporterInfo;
         }
 
         changeMode(_selectedMode);

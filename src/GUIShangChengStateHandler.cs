@@ -2,11 +2,12 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// Shop screen ("ShangCheng"). Four tabs, chosen by the enter parameter or the tab buttons:
-/// "vip" (VIP1/VIP2 from the store), "chargeGoldcoin" (goldcoin packs from the store), "chargeCash"
+/// Shop screen ("ShangCheng"). Four pages, chosen by the enter parameter or the tab buttons:
+/// "vip" (also "vip1".."vip3": VIP1-3 from the store), "chargeGoldcoin" (goldcoin packs and the
+/// revive item from the store; also the plain shop, entered without a parameter), "chargeCash"
 /// (goldcoin exchanged for cash) and "chargeEnergy" (goldcoin exchanged for battle energy).
-/// Store products go through ItemMallManager (this screen is the purchase listener); exchanges are
-/// paid from the player's goldcoin at once and saved (offline).
+/// Store products (GameConfig's product identifiers) go through ItemMallManager (this screen is the
+/// purchase listener); exchanges are paid from the player's goldcoin at once and saved (offline).
 /// Groups: "shangChengA" (radVip, radGoldcoin, radCash, radEnergy, btnBack, goldcoin, cash, energy),
 /// "shangChengScrollList" (list: name, price, btnBuy).
 /// </summary>
@@ -20,12 +21,17 @@ public class GUIShangChengStateHandler : GUIStateHandler, ItemmallPayStateListen
 	public const int TEXT_NOT_ENOUGH_GOLDCOIN = 231;
 	public const int TEXT_CONFIRM_EXCHANGE = 232;
 	public const int TEXT_VIP_OK = 233;
-	// Extra text ids of the product names: TEXT_PRODUCT_NAME_BASE + slot index in the full table.
-	public const int TEXT_PRODUCT_NAME_BASE = 200;
+	public const int TEXT_ENERGY_FULL = 234;
+	// Texts of the CashGoldChange box (Popup): not enough gold coins / not enough cash.
+	public const int TEXT_CASH_GOLD_CHANGE_GOLD = 235;
+	public const int TEXT_CASH_GOLD_CHANGE_CASH = 236;
+	// Text of the price of a store product (Extra): "{0} (App Store)", {0} = product identifier.
+	public const int TEXT_STORE_PRICE = 216;
 
 	/// <summary>
 	/// One product of the shop: a store product (_productIdentifier) or an exchange of _priceGoldcoin
-	/// goldcoin for _gainQty of _gainType.
+	/// goldcoin; either gives _gainQty of _gainType, or of the item _gainItemInfoId, or VIP _vipLevel.
+	/// _nameTextId: its name (Extra).
 	/// </summary>
 	public class ItemmallSlot
 	{
@@ -34,6 +40,7 @@ public class GUIShangChengStateHandler : GUIStateHandler, ItemmallPayStateListen
 		public int _priceGoldcoin;
 		public Inventory.QuantityResourceEnum _gainType;
 		public int _gainQty;
+		public int _gainItemInfoId;
 		public int _vipLevel;
 		public int _nameTextId;
 	}
@@ -58,19 +65,22 @@ public class GUIShangChengStateHandler : GUIStateHandler, ItemmallPayStateListen
 		_scrollListGroup = GUIMain.Instance.getGUIComponentGroup("shangChengScrollList");
 
 		_allSlotList = new List<ItemmallSlot>();
-		addSlot("vip", GameConfig.VIP1_IDENTIFIER, 0, Inventory.QuantityResourceEnum.NONE, 0, 1);
-		addSlot("vip", GameConfig.VIP2_IDENTIFIER, 0, Inventory.QuantityResourceEnum.NONE, 0, 2);
-		addSlot("chargeGoldcoin", GameConfig.GameIdentifier + ".goldcoin60", 0, Inventory.QuantityResourceEnum.GOLDCOIN, 60, 0);
-		addSlot("chargeGoldcoin", GameConfig.GameIdentifier + ".goldcoin300", 0, Inventory.QuantityResourceEnum.GOLDCOIN, 300, 0);
-		addSlot("chargeGoldcoin", GameConfig.GameIdentifier + ".goldcoin680", 0, Inventory.QuantityResourceEnum.GOLDCOIN, 680, 0);
-		addSlot("chargeCash", null, 10, Inventory.QuantityResourceEnum.CASH, 10000, 0);
-		addSlot("chargeCash", null, 50, Inventory.QuantityResourceEnum.CASH, 55000, 0);
-		addSlot("chargeCash", null, 100, Inventory.QuantityResourceEnum.CASH, 120000, 0);
-		addSlot("chargeEnergy", null, 5, Inventory.QuantityResourceEnum.BATTLE_ENERGY, 10, 0);
-		addSlot("chargeEnergy", null, 20, Inventory.QuantityResourceEnum.BATTLE_ENERGY, 50, 0);
+		addSlot("vip", GameConfig.VIP1_IDENTIFIER, 0, Inventory.QuantityResourceEnum.NONE, 0, 0, 1, 200);
+		addSlot("vip", GameConfig.VIP2_IDENTIFIER, 0, Inventory.QuantityResourceEnum.NONE, 0, 0, 2, 201);
+		addSlot("vip", GameConfig.VIP3_IDENTIFIER, 0, Inventory.QuantityResourceEnum.NONE, 0, 0, 3, 214);
+		// The goldcoin packs give what their product identifiers name (goldcoin60/200/500).
+		addSlot("chargeGoldcoin", GameConfig.GOLDCOIN20_IDENTIFIER, 0, Inventory.QuantityResourceEnum.GOLDCOIN, 60, 0, 0, 202);
+		addSlot("chargeGoldcoin", GameConfig.GOLDCOIN150_IDENTIFIER, 0, Inventory.QuantityResourceEnum.GOLDCOIN, 200, 0, 0, 203);
+		addSlot("chargeGoldcoin", GameConfig.GOLDCOIN300_IDENTIFIER, 0, Inventory.QuantityResourceEnum.GOLDCOIN, 500, 0, 0, 204);
+		addSlot("chargeGoldcoin", GameConfig.REVIVE_IDENTIFIER, 0, Inventory.QuantityResourceEnum.NONE, 1, GameConfig.ReviveItemInfoId, 0, 215);
+		addSlot("chargeCash", null, 10, Inventory.QuantityResourceEnum.CASH, 10000, 0, 0, 205);
+		addSlot("chargeCash", null, 50, Inventory.QuantityResourceEnum.CASH, 55000, 0, 0, 206);
+		addSlot("chargeCash", null, 100, Inventory.QuantityResourceEnum.CASH, 120000, 0, 0, 207);
+		addSlot("chargeEnergy", null, 5, Inventory.QuantityResourceEnum.BATTLE_ENERGY, 10, 0, 0, 208);
+		addSlot("chargeEnergy", null, 20, Inventory.QuantityResourceEnum.BATTLE_ENERGY, 50, 0, 0, 209);
 	}
 
-	void addSlot(string tab, string productIdentifier, int priceGoldcoin, Inventory.QuantityResourceEnum gainType, int gainQty, int vipLevel)
+	void addSlot(string tab, string productIdentifier, int priceGoldcoin, Inventory.QuantityResourceEnum gainType, int gainQty, int gainItemInfoId, int vipLevel, int nameTextId)
 	{
 		ItemmallSlot slot = new ItemmallSlot();
 		slot._tab = tab;
@@ -78,8 +88,9 @@ public class GUIShangChengStateHandler : GUIStateHandler, ItemmallPayStateListen
 		slot._priceGoldcoin = priceGoldcoin;
 		slot._gainType = gainType;
 		slot._gainQty = gainQty;
+		slot._gainItemInfoId = gainItemInfoId;
 		slot._vipLevel = vipLevel;
-		slot._nameTextId = TEXT_PRODUCT_NAME_BASE + _allSlotList.Count;
+		slot._nameTextId = nameTextId;
 		_allSlotList.Add(slot);
 	}
 
@@ -95,6 +106,11 @@ public class GUIShangChengStateHandler : GUIStateHandler, ItemmallPayStateListen
 
 	void selectTab(string tab)
 	{
+		// "vip1".."vip3" (the chapter screen's VIP helpers) open the VIP page.
+		if (tab == "vip1" || tab == "vip2" || tab == "vip3")
+		{
+			tab = "vip";
+		}
 		if (tab != "vip" && tab != "chargeGoldcoin" && tab != "chargeCash" && tab != "chargeEnergy")
 		{
 			tab = "chargeGoldcoin";
@@ -189,17 +205,17 @@ public class GUIShangChengStateHandler : GUIStateHandler, ItemmallPayStateListen
 		{
 			if (componentName == "goldcoin")
 			{
-				GUI.Label(rect, inventory.goldcoin.ToString(), GUIMain._middleCenterNumLabel);
+				GUI.Label(rect, TextResLang.get(GameConfig.TextResGroupEnum.Attribute, 9) + " " + inventory.goldcoin, GUIMain._middleCenterNumLabel);
 				return true;
 			}
 			else if (componentName == "cash")
 			{
-				GUI.Label(rect, inventory.cash.ToString(), GUIMain._middleCenterNumLabel);
+				GUI.Label(rect, TextResLang.get(GameConfig.TextResGroupEnum.Attribute, 8) + " " + inventory.cash, GUIMain._middleCenterNumLabel);
 				return true;
 			}
 			else if (componentName == "energy")
 			{
-				GUI.Label(rect, inventory.battleEnergy + "/" + inventory.BattleEnergyMax, GUIMain._middleCenterNumLabel);
+				GUI.Label(rect, TextResLang.get(GameConfig.TextResGroupEnum.Attribute, 10) + " " + inventory.battleEnergy + "/" + inventory.BattleEnergyMax, GUIMain._middleCenterNumLabel);
 				return true;
 			}
 		}
@@ -217,7 +233,8 @@ public class GUIShangChengStateHandler : GUIStateHandler, ItemmallPayStateListen
 			}
 			else if (componentName == "price")
 			{
-				string price = slot._productIdentifier != null ? slot._productIdentifier : slot._priceGoldcoin.ToString();
+				string price = slot._productIdentifier != null ? string.Format(TextResLang.get(GameConfig.TextResGroupEnum.Extra, TEXT_STORE_PRICE), slot._productIdentifier)
+					: slot._priceGoldcoin + " " + TextResLang.get(GameConfig.TextResGroupEnum.Attribute, 9);
 				GUI.Label(rect, price, GUIMain._middleLeftNumLabel);
 				return true;
 			}
@@ -231,6 +248,16 @@ public class GUIShangChengStateHandler : GUIStateHandler, ItemmallPayStateListen
 		{
 			_pendingSlot = slot;
 			getItemMallManager().buyProduct(slot._productIdentifier, this);
+			return;
+		}
+
+		// Battle energy never goes above its maximum (Inventory.addQuantityResource), so a charge
+		// at full energy would take the goldcoin for nothing.
+		if (slot._gainType == Inventory.QuantityResourceEnum.BATTLE_ENERGY && Inventory.mainInstance.battleEnergy >= Inventory.mainInstance.BattleEnergyMax)
+		{
+			PopupInfo popupInfo = PopupInfo.Create(null, "energyFull", TextResLang.get(GameConfig.TextResGroupEnum.Popup, TEXT_ENERGY_FULL),
+				PopupType.MANUAL_CANCEL, PopupButtonType.OK, PopupButtonType.NONE, 1f);
+			GUIPopupStateHandler.Instance.addPopup(popupInfo);
 			return;
 		}
 
@@ -278,6 +305,39 @@ public class GUIShangChengStateHandler : GUIStateHandler, ItemmallPayStateListen
 		PopupInfo popupInfo = PopupInfo.Create(null, "exchangeOk", TextResLang.get(GameConfig.TextResGroupEnum.Popup, TEXT_PURCHASE_OK),
 			PopupType.AUTO_DISMISS, PopupButtonType.NONE, PopupButtonType.NONE, 1f);
 		GUIPopupStateHandler.Instance.addPopup(popupInfo);
+	}
+
+	/// <summary>
+	/// The shop page that the CashGoldChange box (GUIMain.callBuyCashBox / callBuyGoldBox) offers
+	/// through the btnBuy of its group: "chargeCash" for "cashGoldChangeCash", "chargeGoldcoin" for
+	/// "cashGoldChangeGold"; null for any other group. The scene roots handle the box's buttons.
+	/// </summary>
+	public static string cashGoldChangeShopPage(string groupName)
+	{
+		if (groupName == "cashGoldChangeCash")
+		{
+			return "chargeCash";
+		}
+		if (groupName == "cashGoldChangeGold")
+		{
+			return "chargeGoldcoin";
+		}
+		return null;
+	}
+
+	/// <summary>
+	/// Draws the text of the CashGoldChange box (its "tips" component); false for anything else.
+	/// </summary>
+	public static bool drawCashGoldChangeTips(GUIMain.GUIComponentGroup componentGroup, GUIMain.GUIComponent component)
+	{
+		string shopPage = cashGoldChangeShopPage(componentGroup._groupName);
+		if (shopPage == null || component._name != "tips")
+		{
+			return false;
+		}
+		int textId = shopPage == "chargeCash" ? TEXT_CASH_GOLD_CHANGE_CASH : TEXT_CASH_GOLD_CHANGE_GOLD;
+		GUI.Label(component._rect, TextResLang.get(GameConfig.TextResGroupEnum.Popup, textId), GUIMain._middleCenterLabel);
+		return true;
 	}
 
 	static ItemMallManager getItemMallManager()
@@ -358,13 +418,28 @@ public class GUIShangChengStateHandler : GUIStateHandler, ItemmallPayStateListen
 		{
 			buyVipResult(2, true);
 		}
+		else if (itemmallPurchaseDetail._productIdentifier == GameConfig.VIP3_IDENTIFIER)
+		{
+			buyVipResult(3, true);
+		}
 		else if (_pendingSlot != null && _pendingSlot._productIdentifier == itemmallPurchaseDetail._productIdentifier)
 		{
-			Inventory.mainInstance.addQuantityResource(_pendingSlot._gainType, _pendingSlot._gainQty);
+			Inventory inventory = Inventory.mainInstance;
+			if (_pendingSlot._gainItemInfoId != 0)
+			{
+				inventory.addInvItemQty(inventory.invItemInfoRes.getItemInfo(_pendingSlot._gainItemInfoId), _pendingSlot._gainQty, 0, true);
+			}
+			else
+			{
+				inventory.addQuantityResource(_pendingSlot._gainType, _pendingSlot._gainQty);
+			}
 			if (!GameConfig.OnlineMode)
 			{
-				Inventory.mainInstance.saveGame();
+				inventory.saveGame();
 			}
+			PopupInfo popupInfo = PopupInfo.Create(null, "purchaseOk", TextResLang.get(GameConfig.TextResGroupEnum.Popup, TEXT_PURCHASE_OK),
+				PopupType.AUTO_DISMISS, PopupButtonType.NONE, PopupButtonType.NONE, 1f);
+			GUIPopupStateHandler.Instance.addPopup(popupInfo);
 		}
 		_pendingSlot = null;
 	}

@@ -9,8 +9,8 @@ using System.Collections.Generic;
 /// Inventory.saveGame; the lists and tables come from OfflineResourceLoader.
 /// Status codes given to the result handlers: "0" success, "-5" nothing to claim now (not the
 /// next day, already claimed today, VIP level too low), "-6" not enough goldcoin, "-1" the gift
-/// is not in the list / no inventory; keycodes: "WRONG_KEYCODE" unknown code, "-32" the code's
-/// uses are spent.
+/// is not in the list / no inventory; keycodes (the server's codes, as the keycode screen reads
+/// them): "WRONG_KEYCODE" nothing typed, "-32" no such code, "-33" the code's uses are spent.
 /// </summary>
 public class OfflineManager
 {
@@ -28,7 +28,8 @@ public class OfflineManager
 	public const string STATUS_CANNOT_CLAIM = "-5";
 	public const string STATUS_NOT_ENOUGH_GOLDCOIN = "-6";
 	public const string STATUS_WRONG_KEYCODE = "WRONG_KEYCODE";
-	public const string STATUS_KEYCODE_USED = "-32";
+	public const string STATUS_KEYCODE_NOT_EXIST = "-32";
+	public const string STATUS_KEYCODE_USED = "-33";
 
 	// AchievementOwnCharSupporter._type values (as ItemCharSupporterInfo.getType: 1 char, 2 supporter).
 	public const int OWN_TYPE_CHAR = 1;
@@ -134,8 +135,9 @@ public class OfflineManager
 	#region keycode
 
 	/// <summary>
-	/// Redeems a keycode from the offline keycode table: an unknown code fails with
-	/// "WRONG_KEYCODE", a code used up to its count with "-32"; otherwise its rewards are added,
+	/// Redeems a keycode from the offline keycode table: an empty code fails with
+	/// "WRONG_KEYCODE", a code not in the table with "-32", a code used up to its count with "-33";
+	/// otherwise its rewards are added,
 	/// the use is recorded (Inventory.keycodeUsedArray / keycodeUsedCountArray), the game saved and
 	/// the rewards reported.
 	/// </summary>
@@ -146,9 +148,14 @@ public class OfflineManager
 
 		Inventory inventory = Inventory.mainInstance;
 		List<OfflineResourceLoader.KeycodeRow> rows = _resourceLoader.getKeycodeRows(keycode);
-		if (inventory == null || rows.Count == 0)
+		if (inventory == null || keycode == null || keycode.Trim().Length == 0)
 		{
 			if (callback != null) callback(false, STATUS_WRONG_KEYCODE, data);
+			return;
+		}
+		if (rows.Count == 0)
+		{
+			if (callback != null) callback(false, STATUS_KEYCODE_NOT_EXIST, data);
 			return;
 		}
 
@@ -296,6 +303,36 @@ public class OfflineManager
 		}
 	}
 
+	/// <summary>
+	/// Gives a finished quest's reward once (the quest screen's claim): "-1" the quest is not in
+	/// the table or there is no inventory, "-5" the quest is not finished or its reward is already
+	/// taken; otherwise the reward is added, _gotReward set, the NEW_ACHIEVEMENT flag updated and
+	/// the game saved.
+	/// </summary>
+	public string getAchievementQuestReward(int questId)
+	{
+		Inventory inventory = Inventory.mainInstance;
+		if (inventory == null || inventory.achievementQuestArray == null)
+		{
+			return STATUS_FAIL;
+		}
+		OfflineResourceLoader.AchievementQuestRow row = _resourceLoader.getAchievementQuestRows().Find(r => r._id == questId);
+		if (row == null)
+		{
+			return STATUS_FAIL;
+		}
+		AchievementQuest quest = findAchievementQuest(inventory, questId);
+		if (quest == null || quest._gotReward != 0 || quest._counter < row._target)
+		{
+			return STATUS_CANNOT_CLAIM;
+		}
+		addItemCharSupporter(row._resourceType, row._itemOrCharInfoId, row._quality, row._qty);
+		quest._gotReward = 1;
+		checkAchievementQuestFlag();
+		inventory.saveGame();
+		return STATUS_OK;
+	}
+
 	private static AchievementQuest findAchievementQuest(Inventory inventory, int id)
 	{
 		foreach (AchievementQuest quest in inventory.achievementQuestArray)
@@ -306,6 +343,61 @@ public class OfflineManager
 			}
 		}
 		return null;
+	}
+
+	#endregion
+
+	#region daily prize draw
+
+	/// <summary>
+	/// Draws allowed a day (Inventory.dayDrawPrizeCount).
+	/// </summary>
+	public const int DAY_DRAW_PRIZE_MAX = 1;
+
+	/// <summary>
+	/// The daily prize draw: after Inventory's daily reset (generateEnergy clears
+	/// dayDrawPrizeCount once the day of lastDrawPrizeTime is over), "-5" when today's draw is
+	/// taken, "-1" without inventory or prize table; otherwise one prize of the table is picked by
+	/// weight and added, the draw counted and dated, the game saved.
+	/// </summary>
+	public string drawPrize(out OfflineResourceLoader.DrawPrizeRow prize)
+	{
+		prize = null;
+		Inventory inventory = Inventory.mainInstance;
+		if (inventory == null)
+		{
+			return STATUS_FAIL;
+		}
+		inventory.generateEnergy();
+		if (inventory.dayDrawPrizeCount >= DAY_DRAW_PRIZE_MAX)
+		{
+			return STATUS_CANNOT_CLAIM;
+		}
+		List<OfflineResourceLoader.DrawPrizeRow> rows = _resourceLoader.getDrawPrizeRows();
+		int totalWeight = 0;
+		foreach (OfflineResourceLoader.DrawPrizeRow row in rows)
+		{
+			totalWeight += row._weight;
+		}
+		if (totalWeight <= 0)
+		{
+			return STATUS_FAIL;
+		}
+		int pick = UnityEngine.Random.Range(0, totalWeight);
+		foreach (OfflineResourceLoader.DrawPrizeRow row in rows)
+		{
+			if (pick < row._weight)
+			{
+				prize = row;
+				break;
+			}
+			pick -= row._weight;
+		}
+		addItemCharSupporter(prize._resourceType, prize._itemOrCharInfoId, prize._quality, prize._qty);
+		inventory.dayDrawPrizeCount++;
+		inventory.lastDrawPrizeTime = DateTime.Now;
+		inventory.saveGame();
+		return STATUS_OK;
 	}
 
 	#endregion

@@ -17,6 +17,9 @@ using System.Collections.Generic;
 ///   Offline/AchievementQuest.txt id|questType|param|target|resourceType|itemOrCharInfoId|quality|qty
 ///       questType as the game reports it (LEVEL_CHAR_GE, FINISH_STAGE, ...), see
 ///       OfflineManager.updateAchievementQuest for param/target.
+///   Offline/DrawPrize.txt        weight|resourceType|itemOrCharInfoId|quality|qty
+///       the daily prize draw (GUIDrawPrizeStageHandler): one row per prize, drawn with a chance
+///       of weight / (sum of the weights).
 /// </summary>
 public class OfflineResourceLoader
 {
@@ -28,6 +31,7 @@ public class OfflineResourceLoader
 	public const string LOGIN_GIFT_PATH = "Offline/LoginGift";
 	public const string KEYCODE_PATH = "Offline/Keycode";
 	public const string ACHIEVEMENT_QUEST_PATH = "Offline/AchievementQuest";
+	public const string DRAW_PRIZE_PATH = "Offline/DrawPrize";
 
 	public const string LIST_DAY = "day";
 	public const string LIST_PAY_DAY = "payDay";
@@ -66,20 +70,33 @@ public class OfflineResourceLoader
 		public int _target;
 	}
 
+	public class DrawPrizeRow : RewardRow
+	{
+		public int _weight;
+	}
+
 	private List<LoginGiftRow> _loginGiftRows;
 	private List<KeycodeRow> _keycodeRows;
 	private List<AchievementQuestRow> _achievementQuestRows;
+	private List<DrawPrizeRow> _drawPrizeRows;
 
 	#region lists (mirror of the server's list commands)
 
 	/// <summary>
-	/// The item-mall product list. Products are sold only through the store, which cannot be
-	/// paid here, so the offline mall offers none.
+	/// The item-mall product list: the store products GameConfig names (VIP1-3, the goldcoin packs,
+	/// revive). They are sold only through the store.
 	/// </summary>
 	public void loadItemmall(OfflineResourceLoader.LoadItemmallResultDelegate callback)
 	{
 		GameItemmallData data = new GameItemmallData();
 		data._dataList = new List<GameItemmallData.Data>();
+		foreach (string productIdentifier in new string[] { GameConfig.VIP1_IDENTIFIER, GameConfig.VIP2_IDENTIFIER, GameConfig.VIP3_IDENTIFIER,
+			GameConfig.GOLDCOIN20_IDENTIFIER, GameConfig.GOLDCOIN150_IDENTIFIER, GameConfig.GOLDCOIN300_IDENTIFIER, GameConfig.REVIVE_IDENTIFIER })
+		{
+			GameItemmallData.Data product = new GameItemmallData.Data();
+			product._productIdentifier = productIdentifier;
+			data._dataList.Add(product);
+		}
 		if (callback != null)
 		{
 			callback(true, data);
@@ -247,6 +264,33 @@ public class OfflineResourceLoader
 			}
 		}
 		return _achievementQuestRows;
+	}
+
+	/// <summary>
+	/// The prizes of the daily draw in table order (rows with a weight above 0); empty when the
+	/// table cannot be read.
+	/// </summary>
+	public List<DrawPrizeRow> getDrawPrizeRows()
+	{
+		if (_drawPrizeRows == null)
+		{
+			_drawPrizeRows = new List<DrawPrizeRow>();
+			List<string[]> table = readTable(DRAW_PRIZE_PATH, 5);
+			if (table != null)
+			{
+				foreach (string[] f in table)
+				{
+					DrawPrizeRow row = new DrawPrizeRow();
+					if (!int.TryParse(f[0], out row._weight) || row._weight <= 0 || !readReward(f, 1, row))
+					{
+						Debug.LogWarning("OfflineResourceLoader: bad row in " + DRAW_PRIZE_PATH + ": " + string.Join("|", f));
+						continue;
+					}
+					_drawPrizeRows.Add(row);
+				}
+			}
+		}
+		return _drawPrizeRows;
 	}
 
 	private static bool readReward(string[] f, int start, RewardRow row)

@@ -28,6 +28,20 @@ namespace GameServer
 			}
 		}
 
+		/// <summary>Registers an account as the register screen does (tests); answers "ok" or the failure code.</summary>
+		public string Register(string nickname, string username, string password, string email)
+		{
+			NameValueCollection form = new NameValueCollection();
+			form["nickname"] = nickname;
+			form["username"] = username;
+			form["password"] = password;
+			form["email"] = email;
+			lock (_lock)
+			{
+				return (string)register(form)["status"];
+			}
+		}
+
 		private Dictionary<string, object> accountRequest(NameValueCollection form, HttpListenerContext context)
 		{
 			switch (form["op"])
@@ -230,6 +244,13 @@ namespace GameServer
 			{
 				player.supporters.Add(newChar(start1));
 			}
+			player.tutorFlags.AddRange(start.tutorFlags);
+			foreach (int stageId in start.stages)
+			{
+				PlayerStageProgress progress = new PlayerStageProgress();
+				progress.stageInfoId = stageId;
+				player.stageProgress.Add(progress);
+			}
 			return player;
 		}
 
@@ -238,6 +259,7 @@ namespace GameServer
 			PlayerChar row = new PlayerChar();
 			row.id = _nextId++;
 			row.charInfoId = start.charInfoId;
+			row.kingdomNameId = start.kingdomNameId;
 			row.quality = start.quality;
 			row.level = start.level;
 			return row;

@@ -48,6 +48,14 @@ namespace GameServer
 				return ok(loginData(player));
 			case "processMessageFlag":
 				return ok(messageData(player, form));
+			case "setTutorFlag":
+				int lesson = intField(form, "tutorLesson");
+				while (player.tutorFlags.Count <= lesson)
+				{
+					player.tutorFlags.Add(0);
+				}
+				player.tutorFlags[lesson] = 1;
+				return ok(null);
 			default:
 				return envelope(false, "UNKNOWN_CMD", null);
 			}
@@ -158,9 +166,22 @@ namespace GameServer
 			{
 				row["level"] = c.level;
 				row["exp"] = c.exp;
+				// nothing on this server adds attributes to a character yet
+				row["charPrimaryAttrib"] = zeros("str", "vit", "dex", "lead");
+				row["unitAttrib"] = zeros("hpMax", "mpMax", "spMax", "phyAtk", "phyDef", "critical", "atkSpeed", "moveSpeed", "orderSpeed");
 			}
 			row["equipItemUIDs"] = new List<long>(isChar ? c.equipItemUIDs : new long[] { c.equipItemUIDs[0], c.equipItemUIDs[1] });
 			return row;
+		}
+
+		private static Dictionary<string, object> zeros(params string[] keys)
+		{
+			Dictionary<string, object> map = new Dictionary<string, object>();
+			foreach (string key in keys)
+			{
+				map[key] = 0;
+			}
+			return map;
 		}
 
 		// The versus messages not yet sent (all of them when loadDefault is 1).

@@ -26,6 +26,7 @@ namespace GameServer
 		public class StartChar
 		{
 			public int charInfoId;
+			public int kingdomNameId;
 			public int quality;
 			public int level = 1;
 		}
@@ -40,6 +41,10 @@ namespace GameServer
 			public List<StartItem> items = new List<StartItem>();
 			public List<StartChar> chars = new List<StartChar>();
 			public List<StartChar> supporters = new List<StartChar>();
+			/// <summary>Stages open from the start (a progress row each).</summary>
+			public List<int> stages = new List<int>();
+			/// <summary>Tutorial lessons done from the start, by Inventory.TutorLesson number (1 = done).</summary>
+			public List<int> tutorFlags = new List<int>();
 		}
 
 		/// <summary>The server ("bypass") list the account server sends; a zone's status picks its text on the list screen.</summary>

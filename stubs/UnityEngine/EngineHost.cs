@@ -676,9 +676,13 @@ namespace UnityEngine
         public static void Reset()
         {
             s_PendingLoads.Clear();
-            foreach (GameObject go in s_Objects.ToArray())
-                if (!go.m_Destroyed && go.m_Transform.m_Parent == null) DestroyGameObjectNow(go);
-            ProcessDestroyQueue();
+            // again while OnDestroy handlers make new objects (a singleton's Instance getter called while the world ends)
+            for (int pass = 0; pass < 8 && s_Objects.Exists(go => !go.m_Destroyed); pass++)
+            {
+                foreach (GameObject go in s_Objects.ToArray())
+                    if (!go.m_Destroyed && go.m_Transform.m_Parent == null) DestroyGameObjectNow(go);
+                ProcessDestroyQueue();
+            }
             s_Objects.Clear();
             s_Behaviours.Clear();
             s_Coroutines.Clear();

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Text.RegularExpressions;
 using Host;
 using UnityEngine;
 using Xunit;
@@ -8,6 +9,148 @@ using Xunit;
 // rules beneath them.
 public class BattleTests
 {
+	// ---- runs -----------------------------------------------------------------------------------
+
+	// A battle level started by itself: the first stage, a new game's team, the wave scene loaded
+	// by the scene spawner. The controls: attack button centre (885, 565), skill (745, 580), stick
+	// centre (150, 490) with radius 80.
+	static Runner Start(StringWriter output)
+	{
+		string dir = Path.Combine(Path.GetTempPath(), "battle-test");
+		if (Directory.Exists(dir))
+		{
+			Directory.Delete(dir, true);
+		}
+		Runner runner = new Runner(output);
+		runner.Start(dir, null, "Battle_stage");
+		runner.Execute("wait 4");
+		return runner;
+	}
+
+	// Holds the stick toward a point on the ground until the player is within `near` of it.
+	static void WalkTo(Runner runner, Vector3 target, float near)
+	{
+		Unit player = BattleMain.findInstance.PlayerUnit;
+		Vector3 delta = target - player.transform.position;
+		delta.y = 0;
+		float seconds = Mathf.Max(delta.magnitude - near, 0) / player.CurMoveSpeedW;
+		delta.Normalize();
+		runner.Execute(string.Format(System.Globalization.CultureInfo.InvariantCulture, "down {0:0} {1:0}", 150 + 80 * delta.x, 490 - 80 * delta.z));
+		runner.Execute(string.Format(System.Globalization.CultureInfo.InvariantCulture, "wait {0:0.00}", seconds));
+		runner.Execute("up");
+	}
+
+	[Fact]
+	public void HoldingAttackKillsTheEnemiesAndTheLastDeathOfTheProgrammeWinsTheStage()
+	{
+		StringWriter output = new StringWriter();
+		Runner runner = Start(output);
+		Assert.Contains("battle: countdown 1", output.ToString());
+		Assert.Contains("team: Lin Feng (Char1001) appears", output.ToString());
+		runner.Execute("down 885 565");
+		runner.Execute("wait 25");
+		runner.Execute("up");
+
+		BattleMain battleMain = BattleMain.findInstance;
+		Assert.True(battleMain.state == BattleMain.InterfaceState.WINNING || battleMain.state == BattleMain.InterfaceState.WIN_REPORT);
+		Assert.True(battleMain.sceneSpawner.isProgrammeEnd());
+		Assert.Equal(3, battleMain.killCount);
+		Assert.Equal(0, battleMain.playerTeamDeadCount());
+		string text = output.ToString();
+		Assert.Matches(@"hit: Lin Feng -> Soldier#1 damage \d+, hp \d+/300", text);
+		Assert.Contains("dies: Boss#1 (killed by Lin Feng)", text);
+		Assert.Contains("battle: WINNING", text);
+	}
+
+	[Fact]
+	public void WithoutInputTheEnemiesKillTheTeamAndTheStageIsLost()
+	{
+		StringWriter output = new StringWriter();
+		Runner runner = Start(output);
+		runner.Execute("wait 45");
+
+		BattleMain battleMain = BattleMain.findInstance;
+		Assert.True(battleMain.state == BattleMain.InterfaceState.LOSING || battleMain.state == BattleMain.InterfaceState.LOSE_REPORT);
+		Assert.Equal(3, battleMain.playerTeamDeadCount());
+		Assert.Equal(0, battleMain.killCount);
+		string text = output.ToString();
+		Assert.Contains("dies: Lin Feng", text);
+		Assert.Contains("team: Shi Yan takes over", text);
+		Assert.Contains("battle: LOSING", text);
+	}
+
+	[Fact]
+	public void TheStickMovesThePlayerASkillCostsMpAndABrokenChestDropsItsItem()
+	{
+		StringWriter output = new StringWriter();
+		Runner runner = Start(output);
+		Unit player = BattleMain.findInstance.PlayerUnit;
+		UnitAttribCPN attrib = player.unitAttribComponent;
+
+		// no MP yet: the skill button does nothing
+		runner.Execute("down 745 580");
+		runner.Execute("wait 1");
+		runner.Execute("up");
+		Assert.Equal(0, attrib.CurMp);
+		Assert.DoesNotContain("skill:", output.ToString());
+
+		Chest chest = UnityEngine.Object.FindObjectOfType<Chest>();
+		Vector3 start = player.transform.position;
+		WalkTo(runner, chest.transform.position, 2.5f);
+		Assert.True((player.transform.position - start).magnitude > 5f);
+		Assert.Contains("move: Lin Feng stops at", output.ToString());
+
+		runner.Execute("down 885 565");
+		runner.Execute("wait 1.5");
+		runner.Execute("up");
+		runner.Execute("wait 0.5");
+		Assert.True(chest == null || chest.IsDead);
+		ItemOnFloor item = UnityEngine.Object.FindObjectOfType<ItemOnFloor>();
+		Assert.NotNull(item);
+		Assert.DoesNotContain("picked up", output.ToString());
+		WalkTo(runner, item.transform.position, 0.5f);
+		runner.Execute("wait 3");
+		Assert.Contains("item: ManaPotion picked up by Lin Feng", output.ToString());
+		Assert.True(attrib.CurMp >= 100);
+
+		runner.Execute("down 745 580");
+		runner.Execute("wait 0.5");
+		runner.Execute("up");
+		Match skill = Regex.Match(output.ToString(), @"skill: Lin Feng uses Whirlwind Slash, mp (\d+) -> (\d+)");
+		Assert.True(skill.Success);
+		Assert.Equal(100, int.Parse(skill.Groups[1].Value) - int.Parse(skill.Groups[2].Value));
+	}
+
+	[Fact]
+	public void SurvivalStartsAtTheChosenWaveAndKeepsSpawning()
+	{
+		StringWriter output = new StringWriter();
+		Runner runner = Start(output);
+		Inventory inventory = Inventory.mainInstance;
+		StageInfo survival = inventory.stageInfoRes.getStage(StageInfo.SURVIVAL_STAGE_ID);
+		foreach (int startWave in new[] { 0, 20 })
+		{
+			// as the survival results screen replays: start wave, the level, then its waves
+			inventory.battleStageInfo = survival;
+			inventory.battleStageStartWave = startWave;
+			int from = output.ToString().Length;
+			Application.LoadLevel(survival.levelName);
+			Application.LoadLevelAdditive(survival.battleWaveName);
+			runner.Execute("wait 4");
+			// the first wave shown is the start wave
+			Match firstWave = Regex.Match(output.ToString().Substring(from), @"\nwave (\d+)");
+			Assert.Equal(Math.Max(startWave, 1), int.Parse(firstWave.Groups[1].Value));
+			BattleMain battleMain = BattleMain.findInstance;
+			// the kills let the next waves in
+			runner.Execute("down 885 565");
+			runner.Execute("wait 15");
+			runner.Execute("up");
+			Assert.True(battleMain.lastWaveNum >= Math.Max(startWave, 1) + 2);
+			Assert.Equal(BattleMain.InterfaceState.BATTLE, battleMain.state);
+		}
+		Assert.Contains("battle: stage 601, programme SurvivalProgramme, start wave 20", output.ToString());
+	}
+
 	// ---- rules ----------------------------------------------------------------------------------
 
 	static NPCAttribCPN Target(int hp, int def)
