@@ -8,7 +8,7 @@ using UnityEngine;
 /// does:
 ///   _isFilterZhuangBei  equip for the team screen (_equipType "btnEq" = equip the item on
 ///                       _selectedItemCharSupporterInfo, "btnChangeChar0-3" = put the card in that
-///                       team slot, "btnItem1-3" = battle item slot), then back to BuZheng;
+///                       team slot, "btnItem1-3" = battle item slot, food only), then back to BuZheng;
 ///   _isFilterUpLevel    open QiangFa "UpLevel" with the card;
 ///   _isFilterXiangQian  open QiangFa "XiangQian" with the card;
 ///   _isFilterBaoZhu     the gem goes back to QiangFa "XiangQian" of _selectedItemCharSupporterInfo;
@@ -54,7 +54,12 @@ public class GUICangKuStateHandler : GUIStateHandler
 		_param = param as EnterStateFilterQiangFaParam;
 		if (_param == null)
 		{
+			// A plain EnterStateStringParam only picks the tab.
 			_param = new EnterStateFilterQiangFaParam();
+			if (param is EnterStateStringParam)
+			{
+				_param._stringParam = ((EnterStateStringParam)param)._stringParam;
+			}
 		}
 		_tutorDrawIndex = -1;
 		string tab = _param._stringParam;
@@ -227,6 +232,11 @@ public class GUICangKuStateHandler : GUIStateHandler
 				return owner.SupporterAttrib.canEquipItem(info.ItemData);
 			}
 			return false;
+		}
+		if (equipType != null && equipType.StartsWith("btnItem"))
+		{
+			// A battle item slot takes supplies used up in battle (food, drinks, revival).
+			return info._isItem && info.ItemData.itemInfo.itemClass == InvItemClass.FOOD;
 		}
 		return true;
 	}

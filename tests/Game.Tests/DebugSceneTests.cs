@@ -156,13 +156,16 @@ public class DebugSceneTests
 		Runner runner = Start(output, "versus");
 		Run(runner, "wait 8");
 		string text = output.ToString();
-		Assert.Contains("Debug: versus: L1 attacks R1: 300 damage, sp 700", text);
-		Assert.Contains("Debug: versus: L2 skill 1 R1: 700 damage (critical), sp 0, defeated", text);
+		VersusReplay replay = Object.FindObjectOfType<VersusReplay>();
+		int r1 = replay.rightTeam[0].CurSp;
+		int hit = r1 / 3;
+		Assert.Contains("Debug: versus: L1 attacks R1: " + hit + " damage, sp " + (r1 - hit), text);
+		Assert.Contains("Debug: versus: L2 skill 1 R1: " + (r1 - hit) + " damage (critical), sp 0, defeated", text);
+		Assert.Contains("Debug: versus: L1 attacks R2: " + replay.rightTeam[1].CurSp + " damage, sp 0, defeated", text);
 		Assert.Contains("Debug: versus: Left wins", text);
 		Assert.DoesNotContain("exception", text);
-
-		VersusReplay replay = Object.FindObjectOfType<VersusReplay>();
 		Assert.True(replay.finished);
+		Assert.Equal(5, replay.played);
 		Assert.Equal(12, replay.soldiers.Count);
 		foreach (Soldier soldier in replay.soldiers)
 		{

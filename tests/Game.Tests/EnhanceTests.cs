@@ -120,8 +120,7 @@ public class EnhanceTests
 		runner.Execute("tap buZhengHeadIcon btnHeadIcon2");
 		runner.Execute("tap buZhengRadB btnChangeChar");
 		Assert.Equal("GUICangKuStateHandler", Screen());
-		runner.Execute("show");
-		Assert.Contains("label: Yun Qi", output.ToString());
+		Assert.Contains("label: Yun Qi", Shown(runner, output));
 
 		// Lin Feng is in the team already: the pick is refused, the team stays as it was.
 		TapCard(runner, 0);
@@ -132,9 +131,7 @@ public class EnhanceTests
 		TapCard(runner, cangKu.findCharNotEquipIndex(1005));
 		Assert.Equal("GUIBuZhengStateHandler", Screen());
 		Assert.Equal(new[] { "10000", "10003", "10002" }, Inventory.mainInstance.battleCharUniqueIds.ToArray());
-		int before = output.ToString().Length;
-		runner.Execute("show");
-		Assert.Contains("label: Yun Qi", output.ToString().Substring(before));	// the card of slot 2
+		Assert.Contains("label: Yun Qi", Shown(runner, output));	// the card of slot 2
 
 		Play(dir, new StringWriter(), returningPlayer);
 		Assert.Equal(new[] { "10000", "10003", "10002" }, Inventory.mainInstance.battleCharUniqueIds.ToArray());
@@ -154,8 +151,7 @@ public class EnhanceTests
 		runner.Execute("tap menu btnBuZheng");
 		runner.Execute("tap buZhengRadB btnEq");
 		Assert.Equal("GUICangKuStateHandler", Screen());
-		runner.Execute("show");
-		string list = output.ToString();
+		string list = Shown(runner, output);
 		Assert.Contains("label: Steel Longsword", list);
 		Assert.DoesNotContain("label: Fine Longsword", list);		// from level 5 only
 		Assert.DoesNotContain("label: Iron Spear", list);			// a spear is not Lin Feng's weapon
@@ -164,8 +160,7 @@ public class EnhanceTests
 		Assert.Equal("GUIBuZhengStateHandler", Screen());
 		Assert.Equal(4007, linFeng.equipment[0].itemInfo.itemId);
 		Assert.Equal(attack + 30 - 20, ShownAttack(linFeng));
-		runner.Execute("show");
-		Assert.Contains("label: " + (attack + 10), output.ToString());
+		Assert.Contains("label: " + (attack + 10), Shown(runner, output));
 		Assert.False(Inventory.mainInstance.isItemEquiped(oldWeapon));
 
 		Play(dir, new StringWriter(), returningPlayer);
@@ -175,13 +170,18 @@ public class EnhanceTests
 	[Fact]
 	public void AnItemCannotBeEquippedOnACharacterOfTooLowALevelOrAnotherWeaponType()
 	{
-		NewGameToCamp(NewDataDir(), new StringWriter());
+		StringWriter output = new StringWriter();
+		Runner runner = NewGameToCamp(NewDataDir(), output);
 		CharAttrib linFeng = Char("10000");
 		Assert.False(linFeng.canEquipItem(Item(4006)));			// Fine Longsword: level 5 needed
 		Assert.False(linFeng.canEquipItem(Item(4002)));			// Iron Spear
-		Assert.True(linFeng.canEquipItem(Item(4007)));
 		linFeng.level = 5;
 		Assert.True(linFeng.canEquipItem(Item(4006)));
+		runner.Execute("tap menu btnBuZheng");
+		runner.Execute("tap buZhengRadB btnEq");
+		string list = Shown(runner, output);
+		Assert.Contains("label: Fine Longsword", list);
+		Assert.DoesNotContain("label: Iron Spear", list);
 	}
 
 	[Fact]
@@ -195,8 +195,7 @@ public class EnhanceTests
 		Assert.Equal("GUICangKuStateHandler", Screen());
 		TapCard(runner, 0);
 		Assert.Equal("GUIQiangFaStateHandler", Screen());
-		runner.Execute("show");
-		Assert.Contains("label: " + CharAttrib.expTable[1], output.ToString());
+		Assert.Contains("label: " + CharAttrib.expTable[1], Shown(runner, output));	// the cash it costs
 
 		runner.Execute("tap qiangFaShengJi btnUpLevel");
 		Assert.Equal(2, Char("10000").level);
@@ -211,8 +210,9 @@ public class EnhanceTests
 		Assert.Equal(CharAttrib.expTable[2] - 1, Inventory.mainInstance.cash);
 
 		// A weapon the same way: modExpTable[level - 1].
+		runner.Execute("tap cashGoldChangeCash btnClose");
+		Assert.False(GUIMain.Instance._freezeGUI);
 		Inventory.mainInstance.cash = 10000;
-		GUIMain.Instance.setNonFreezableComponentGroup(null);
 		runner.Execute("tap menu btnQiangFa");
 		runner.Execute("tap qiangFaChoice btnUpWeapon");
 		TapCard(runner, 0);											// Steel Longsword, level 1
@@ -297,9 +297,9 @@ public class EnhanceTests
 		// The gem frame opens the warehouse's gems that fit a weapon; the pick comes back.
 		TapGemFrame(runner);
 		Assert.Equal("GUICangKuStateHandler", Screen());
-		runner.Execute("show");
-		Assert.Contains("label: Ruby I", output.ToString());
-		Assert.DoesNotContain("label: Jade I", output.ToString());	// an armour gem
+		string gems = Shown(runner, output);
+		Assert.Contains("label: Ruby I", gems);
+		Assert.DoesNotContain("label: Jade I", gems);				// an armour gem
 		TapCard(runner, 0);
 		Assert.Equal("GUIQiangFaStateHandler", Screen());
 		runner.Execute("tap qiangFaXiangQian btnEmbed");
