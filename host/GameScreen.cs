@@ -41,8 +41,8 @@ namespace Host
 						return true;
 					}
 				}
-				return false;
 			}
+			// A lesson's overlay passes taps on the component it points at through to the screen below.
 			return Find(gui._guiComponentGroupList, 0, 0, groupName, componentName, listIndex, ref rect);
 		}
 
@@ -103,7 +103,8 @@ namespace Host
 			lists.Add(gui._guiComponentGroupList);
 			foreach (GUIMain.NonFreezableGUIComponentGroup overlay in gui._nonFreezableComponentGroupList)
 			{
-				if (overlay._visible && overlay._guiComponentGroupData != null)
+				// GUIMain draws an overlay only while it freezes the screen below.
+				if (gui._freezeGUI && overlay._visible && overlay._guiComponentGroupData != null)
 				{
 					lists.Add(overlay._guiComponentGroupData._componentGroupdList);
 				}

@@ -151,6 +151,11 @@ namespace Host
 				{
 					Print("  label: " + draw.text);
 				}
+				else if (draw.kind == "button" && !(draw.owner is GUIMain))
+				{
+					// Buttons a script draws itself (GUIMain's own are listed by group above).
+					Print("  button at " + (int)(draw.screenRect.x + draw.screenRect.width / 2) + " " + (int)(draw.screenRect.y + draw.screenRect.height / 2) + (string.IsNullOrEmpty(draw.text) ? "" : ": " + draw.text));
+				}
 			}
 		}
 

@@ -251,19 +251,19 @@ public class GUIShangChengStateHandler : GUIStateHandler, ItemmallPayStateListen
 			return;
 		}
 
-		// Battle energy never goes above its maximum (Inventory.addQuantityResource), so a charge
-		// at full energy would take the goldcoin for nothing.
-		if (slot._gainType == Inventory.QuantityResourceEnum.BATTLE_ENERGY && Inventory.mainInstance.battleEnergy >= Inventory.mainInstance.BattleEnergyMax)
+		if (Inventory.mainInstance.goldcoin < slot._priceGoldcoin)
 		{
-			PopupInfo popupInfo = PopupInfo.Create(null, "energyFull", TextResLang.get(GameConfig.TextResGroupEnum.Popup, TEXT_ENERGY_FULL),
+			PopupInfo popupInfo = PopupInfo.Create(null, "notEnoughGoldcoin", TextResLang.get(GameConfig.TextResGroupEnum.Popup, TEXT_NOT_ENOUGH_GOLDCOIN),
 				PopupType.MANUAL_CANCEL, PopupButtonType.OK, PopupButtonType.NONE, 1f);
 			GUIPopupStateHandler.Instance.addPopup(popupInfo);
 			return;
 		}
 
-		if (Inventory.mainInstance.goldcoin < slot._priceGoldcoin)
+		// Battle energy never goes above its maximum (Inventory.addQuantityResource), so a charge
+		// at full energy would take the goldcoin for nothing.
+		if (slot._gainType == Inventory.QuantityResourceEnum.BATTLE_ENERGY && Inventory.mainInstance.battleEnergy >= Inventory.mainInstance.BattleEnergyMax)
 		{
-			PopupInfo popupInfo = PopupInfo.Create(null, "notEnoughGoldcoin", TextResLang.get(GameConfig.TextResGroupEnum.Popup, TEXT_NOT_ENOUGH_GOLDCOIN),
+			PopupInfo popupInfo = PopupInfo.Create(null, "energyFull", TextResLang.get(GameConfig.TextResGroupEnum.Popup, TEXT_ENERGY_FULL),
 				PopupType.MANUAL_CANCEL, PopupButtonType.OK, PopupButtonType.NONE, 1f);
 			GUIPopupStateHandler.Instance.addPopup(popupInfo);
 			return;

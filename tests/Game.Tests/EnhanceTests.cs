@@ -357,6 +357,8 @@ public class EnhanceTests
 	{
 		StringWriter output = new StringWriter();
 		Runner runner = NewGameToCamp(NewDataDir(), output);
+		// No screen of the game enters the sacrifice pick (gaps/jobs.md B8): it is entered here the
+		// way its parameter describes, for Lin Feng's plain level up.
 		GUIMainEventHandler root = GUIMainEventHandler.Instance;
 		ItemCharSupporterInfo linFeng = new ItemCharSupporterInfo();
 		linFeng.CharAttrib = Char("10000");
