@@ -50,6 +50,11 @@ namespace Host
 			Add<GUIPopupStateHandler>(guiObject);
 			Add<GUITutorStateHandler>(guiObject);
 			Add<GUIPopupCardStateHandler>(guiObject);
+			// the card drawer of the results screens' reward card and the level-up grid (GUICharIconHandler
+			// finds it under the GUIMain object)
+			GameObject cardMenuObject = new GameObject("CardMenu");
+			cardMenuObject.transform.parent = guiObject.transform;
+			GameData.Populate("Data/CardMenu.json", Add<CardMenu>(cardMenuObject));
 
 			AddShared();
 

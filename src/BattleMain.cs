@@ -499,6 +499,39 @@ public class BattleMain : MonoBehaviour
 	{
 		state = newState;
 		stateChangeTime = Time.time;
+		if (isReportState())
+		{
+			hideBattleControls();
+		}
+	}
+
+	/// <summary>
+	/// The report states belong to the results screen (GUIEndStageEventHandler): the HUD is no
+	/// longer drawn.
+	/// </summary>
+	bool isReportState()
+	{
+		return state == InterfaceState.WIN_REPORT || state == InterfaceState.LOSE_REPORT;
+	}
+
+	/// <summary>
+	/// The stick and the buttons leave the screen to the results screen (they neither draw nor
+	/// answer touches any more).
+	/// </summary>
+	void hideBattleControls()
+	{
+		if (moveJoystick != null)
+		{
+			moveJoystick.enabled = false;
+		}
+		foreach (GuiButton button in new GuiButton[] { attackButton, skillButton, dashButton, buyCompoundSkillButton,
+			stepUpButton, stepDownButton, stepLeftButton, stepRightButton })
+		{
+			if (button != null)
+			{
+				button.enabled = false;
+			}
+		}
 	}
 
 	void Update()
@@ -856,10 +889,14 @@ public class BattleMain : MonoBehaviour
 
 	/// <summary>
 	/// Battle HUD: HP / MP of the controlled unit, time, wave, enemies, kills, chain, cash, the
-	/// skill name graphic and the result banner.
+	/// skill name graphic and the result banner; nothing once the results screen reports.
 	/// </summary>
 	void OnGUI()
 	{
+		if (isReportState())
+		{
+			return;
+		}
 		if (playerUnit != null && playerUnit.unitAttribComponent != null)
 		{
 			UnitAttribCPN attrib = playerUnit.unitAttribComponent;

@@ -2,7 +2,7 @@ using UnityEngine;
 
 /// <summary>
 /// Root handler of the GUI of a battle scene (GUIMain._eventHandler). During the fight it holds the
-/// "Default" state; when BattleMain reports a win or a loss it enters the results screen
+/// "Default" state; when BattleMain reports a win or a loss (WIN_REPORT / LOSE_REPORT) it enters the results screen
 /// (GUIEndStageSurvivalStateHandler for the survival stage, GUIEndStageStateHandler otherwise).
 /// GUIMain's input goes to the overlays, then to a running tutorial lesson, then to the current screen.
 /// </summary>
@@ -82,9 +82,9 @@ public class GUIEndStageEventHandler : GUIStateHandler
 			}
 		}
 
+		// The results come with the report state, after BattleMain's victory / defeat banner.
 		BattleMain.InterfaceState state = _battleMain.state;
-		if (state == BattleMain.InterfaceState.WINNING || state == BattleMain.InterfaceState.WIN_REPORT
-			|| state == BattleMain.InterfaceState.LOSING || state == BattleMain.InterfaceState.LOSE_REPORT)
+		if (state == BattleMain.InterfaceState.WIN_REPORT || state == BattleMain.InterfaceState.LOSE_REPORT)
 		{
 			StageInfo stageInfo = Inventory.mainInstance != null ? Inventory.mainInstance.battleStageInfo : null;
 			if (stageInfo != null && StageInfo.IsSurvivalStage(stageInfo.stageId))

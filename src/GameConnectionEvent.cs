@@ -188,6 +188,12 @@ public class GameConnectionEvent : MonoBehaviour
 		object data = answer._data;
 		Inventory inventory = Inventory.mainInstance;
 
+		// A refusal may tell the player's actual resources (spent elsewhere); a success applies them below.
+		if (!result)
+		{
+			applyPlayerResources(GameConnection.field(data, "player"));
+		}
+
 		if (cmd is GameConnectionInitCmd)
 		{
 			if (checkGameStatusEvent != null)
@@ -511,6 +517,7 @@ public class GameConnectionEvent : MonoBehaviour
 		setInt(player, "rank", ref inventory.rank);
 		setInt(player, "battleEnergy", ref inventory.battleEnergy);
 		setInt(player, "versusEnergy", ref inventory.versusEnergy);
+		setInt(player, "allyPoint", ref inventory.allyPoint);
 	}
 
 	private static bool setInt(object map, string key, ref int target)
@@ -768,6 +775,9 @@ public class GameConnectionEvent : MonoBehaviour
 		setInt(playerInfo, "canGotVip3LoginGiftFlag", ref inventory.canGotVip3LoginGiftFlag);
 		setInt(playerInfo, "dayPlaySurvivalCount", ref inventory.dayPlaySurvivalCount);
 		setInt(playerInfo, "allyPoint", ref inventory.allyPoint);
+		setInt(playerInfo, "lastBackingAllyCount", ref inventory.lastBackingAllyCount);
+		setInt(playerInfo, "lastBackingNonAllyCount", ref inventory.lastBackingNonAllyCount);
+		setInt(playerInfo, "lastBackingAllyPoint", ref inventory.lastBackingAllyPoint);
 		object tutorFlags = GameConnection.field(playerInfo, "tutorFlags");
 		if (tutorFlags != null && inventory.tutorFlags != null)
 		{

@@ -42,6 +42,14 @@ namespace GameServer
 			{
 				return envelope(false, "-1", null);
 			}
+			Dictionary<string, object> answer = playerRequest(cmd, session, player, form);
+			// what waits for the player (versus messages) rides on every answer
+			answer["serverMsgFlag"] = messageFlags(player);
+			return answer;
+		}
+
+		private Dictionary<string, object> playerRequest(string cmd, Session session, Player player, NameValueCollection form)
+		{
 			switch (cmd)
 			{
 			case "login":
@@ -57,7 +65,7 @@ namespace GameServer
 				player.tutorFlags[lesson] = 1;
 				return ok(null);
 			default:
-				return envelope(false, "UNKNOWN_CMD", null);
+				return actionRequest(cmd, session, player, form) ?? envelope(false, "UNKNOWN_CMD", null);
 			}
 		}
 
@@ -100,14 +108,25 @@ namespace GameServer
 			info["battleSupportCharUID1"] = player.supporters.Count > 0 ? player.supporters[0].id : 0L;
 			info["versusSupportCharUID1"] = player.supporters.Count > 0 ? player.supporters[0].id : 0L;
 			info["vipLevel"] = player.vipLevel;
-			info["dayLoginStartDate"] = player.created.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
-			info["vipLoginStartDate"] = player.created.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
+			rollDayLoginPeriod(player);
+			info["dayLoginStartDate"] = player.dayLoginStart.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
+			info["vipLoginStartDate"] = player.vipLoginStart.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
 			info["gotDayLoginGiftCount"] = player.gotDayLoginGiftCount;
-			info["canGotDayLoginGiftFlag"] = player.lastDayLoginGift < DateTime.Today && player.gotDayLoginGiftCount < 7 ? 1 : 0;
+			info["canGotDayLoginGiftFlag"] = canGotDayLoginGift(player);
+			// no purchase is ever made here: the pay-day gifts are never claimable
+			info["gotPayDayLoginGiftCount"] = 0;
 			info["canGotPayDayLoginGiftFlag"] = 0;
-			info["canGotVip1LoginGiftFlag"] = 0;
-			info["canGotVip2LoginGiftFlag"] = 0;
-			info["canGotVip3LoginGiftFlag"] = 0;
+			for (int tier = 1; tier <= 3; tier++)
+			{
+				info["gotVip" + tier + "LoginGiftCount"] = player.gotVipLoginGiftCount[tier - 1];
+				info["canGotVip" + tier + "LoginGiftFlag"] = canGotVipLoginGift(player, tier);
+			}
+			info["allyPoint"] = player.allyPoint;
+			// backings by others since the last login, told once
+			info["lastBackingAllyCount"] = player.lastBackingAllyCount;
+			info["lastBackingNonAllyCount"] = player.lastBackingNonAllyCount;
+			info["lastBackingAllyPoint"] = player.lastBackingAllyPoint;
+			player.lastBackingAllyCount = player.lastBackingNonAllyCount = player.lastBackingAllyPoint = 0;
 			info["tutorFlags"] = new List<int>(player.tutorFlags);
 
 			List<object> items = new List<object>();
@@ -184,7 +203,7 @@ namespace GameServer
 			return map;
 		}
 
-		// The versus messages not yet sent (all of them when loadDefault is 1).
+		// Every versus message of the player (the screen shows the last list it got); from now on they count as sent.
 		private Dictionary<string, object> messageData(Player player, NameValueCollection form)
 		{
 			Dictionary<string, object> answer = new Dictionary<string, object>();
@@ -192,6 +211,7 @@ namespace GameServer
 			{
 				answer["versusMessage"] = new List<string>(player.versusMessages);
 			}
+			player.versusMessagesSent = player.versusMessages.Count;
 			return answer;
 		}
 	}

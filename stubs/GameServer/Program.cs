@@ -1,6 +1,7 @@
 // Stand-in game and account server, run by itself (see README):
 //   dotnet run --project stubs/GameServer -- --port N [--data FILE]
-// Lines typed on its input: "stop" closes the listener (the state stays), "start" opens it again, "quit" ends it.
+// Lines typed on its input: "stop" closes the listener (the state stays), "start" opens it again, "quit" ends it,
+// "cash USERNAME N" sets the cash of that account's player (as if spent elsewhere; the game learns it from the refusal of what it can no longer pay).
 using System;
 using System.Threading;
 
@@ -37,6 +38,14 @@ namespace GameServer
 				case "stop": server.Stop(); break;
 				case "start": server.Start(port); break;
 				case "quit": server.Stop(); return 0;
+				default:
+					string[] words = command.Trim().Split(' ');
+					int cash;
+					if (words.Length == 3 && words[0] == "cash" && int.TryParse(words[2], out cash))
+					{
+						Console.WriteLine(server.SetCash(words[1], cash) ? "cash of " + words[1] + " is " + cash : "no player " + words[1]);
+					}
+					break;
 				}
 			}
 			// no input (started in the background): serve until the process is ended

@@ -59,6 +59,45 @@ namespace GameServer
 		public List<string> systemMessages = new List<string>();
 		public NewPlayer newPlayer = new NewPlayer();
 
+		/// <summary>A stage's price and the stage that must be won first (the game's StageInfoRes values).</summary>
+		public class Stage
+		{
+			public int id;
+			public int reqStageId;
+			public int cash;
+			public int goldCoin;
+			public int battleEnergy;
+			public int versusEnergy;
+		}
+
+		/// <summary>One day's login gift: resourceType cash, fame, goldcoin, exp (id 0) or item, char, supporter (info id, quality).</summary>
+		public class Gift
+		{
+			public int day;
+			public string resourceType;
+			public int itemOrCharInfoId;
+			public int quality;
+			public int qty;
+		}
+
+		/// <summary>A player of another account who can back a stage (the ally list): its zone, name, rank and characters (the first leads).</summary>
+		public class Helper
+		{
+			public int bypassId;
+			public string nickname;
+			public int rank;
+			public int kingLevel = 1;
+			public List<StartChar> chars = new List<StartChar>();
+		}
+
+		/// <summary>The stages startStage accepts.</summary>
+		public List<Stage> stages = new List<Stage>();
+
+		/// <summary>The seven-day gift lists: "day", "payDay", "vip1", "vip2", "vip3".</summary>
+		public Dictionary<string, List<Gift>> loginGifts = new Dictionary<string, List<Gift>>();
+
+		public List<Helper> helpers = new List<Helper>();
+
 		public static string DefaultFile
 		{
 			get { return Path.Combine(AppContext.BaseDirectory, "ServerData.json"); }
@@ -104,6 +143,9 @@ namespace GameServer
 		public int quality;
 		public int minLevel;
 		public int rare;
+		public int modLevel;
+		/// <summary>The item's gem sockets: the embedded gem's item info id, 0 for an empty socket.</summary>
+		public List<int> slotItemIds = new List<int>();
 	}
 
 	public class PlayerChar
@@ -152,5 +194,28 @@ namespace GameServer
 		public int gotDayLoginGiftCount;
 		public DateTime lastDayLoginGift = DateTime.MinValue;
 		public List<string> versusMessages = new List<string>();
+
+		/// <summary>The first day of the current seven-day gift period (day and pay-day gifts; the VIP gifts have their own).</summary>
+		public DateTime dayLoginStart = DateTime.Today;
+		public DateTime vipLoginStart = DateTime.Today;
+		/// <summary>Day gifts of the VIP tiers 1..3 claimed in the period (index tier - 1) and the date of the last claim.</summary>
+		public int[] gotVipLoginGiftCount = new int[3];
+		public DateTime[] lastVipLoginGift = { DateTime.MinValue, DateTime.MinValue, DateTime.MinValue };
+		/// <summary>How many versus messages the player has been sent (the rest make the VERSUS_MESSAGE flag).</summary>
+		public int versusMessagesSent;
+		public int allyPoint;
+		/// <summary>Backings by others since the player's last login: by allies, by others, the ally points they earned.</summary>
+		public int lastBackingAllyCount;
+		public int lastBackingNonAllyCount;
+		public int lastBackingAllyPoint;
+		/// <summary>The stages started, by stage record id: the stage and the backing player ("0" none).</summary>
+		public Dictionary<long, StageRecord> stageRecords = new Dictionary<long, StageRecord>();
+	}
+
+	public class StageRecord
+	{
+		public long id;
+		public int stageInfoId;
+		public string backingPlayerId;
 	}
 }
