@@ -13,15 +13,18 @@ using UnityEngine;
 /// popup with reconnect() (retry) or relogin() (drop everything and sign in again).
 ///
 /// Besides the fields GameConnection decodes, answers may carry (all optional):
-///   data.player {cash, goldCoin, fame, exp, kingLevel, rank, battleEnergy, versusEnergy}: the player's
-///     resources after the action (login: in data.playerInfo, with vipLevel, vipLevelAvailableTime
+///   data.player {cash, goldCoin, fame, exp, kingLevel, rank, battleEnergy, versusEnergy, allyPoint}: the player's
+///     resources after the action, or on a refusal the actual ones (login: in data.playerInfo, with vipLevel, vipLevelAvailableTime
 ///     (unix seconds), dayLoginStartDate, vipLoginStartDate (yyyy-MM-dd), gotDayLoginGiftCount,
 ///     gotPayDayLoginGiftCount, gotVip1/2/3LoginGiftCount, canGotDayLoginGiftFlag, canGotPayDayLoginGiftFlag,
-///     canGotVip1/2/3LoginGiftFlag, dayPlaySurvivalCount, allyPoint, tutorFlags (list of 0/1));
+///     canGotVip1/2/3LoginGiftFlag, dayPlaySurvivalCount, allyPoint, lastBackingAllyCount, lastBackingNonAllyCount,
+///     lastBackingAllyPoint, tutorFlags (list of 0/1));
 ///   startStage: data.stageInfoId, data.stageRecordId;
-///   gift claims: data.day, data.vipLevel (VIP claims, 1..3), data.list (the reward rows granted, as in the gift lists);
+///   gift claims: data.day, data.vipLevel (VIP claims, 1..3), data.list (the reward rows granted, as in the gift lists,
+///     each with uids: the server's ids of the item/char/supporter rows it made);
 ///   qiangFaUpLevel: data.expAdded, data.newLevel;
-///   xiangQian: data.mode, data.xqResult (1 = success), data.slotItemIds (the item's sockets as item info ids, 0 = empty);
+///   xiangQian: data.mode, data.xqResult (1 = success), data.slotItemIds (the item's sockets as item info ids, 0 = empty),
+///     data.uids (the server's id of a row a removed gem made);
 ///   processMessageFlag: data.versusMessage (list of text lines).
 /// </summary>
 public class GameConnectionEvent : MonoBehaviour
@@ -365,9 +368,13 @@ public class GameConnectionEvent : MonoBehaviour
 				}
 			}
 			GameDayLoginGiftListData granted = GameConnection.toData<GameDayLoginGiftListData>(listOf(data, "list"));
-			foreach (GameDayLoginGiftListData.Data reward in granted._dataList)
+			IList rows = GameConnection.field(data, "list") as IList;
+			for (int i = 0; i < granted._dataList.Count; i++)
 			{
-				addReward(reward._resourceType, reward._itemOrCharInfoId, reward._quality, reward._qty);
+				GameDayLoginGiftListData.Data reward = granted._dataList[i];
+				object uids = rows != null && i < rows.Count ? GameConnection.field(rows[i], "uids") : null;
+				addReward(reward._resourceType, reward._itemOrCharInfoId, reward._quality, reward._qty,
+					uids != null ? GameConnection.toData<SlotIds>(wrap("ids", uids)).ids : new long[0]);
 			}
 			applyPlayerResources(GameConnection.field(data, "player"));
 		}
@@ -395,8 +402,11 @@ public class GameConnectionEvent : MonoBehaviour
 		return section;
 	}
 
-	/// <summary>Adds one reward row ("cash", "fame", "goldcoin", "exp", "item", "char", "supporter") to the inventory.</summary>
-	private static void addReward(string resourceType, int infoId, int quality, int qty)
+	/// <summary>
+	/// Adds one reward row ("cash", "fame", "goldcoin", "exp", "item", "char", "supporter") to the inventory;
+	/// the rows it makes take the server's ids (uids, in order) so that later commands name them as the server does.
+	/// </summary>
+	private static void addReward(string resourceType, int infoId, int quality, int qty, long[] uids)
 	{
 		Inventory inventory = Inventory.mainInstance;
 		switch (resourceType)
@@ -418,7 +428,12 @@ public class GameConnectionEvent : MonoBehaviour
 			InvItemInfo itemInfo = inventory.invItemInfoRes.getItemInfo(infoId);
 			if (itemInfo != null)
 			{
+				int before = inventory.invItemDataArray.Count;
 				inventory.addInvItemQty(itemInfo, qty, quality, true);
+				for (int i = before, j = 0; i < inventory.invItemDataArray.Count && j < uids.Length; i++, j++)
+				{
+					inventory.invItemDataArray[i].itemUniqueId = uids[j] + "";
+				}
 			}
 			break;
 		}
@@ -427,7 +442,11 @@ public class GameConnectionEvent : MonoBehaviour
 			CharInfo charInfo = inventory.charInfoRes.getCharInfo(infoId);
 			for (int i = 0; charInfo != null && i < Math.Max(1, qty); i++)
 			{
-				inventory.addCharAttrib(charInfo, quality, 1, true);
+				CharAttrib charAttrib = inventory.addCharAttrib(charInfo, quality, 1, true);
+				if (charAttrib != null && i < uids.Length)
+				{
+					charAttrib.charUniqueId = uids[i] + "";
+				}
 			}
 			break;
 		}
@@ -436,7 +455,11 @@ public class GameConnectionEvent : MonoBehaviour
 			SupporterInfo supporterInfo = inventory.supporterInfoRes.getSupporterInfo(infoId);
 			for (int i = 0; supporterInfo != null && i < Math.Max(1, qty); i++)
 			{
-				inventory.addSupporterAttrib(supporterInfo, quality, true);
+				SupporterAttrib supporterAttrib = inventory.addSupporterAttrib(supporterInfo, quality, true);
+				if (supporterAttrib != null && i < uids.Length)
+				{
+					supporterAttrib.charUniqueId = uids[i] + "";
+				}
 			}
 			break;
 		}
@@ -472,7 +495,15 @@ public class GameConnectionEvent : MonoBehaviour
 				InvItemInfo[] slots = itemData.slotItemInfos;
 				if (slots != null && cmd._slotIndex >= 0 && cmd._slotIndex < slots.Length && slots[cmd._slotIndex] != null)
 				{
+					int before = inventory.invItemDataArray.Count;
 					inventory.addInvItemQty(slots[cmd._slotIndex], 1, slots[cmd._slotIndex].maxQuality, true);
+					// a new row takes the server's id
+					object uids = GameConnection.field(data, "uids");
+					long[] ids = uids != null ? GameConnection.toData<SlotIds>(wrap("ids", uids)).ids : new long[0];
+					if (ids.Length > 0 && inventory.invItemDataArray.Count > before)
+					{
+						inventory.invItemDataArray[before].itemUniqueId = ids[0] + "";
+					}
 				}
 			}
 		}

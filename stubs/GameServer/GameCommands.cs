@@ -458,7 +458,7 @@ namespace GameServer
 			{
 				item.slotItemIds.Add(0);
 			}
-			else if (mode == 1)
+			if (mode == 1)
 			{
 				item.slotItemIds[slot] = gem.itemInfoId;
 				if (--gem.itemQty <= 0)
@@ -466,12 +466,14 @@ namespace GameServer
 					player.items.Remove(gem);
 				}
 			}
-			else
+			List<long> made = new List<long>();
+			if (mode == 2)
 			{
-				addItem(player, item.slotItemIds[slot], 0, 1, null);
+				addItem(player, item.slotItemIds[slot], 0, 1, made);
 				item.slotItemIds[slot] = 0;
 			}
 			Dictionary<string, object> answer = new Dictionary<string, object>();
+			answer["uids"] = made;
 			answer["mode"] = mode;
 			answer["xqResult"] = 1;
 			answer["slotItemIds"] = new List<int>(item.slotItemIds);

@@ -12,6 +12,7 @@ namespace UnityEngine
         public string texture;
         public Rect screenRect;
         public MonoBehaviour owner;
+        public Color color;          // a label's text colour (its style's normal.textColor)
 
         public override string ToString() =>
             kind + " " + screenRect + (text != null ? " \"" + text + "\"" : "") + (texture != null ? " [" + texture + "]" : "");
@@ -182,13 +183,13 @@ namespace UnityEngine
 
         // ---- recording and input helpers -------------------------------------------------------
 
-        internal static void Record(string kind, Rect position, string text, string texture)
+        internal static void Record(string kind, Rect position, string text, string texture, Color color = default)
         {
             Event e = Event.current;
             if (e == null || e.type != EventType.Repaint) return;
             Rect sr = ToScreen(position);
             if (!Visible(sr)) return;
-            lastRepaint.Add(new GUIDraw { kind = kind, text = text, texture = texture, screenRect = sr, owner = s_CurrentOwner });
+            lastRepaint.Add(new GUIDraw { kind = kind, text = text, texture = texture, screenRect = sr, owner = s_CurrentOwner, color = color });
         }
 
         static string TexName(Texture t) => t == null ? null : t.name;
@@ -210,7 +211,7 @@ namespace UnityEngine
 
         public static void Label(Rect position, Texture image) => Label(position, image, skin.label);
 
-        public static void Label(Rect position, string text, GUIStyle style) => Record("label", position, text, StyleTex(style));
+        public static void Label(Rect position, string text, GUIStyle style) => Record("label", position, text, StyleTex(style), style != null && style.normal != null ? style.normal.textColor : Color.black);
 
         public static void Label(Rect position, Texture image, GUIStyle style) => Record("label", position, null, TexName(image));
 

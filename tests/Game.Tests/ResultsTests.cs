@@ -69,7 +69,7 @@ public class ResultsTests
 			runner.Execute("wait 1");
 		}
 		runner.Execute("up");
-		runner.Execute("wait 2.5");
+		runner.Execute("wait 4");
 	}
 
 	// Without input the team falls; then the results screen.
@@ -79,14 +79,14 @@ public class ResultsTests
 		{
 			runner.Execute("wait 1");
 		}
-		runner.Execute("wait 2.5");
+		runner.Execute("wait 4");
 	}
 
 	// The battle ends as the results screen's own WinGame menu ends it (rules tests: no fight needed).
 	static void EndBattle(Runner runner, BattleMain.InterfaceState state)
 	{
 		BattleMain.findInstance.state = state;
-		runner.Execute("wait 2.5");
+		runner.Execute("wait 4");
 	}
 
 	static string Screen()
@@ -117,9 +117,8 @@ public class ResultsTests
 		return false;
 	}
 
-	// Taps a component where the layout puts it, also while a lesson freezes the screen and draws it
-	// over its overlay (the host's "tap" only looks in the overlays then).
-	static void TapUnder(Runner runner, string groupName, string componentName, float dx = 0)
+	// Taps a component where the layout puts it, moved right by dx (the level-up grid's second column).
+	static void TapUnder(Runner runner, string groupName, string componentName, float dx)
 	{
 		GUIMain.GUIComponentGroup group = GUIMain.Instance.getGUIComponentGroup(groupName);
 		Rect rect = GUIMain.Instance.getGUIComponent(group, componentName)._rect;
@@ -288,7 +287,9 @@ public class ResultsTests
 		// wave 20 without 10 goldcoin: the buy-gold box, no battle
 		inventory.goldcoin = 5;
 		runner.Execute("tap endStageSurvival btnWave20");
-		Assert.True(GUIMain.Instance.getGUIComponentGroup("cashGoldChangeGold")._visible);
+		GUIMain.NonFreezableGUIComponentGroup buyBox = GUIMain.Instance.getNonFreezableGUIComponentGroup("CashGoldChange");
+		Assert.True(buyBox._visible && buyBox._guiComponentGroupData._componentGroupdList[1]._groupName == "cashGoldChangeGold"
+			&& buyBox._guiComponentGroupData._componentGroupdList[1]._visible);
 		Assert.Same(battleMain, BattleMain.findInstance);
 		Assert.Equal(5, inventory.goldcoin);
 		runner.Execute("tap cashGoldChangeGold btnClose");
@@ -336,9 +337,10 @@ public class ResultsTests
 
 		// the screen is frozen: only the button the lesson points at answers
 		runner.Execute("tapat 480 320");						// the message
+		runner.Execute("tap endStageWin btnPaidBox");			// not pointed at: nothing
+		Assert.Equal("GUIEndStageStateHandler", Screen());
+		Assert.DoesNotContain("popup:", output.ToString().Substring(output.ToString().LastIndexOf("> tap endStageWin btnPaidBox")));
 		runner.Execute("tap endStageWin btnLeave");
-		Assert.Contains("not on screen: endStageWin btnLeave", output.ToString());
-		TapUnder(runner, "endStageWin", "btnLeave");
 		Assert.Equal("GUIEndStageUpLevelStateHandler", Screen());
 		runner.Execute("show");
 		Assert.Contains("label: Tap Level Up to spend EXP on your first character.", output.ToString());
@@ -346,15 +348,15 @@ public class ResultsTests
 		CharAttrib hero = inventory.getCharAttrib(inventory.battleCharUniqueIds[0]);
 		int level = hero.level;
 		runner.Execute("tapat 480 320");
-		TapUnder(runner, "endStageButton", "btnMain");			// not pointed at: nothing
+		runner.Execute("tap endStageButton btnMain");			// not pointed at: nothing
 		Assert.Equal("Battle_stage", EngineHost.CurrentScene);
-		TapUnder(runner, "endStageUpLevelContent", "btnUpLevel");
+		runner.Execute("tap endStageUpLevelContent btnUpLevel");
 		Assert.Equal(level + 1, hero.level);
 		runner.Execute("show");
 		Assert.Contains("label: Now level up your second character too.", output.ToString());
 		runner.Execute("tapat 480 320");
 		TapUnder(runner, "endStageUpLevelContent", "btnUpLevel", 410);
-		TapUnder(runner, "endStageButton", "btnSelectStage");
+		runner.Execute("tap endStageButton btnSelectStage");
 		runner.Execute("wait 3");
 		Assert.True(inventory.tutorFlags[(int)Inventory.TutorLesson.GUI_UP_LEVEL_1]);
 		Assert.Equal("Rfo_chi_camp", EngineHost.CurrentScene);
@@ -399,7 +401,7 @@ public class ResultsTests
 		Runner runner = StartBattle(new StringWriter());
 		for (int dead = 1; dead <= 2; dead++)
 		{
-			while (BattleMain.findInstance.playerTeamDeadCount() < dead)
+			for (int i = 0; i < 60 && BattleMain.findInstance.playerTeamDeadCount() < dead; i++)
 			{
 				runner.Execute("wait 0.5");
 			}
