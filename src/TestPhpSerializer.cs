@@ -30,8 +30,8 @@ public class TestPhpSerializer : MonoBehaviour
         public void UnSerialize(byte[] ss)
         {
             ArrayList al = (ArrayList)PHPSerializer.UnSerialize( ss, typeof(ArrayList));
-            // Direct casts assume the deserializer gives back exactly these runtime types. Any
-            // other type throws InvalidCastException.
+            // PHP data gives back a double for b and a one-letter string for e, so those two are
+            // converted; the others come back as these runtime types.
             a = (int)al[0];
             b = Convert.ToSingle(al[1]);
             c = (bool)al[2];
