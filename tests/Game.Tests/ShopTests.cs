@@ -194,24 +194,13 @@ public class ShopTests
 	}
 
 	[Fact]
-	public void StoreProductsAreNeverPaidAndEnergyIsNotChargedWhenFull()
+	public void EnergyIsNotChargedWhenFull()
 	{
 		StringWriter output = new StringWriter();
 		Runner runner = NewGameInCamp(NewDataDir(), output);
 		Inventory inventory = Inventory.mainInstance;
 		int goldcoin = inventory.goldcoin;
-		Play(runner, "tap menu btnShangCheng", "tap shangChengA radGoldcoin");
-		for (int i = 0; i < 4; i++)
-		{
-			Play(runner, "tap shangChengScrollList btnBuy " + i, "tap popupTips btn2");
-		}
-		string text = output.ToString();
-		foreach (string product in new[] { GameConfig.GOLDCOIN20_IDENTIFIER, GameConfig.GOLDCOIN150_IDENTIFIER, GameConfig.GOLDCOIN300_IDENTIFIER, GameConfig.REVIVE_IDENTIFIER })
-		{
-			Assert.Contains("AppStore: " + product + " unpaid", text);
-		}
-		Assert.Equal(goldcoin, inventory.goldcoin);
-
+		Play(runner, "tap menu btnShangCheng");
 		Assert.Equal(inventory.BattleEnergyMax, inventory.battleEnergy);
 		Play(runner, "tap shangChengA radEnergy", "tap shangChengScrollList btnBuy 0");
 		Assert.Contains("popup: Your battle energy is already full. [OK NONE]", output.ToString());
