@@ -27,6 +27,8 @@ namespace Host
 		public void Start(string dataDir, string onlineUrl, string scene)
 		{
 			EngineHost.Reset();
+			// A program start: no camp screen is chosen yet (tests start several games in one process).
+			GUIMainEventHandler.DefaultState();
 			EngineHost.Output = Print;
 			if (dataDir != null)
 			{

@@ -222,12 +222,13 @@ public class CampTests
 	[Fact]
 	public void DefaultStateChoosesTheScreenOfTheNextCampLoadOnce()
 	{
-		string dir = NewDataDir();
-		CampWithoutLessons(dir, new StringWriter());
+		Runner runner = CampWithoutLessons(NewDataDir(), new StringWriter());
 		GUIMainEventHandler.DefaultState("ZhengTao");
-		Play(dir, new StringWriter(), returningPlayer);
+		Application.LoadLevel("Rfo_chi_camp");
+		runner.Execute("wait 1");
 		Assert.Equal("GUIZhengTaoStageStateHandler", Screen());
-		Play(dir, new StringWriter(), returningPlayer);
+		Application.LoadLevel("Rfo_chi_camp");
+		runner.Execute("wait 1");
 		Assert.Equal("GUIMainStateHandler", Screen());
 	}
 }
