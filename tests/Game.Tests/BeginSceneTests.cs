@@ -3,28 +3,11 @@ using System.IO;
 using Host;
 using UnityEngine;
 using Xunit;
+using static GameScripts;
 
 // The start scene: logo, start page, offline login, save game, settings.
 public class BeginSceneTests
 {
-	static string NewDataDir()
-	{
-		string dir = Path.Combine(Path.GetTempPath(), "begin-" + Guid.NewGuid().ToString("N"));
-		Directory.CreateDirectory(dir);
-		return dir;
-	}
-
-	static Runner Play(string dataDir, StringWriter output, params string[] lines)
-	{
-		Runner runner = new Runner(output);
-		runner.Start(dataDir, null, null);
-		foreach (string line in lines)
-		{
-			runner.Execute(line);
-		}
-		return runner;
-	}
-
 	static readonly string[] newPlayer = { "wait 4", "tapat 480 320", "tap loginSetNickName btnRegisterNickname", "wait 1",
 		"tap loginSetNickName nickname", "type Hero", "tap loginSetNickName btnRegisterNickname", "wait 3" };
 

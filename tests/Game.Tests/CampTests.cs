@@ -3,33 +3,12 @@ using System.IO;
 using Host;
 using UnityEngine;
 using Xunit;
+using static GameScripts;
 
 // The camp scene: main lobby, menu bar, chapter and stage selection, survival limit, DefaultState,
 // the first tutorial lesson.
 public class CampTests
 {
-	static readonly string[] newPlayer = { "wait 4", "tapat 480 320", "tap loginSetNickName nickname", "type Hero",
-		"tap loginSetNickName btnRegisterNickname", "wait 3" };
-	static readonly string[] returningPlayer = { "wait 4", "tapat 480 320", "wait 3" };
-
-	static string NewDataDir()
-	{
-		string dir = Path.Combine(Path.GetTempPath(), "camp-" + Guid.NewGuid().ToString("N"));
-		Directory.CreateDirectory(dir);
-		return dir;
-	}
-
-	static Runner Play(string dataDir, StringWriter output, params string[] lines)
-	{
-		Runner runner = new Runner(output);
-		runner.Start(dataDir, null, null);
-		foreach (string line in lines)
-		{
-			runner.Execute(line);
-		}
-		return runner;
-	}
-
 	// A new game whose camp lessons are done (saved), started again: the camp opens free of the tutorial.
 	static Runner CampWithoutLessons(string dir, StringWriter output)
 	{

@@ -6,6 +6,7 @@ using System.Reflection;
 using Host;
 using UnityEngine;
 using Xunit;
+using static GameScripts;
 
 // Issue 7: compound, composition, draw egg, login gifts, keycode and the draw-egg web view,
 // played through the host's builders and command runner.
@@ -13,13 +14,6 @@ public class CompoundGiftTests
 {
 	static readonly Inventory.TutorLesson[] campLessons = { Inventory.TutorLesson.GUI_START_BATTLE_1,
 		Inventory.TutorLesson.GUI_START_BATTLE_2, Inventory.TutorLesson.GUI_BU_ZHENG, Inventory.TutorLesson.GUI_COMPOUND };
-
-	static string NewDataDir()
-	{
-		string dir = Path.Combine(Path.GetTempPath(), "compound-gift-" + Guid.NewGuid().ToString("N"));
-		Directory.CreateDirectory(dir);
-		return dir;
-	}
 
 	// A new game in the camp's main lobby. The camp lessons freeze the lobby until played, so they
 	// are marked done first (all of them, or all but the compound lesson).

@@ -3,6 +3,7 @@ using System.IO;
 using Host;
 using UnityEngine;
 using Xunit;
+using static GameScripts;
 
 // Warehouse, team formation, equipment and enhance (level up, sockets), sacrifice pick and the sort
 // popup, the BU_ZHENG lesson. Each run starts a new game in its own folder (new-game data: four
@@ -11,21 +12,6 @@ using Xunit;
 // gem), one Jade I 4023 (armour gem); 10000 cash, 20 gold coins).
 public class EnhanceTests
 {
-	static readonly string[] newPlayer = { "wait 4", "tapat 480 320", "tap loginSetNickName nickname", "type Hero",
-		"tap loginSetNickName btnRegisterNickname", "wait 3" };
-	static readonly string[] returningPlayer = { "wait 4", "tapat 480 320", "wait 3" };
-
-	static Runner Play(string dataDir, StringWriter output, params string[] lines)
-	{
-		Runner runner = new Runner(output);
-		runner.Start(dataDir, null, null);
-		foreach (string line in lines)
-		{
-			runner.Execute(line);
-		}
-		return runner;
-	}
-
 	// A new game whose two battle lessons are done (the later camp lessons wait for their
 	// conditions), started again: the camp opens on the lobby, free of the tutorial.
 	static Runner NewGameToCamp(string dir, StringWriter output)
@@ -35,13 +21,6 @@ public class EnhanceTests
 		Inventory.mainInstance.tutorFlags[(int)Inventory.TutorLesson.GUI_START_BATTLE_2] = true;
 		Inventory.mainInstance.saveGame();
 		return Play(dir, output, returningPlayer);
-	}
-
-	static string NewDataDir()
-	{
-		string dir = Path.Combine(Path.GetTempPath(), "enhance-" + Guid.NewGuid().ToString("N"));
-		Directory.CreateDirectory(dir);
-		return dir;
 	}
 
 	static string Screen()

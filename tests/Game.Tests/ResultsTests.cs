@@ -4,22 +4,12 @@ using System.Reflection;
 using Host;
 using UnityEngine;
 using Xunit;
+using static GameScripts;
 
 // After the battle (issue 11): the results screens of the battle scene, the quick level-up screen
 // and the ways back to the camp, the survival results, the UP_LEVEL_1 lesson; then the rules.
 public class ResultsTests
 {
-	static readonly string[] newPlayer = { "wait 4", "tapat 480 320", "tap loginSetNickName nickname", "type Hero",
-		"tap loginSetNickName btnRegisterNickname", "wait 3" };
-	static readonly string[] returningPlayer = { "wait 4", "tapat 480 320", "wait 3" };
-
-	static string NewDataDir()
-	{
-		string dir = Path.Combine(Path.GetTempPath(), "results-" + Guid.NewGuid().ToString("N"));
-		Directory.CreateDirectory(dir);
-		return dir;
-	}
-
 	static Runner Play(string dataDir, StringWriter output, string scene, params string[] lines)
 	{
 		Runner runner = new Runner(output);

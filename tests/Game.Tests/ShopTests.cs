@@ -3,18 +3,12 @@ using System.IO;
 using Host;
 using UnityEngine;
 using Xunit;
+using static GameScripts;
 
 // The item mall (issue 8): the shop, VIP, the CashGoldChange box and the store stand-in, played
 // through the host's builders and command runner.
 public class ShopTests
 {
-	static string NewDataDir()
-	{
-		string dir = Path.Combine(Path.GetTempPath(), "shop-" + Guid.NewGuid().ToString("N"));
-		Directory.CreateDirectory(dir);
-		return dir;
-	}
-
 	static void Play(Runner runner, params string[] lines)
 	{
 		foreach (string line in lines)
