@@ -82,7 +82,6 @@ namespace Host
 			GameObject battleObject = new GameObject("BattleMain");
 			Add<AudioSource>(battleObject);
 			BattleMain battleMain = Add<BattleMain>(battleObject);
-			battleMain.textRes = EngineHost.NewPrefab("textRes").AddComponent<LanguageString>();
 			battleMain.battleStartSound = Resources.Load("Sound/battleStart", typeof(AudioClip)) as AudioClip;
 			battleMain.cashSound = Resources.Load("Sound/cash", typeof(AudioClip)) as AudioClip;
 			battleMain.playerUnitPrefab = prefabs.playerUnit;

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 /// <summary>
 /// Controller of a battle scene, on the GameObject named "BattleMain" (the battle twin of
-/// CampMain, with the same textRes / textResInstance pattern).
+/// CampMain, with the same textResInstance).
 /// Start builds the player team from Inventory (battleCharUniqueIds, battleSupporterUniqueId,
 /// battleGuestCharArray) out of playerUnitPrefab / guestUnitPrefab, runs the BattleStart countdown
 /// (the scene spawner waits for it), then counts time, kills, hit chains, cash and waves.
@@ -68,7 +68,6 @@ public class BattleMain : MonoBehaviour
 		}
 	}
 
-	public LanguageString textRes;
 	public static LanguageString textResInstance;
 
 	public InterfaceState state = InterfaceState.STARTING;
@@ -183,32 +182,10 @@ public class BattleMain : MonoBehaviour
 	void Awake()
 	{
 		instance = this;
-		// Same text instance as the camp: the persistent "textResI" object is reused, and made
-		// from textRes only when it does not exist yet.
+		// Same text instance as the camp: the persistent "textResI" object.
 		if (textResInstance == null)
 		{
-			if (CampMain.textResInstance != null)
-			{
-				textResInstance = CampMain.textResInstance;
-			}
-			else
-			{
-				GameObject textResObj = GameObject.Find("textResI");
-				if (textResObj != null && (textResInstance = textResObj.GetComponent<LanguageString>()) != null)
-				{
-					//ok
-				}
-				else if (textRes != null)
-				{
-					textResInstance = Instantiate(textRes) as LanguageString;
-					textResInstance.gameObject.name = "textResI";
-					DontDestroyOnLoad(textResInstance.gameObject);
-				}
-			}
-			if (CampMain.textResInstance == null)
-			{
-				CampMain.textResInstance = textResInstance;
-			}
+			textResInstance = TextResLang.textResInstance;
 		}
 		createMissingControls();
 		state = InterfaceState.STARTING;
