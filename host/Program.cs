@@ -29,6 +29,8 @@ namespace Host
 			}
 			Runner runner = new Runner(Console.Out);
 			runner.Start(data, online, scene);
+			// The Unity player seeds Random differently at each start (tests keep their fixed seeds).
+			UnityEngine.Random.seed = Environment.TickCount;
 			runner.RunScript(Console.In);
 			return 0;
 		}

@@ -111,6 +111,9 @@ namespace Host
 			root._blackTexture = Art("black");
 			AddGUIMain(go, "Rfo_chi_begin", root);
 			Add<AudioSource>(go);
+			// the music has a source of its own (GUIMain plays its button sound through the one above)
+			root._musicAudioSource = Add<AudioSource>(new GameObject("Music"));
+			root._musicAudioSource.clip = Resources.Load("Sound/music", typeof(AudioClip)) as AudioClip;
 			Add<GUIPopupStateHandler>(go);
 			Add<GUIPopupSettingStateHandler>(go);
 			Add<GUIPopupWaitServerStateHandler>(go);
@@ -124,6 +127,9 @@ namespace Host
 			GUIMainEventHandler root = Add<GUIMainEventHandler>(go);
 			AddGUIMain(go, "Rfo_chi_camp", root);
 			Add<AudioSource>(go);
+			// the music has a source of its own (GUIMain plays its button sound through the one above)
+			root._musicAudioSource = Add<AudioSource>(new GameObject("Music"));
+			root._musicAudioSource.clip = Resources.Load("Sound/music", typeof(AudioClip)) as AudioClip;
 			Add<GUIMenuHandler>(go);
 			Add<GUIPopupStateHandler>(go);
 			Add<GUIPopupSettingStateHandler>(go);

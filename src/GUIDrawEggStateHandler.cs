@@ -96,6 +96,8 @@ public class GUIDrawEggStateHandler : GUIStateHandler, PopupHandler, IWebViewPlu
 			_btnEventGainTicket._visible = false;
 		}
 
+		// currently remove from the event
+		_btnEventGainTicket._visible = false;
 		// This must run before the pools are built. It needs only the button references fetched
 		// above.
 		updateDrawButton();
@@ -209,10 +211,7 @@ public class GUIDrawEggStateHandler : GUIStateHandler, PopupHandler, IWebViewPlu
 			{
 				if(_drawMode == DrawMode.DEFAULT)
 				{
-					// The event page opens in the web view; its answer comes back through
-					// WebViewPluginMsgManager to OnWebViewComplete.
-					WebViewPluginMsgManager.Instance.setListener(this);
-					WebViewPlugin.open("http://downloads.example:18000/");
+					Application.OpenURL("http://downloads.example:18000/");
 				}
 			}
 		}

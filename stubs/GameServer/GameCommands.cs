@@ -3,7 +3,7 @@
 // level-ups. Each answer is computed from the player's state kept here and the request; a wrong request is
 // answered result false with a status code: the gift claims use the codes the gift screen knows ("-6": the
 // day's gift was already claimed or cannot be claimed by this player), other refusals name their reason
-// (NOT_ENOUGH_CASH, STAGE_LOCKED, ...), which the screens show as their general failure.
+// (NOT_ENOUGH_CASH, UNKNOWN_STAGE, ...), which the screens show as their general failure.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -118,10 +118,6 @@ namespace GameServer
 			int stageId = intField(form, "stageInfoId");
 			ServerData.Stage stage = data.stages.Find(s => s.id == stageId);
 			if (stage == null) return envelope(false, "UNKNOWN_STAGE", null);
-			if (stage.reqStageId != 0 && !player.stageProgress.Exists(p => p.stageInfoId == stage.reqStageId && p.winCount > 0))
-			{
-				return envelope(false, "STAGE_LOCKED", null);
-			}
 			string backingPlayerId = string.IsNullOrEmpty(form["backingPlayerId"]) ? "0" : form["backingPlayerId"];
 			Player backer = null;
 			if (backingPlayerId != "0")

@@ -59,11 +59,10 @@ namespace GameServer
 		public List<string> systemMessages = new List<string>();
 		public NewPlayer newPlayer = new NewPlayer();
 
-		/// <summary>A stage's price and the stage that must be won first (the game's StageInfoRes values).</summary>
+		/// <summary>A stage's price (the game's StageInfoRes values).</summary>
 		public class Stage
 		{
 			public int id;
-			public int reqStageId;
 			public int cash;
 			public int goldCoin;
 			public int battleEnergy;

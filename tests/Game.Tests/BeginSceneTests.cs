@@ -28,6 +28,15 @@ public class BeginSceneTests
 	}
 
 	[Fact]
+	public void TraditionalNicknameEntersTheCampInSimplifiedCharacters()
+	{
+		Play(NewDataDir(), new StringWriter(), "wait 4", "tapat 480 320", "tap loginSetNickName nickname", "type 諸葛亮",
+			"tap loginSetNickName btnRegisterNickname", "wait 3");
+		Assert.Equal("Rfo_chi_camp", EngineHost.CurrentScene);
+		Assert.Equal("诸葛亮", Inventory.mainInstance.playerName);
+	}
+
+	[Fact]
 	public void ReturningPlayerGoesStraightToTheCamp()
 	{
 		string dir = NewDataDir();
@@ -57,8 +66,16 @@ public class BeginSceneTests
 	{
 		string dir = NewDataDir();
 		StringWriter output = new StringWriter();
-		Play(dir, output, "wait 4", "tapat 480 320", "tap loginCmButton btnSetting", "tap popupSettingSoundOnly btnCloseBGMusic",
-			"tap popupSettingSoundOnly btnProducer", "show");
+		Runner runner = Play(dir, output, "wait 4", "tapat 480 320", "tap loginCmButton btnSetting");
+		AudioSource music = GUIStartPageEventHandler.Instance._musicAudioSource;
+		Assert.True(music.isPlaying);
+		runner.Execute("tap popupSettingSoundOnly btnCloseBGMusic");
+		Assert.False(music.isPlaying);
+		runner.Execute("tap popupSettingSoundOnly btnOpenBGMusic");
+		Assert.True(music.isPlaying);
+		runner.Execute("tap popupSettingSoundOnly btnCloseBGMusic");
+		runner.Execute("tap popupSettingSoundOnly btnProducer");
+		runner.Execute("show");
 		Assert.Contains("label: Credits", output.ToString());
 		Play(dir, new StringWriter(), "wait 1");
 		Assert.Equal(0, PlayerPrefs.GetInt("BGMusic"));

@@ -480,31 +480,4 @@ public class CompoundGiftTests
 		Assert.Equal(cash + 1000, Inv.cash);
 		AllTapsLanded(output);
 	}
-
-	[Fact]
-	public void DrawEggEventButtonRedeemsTheWebViewKeycode()
-	{
-		StringWriter output = new StringWriter();
-		Runner runner = NewGameToCamp(output);
-		runner.Execute("wait 3");
-		Inv.removeInvItemQty(Inv.invItemInfoRes.getItemInfo(GameConfig.DrawEggTicketItemInfoId), 1, false);
-		runner.Execute("tap mainB btnDrawEgg");
-		runner.Execute("show");
-		Assert.Contains("btnDraw1:BUTTON", output.ToString());
-		Assert.DoesNotContain("btnUseDrawEggTicket:BUTTON", output.ToString());
-
-		runner.Execute("tap drawEgg eventBtnGain");
-		Assert.Contains("WebView: open http://downloads.example:18000/", output.ToString());
-		Assert.Contains("WebView: page answered action=usekeycode&keycode=EGGEVENT", output.ToString());
-		Assert.Equal(1, Inv.getItemQtyX(GameConfig.DrawEggTicketItemInfoId));
-		Assert.Contains("EGGEVENT", Inv.keycodeUsedArray);
-		runner.Execute("show");								// the ticket button replaces the gold one
-		Assert.Contains("btnUseDrawEggTicket:BUTTON", output.ToString().Substring(output.ToString().LastIndexOf("> show")));
-
-		runner.Execute("tap drawEgg eventBtnGain");
-		runner.Execute("tap drawEgg eventBtnGain");
-		runner.Execute("tap drawEgg eventBtnGain");			// EGGEVENT has 3 uses
-		Assert.Equal(3, Inv.getItemQtyX(GameConfig.DrawEggTicketItemInfoId));
-		AllTapsLanded(output);
-	}
 }

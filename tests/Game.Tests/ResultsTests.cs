@@ -265,7 +265,7 @@ public class ResultsTests
 		int waveCash = survival.rewardRandomItems[wave - 1].qtyMin;
 		int score = (int)Mathf.Max(0, (36000 - battleMain.battleDuration) * (1f + (wave - 1) * 0.1f) - 30000);
 		string shown = output.ToString().Substring(output.ToString().LastIndexOf("> show"));
-		Assert.Contains("group endStageSurvivalVScroll x20", shown);
+		Assert.Contains("group endStageSurvivalVScroll x30", shown);
 		foreach (string label in new[] { "1/5", score.ToString(), waveCash.ToString(), "10", "1000" })
 		{
 			Assert.Contains("label: " + label, shown);
@@ -410,6 +410,7 @@ public class ResultsTests
 		Runner runner = StartBattle(new StringWriter());
 		Inventory inventory = Inventory.mainInstance;
 		StageInfo survival = inventory.stageInfoRes.getStage(StageInfo.SURVIVAL_STAGE_ID);
+		int plays = inventory.dayPlaySurvivalCount;
 		foreach (int wave in new[] { 9, 10, 19, 20, 30 })
 		{
 			inventory.battleStageInfo = survival;
@@ -419,6 +420,7 @@ public class ResultsTests
 			BattleMain.findInstance.setWaveNumber(wave, -1);
 			EndBattle(runner, BattleMain.InterfaceState.LOSING);
 			Assert.Equal("GUIEndStageSurvivalStateHandler", Screen());
+			Assert.Equal(++plays, inventory.dayPlaySurvivalCount);		// every wave of the programme has its reward
 			Assert.Equal(wave >= 10, Visible("endStageSurvivalPickPrize"));
 			if (wave >= 10)
 			{
