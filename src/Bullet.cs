@@ -466,7 +466,8 @@ public class Bullet : MonoBehaviour {
 			return;
 		}
 		foreach (TrailRenderer i in GetComponentsInChildren<TrailRenderer>()){
-			Transform prefab = cacheKey.transform.Find(i.gameObject.name);
+			string path = trailPath(i.transform);
+			Transform prefab = (path == null) ? cacheKey.transform : cacheKey.transform.Find(path);
 			if (prefab != null)
 			{
 				TrailRenderer prefabTrail = prefab.GetComponent<TrailRenderer>();
@@ -476,6 +477,15 @@ public class Bullet : MonoBehaviour {
 				}
 			}
 		}
+	}
+	
+	string trailPath(Transform t){
+		string path = null;
+		while (t != null && t != transform){
+			path = (path == null) ? t.name : t.name + "/" + path;
+			t = t.parent;
+		}
+		return path;
 	}
 	
 	static Dictionary<Bullet, List<Bullet>> bulletCache;
