@@ -193,8 +193,8 @@ public class GUICompositionStageHandler : GUIStateHandler, PopupHandler
     }
 
     /// <summary>
-    /// Runs after OK on the confirm popup. Every slot flag must be true, so an empty slot (null
-    /// requirement) also blocks composition.
+    /// Runs after OK on the confirm popup. Every slot flag of a non-null requirement must be true;
+    /// empty slots (null requirement) are skipped.
     /// </summary>
     private void confirmCompositeChar()
     {
@@ -203,12 +203,14 @@ public class GUICompositionStageHandler : GUIStateHandler, PopupHandler
             return;
         }
 
-        for (int checkI = 0 ; checkI < _checkQtyCount.Length ; checkI++)
+        int checkI = 0;
+        foreach (CharInfo reqInfo in _charCompositionInfoArray[_selectedIndex].reqCharInfo)
         {
-            if (!_checkQtyCount[checkI])
+            if (null != reqInfo && !_checkQtyCount[checkI])
             {
                 return;
             }
+            checkI++;
         }
 
         CharCompositionInfoRes.CompositionInfo compositionInfo = _charCompositionInfoArray[_selectedIndex];
