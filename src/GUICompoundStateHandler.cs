@@ -297,7 +297,8 @@ public class GUICompoundStateHandler : GUIStateHandler
                         // Only owned copies below the last quality step get an upgrade row. Their
                         // preview is a clone with quality + 1, so the owned object is not changed
                         // while it is only displayed.
-                        if (charAttrib.charInfo.charInfoId == compoundListInfo._compoundInfo.charBaseInfo.charInfoId
+                        if (compoundListInfo._copyItemCharSupporterInfo._isChar
+                            && charAttrib.charInfo.charInfoId == compoundListInfo._compoundInfo.charBaseInfo.charInfoId
                             && charAttrib.quality < ItemCompoundInfoRes.QUALITY_REQ_QTY.Length - 1)
                         {
                             ListInfo newListInfo = new ListInfo();
@@ -318,7 +319,8 @@ public class GUICompoundStateHandler : GUIStateHandler
                     // Get single supporter.
                     foreach (SupporterAttrib supporterAttrib in Inventory.mainInstance.supporterAttribArray)
                     {
-                        if (supporterAttrib.supporterInfo.charInfoId == compoundListInfo._compoundInfo.charBaseInfo.charInfoId &&
+                        if (compoundListInfo._copyItemCharSupporterInfo._isSupporter &&
+                            supporterAttrib.supporterInfo.charInfoId == compoundListInfo._compoundInfo.charBaseInfo.charInfoId &&
                             supporterAttrib.quality < ItemCompoundInfoRes.QUALITY_REQ_QTY.Length - 1)
                         {
                             ListInfo newListInfo = new ListInfo();
