@@ -255,7 +255,7 @@ public class GUIDrawEggStateHandler : GUIStateHandler, PopupHandler, IWebViewPlu
 				
 				GUI.matrix = orgMatrix2;
 				
-				GUI.BeginGroup(orgRect); // begin group again for indent control
+				GUI.BeginGroup(componentGroup._groupRect); // begin group again for indent control
 				return true;
 			}
 			else if(compoName == "glow" ||

@@ -247,7 +247,7 @@ public class GUIPopupSettingStateHandler : GUIStateHandler, PopupHandler
 			GUI.DrawTexture(rectBg,component._texture2DList [0]);
 			
 			GUI.matrix = lastMatrix ;
-			GUI.BeginGroup(rect);
+			GUI.BeginGroup(componentGroup._groupRect);
 			
 			return true ;
 		}

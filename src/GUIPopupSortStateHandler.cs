@@ -296,7 +296,7 @@ public class GUIPopupSortStateHandler : GUIStateHandler
         // inside the same clip and scale as before.
         GUI.matrix = saveMatrix;
 
-        GUI.BeginGroup(rect);
+        GUI.BeginGroup(componentGroup._groupRect);
 
         return true;
       }

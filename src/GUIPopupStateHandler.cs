@@ -129,7 +129,7 @@ public class GUIPopupStateHandler : GUIStateHandler
             if (componentName == "bg")
             {
                 // The group is ended and the matrix reset so the backdrop covers the real screen
-                // in pixels. The group is then reopened with the same rect so the caller's
+                // in pixels. The group is then reopened with the group's rect so the caller's
                 // Begin/End pairing stays balanced.
                 GUI.EndGroup();
                 var originMatrix = GUI.matrix;
@@ -140,7 +140,7 @@ public class GUIPopupStateHandler : GUIStateHandler
                 renderRect.height = (float)Screen.height;
                 GUI.DrawTexture(renderRect, component._texture2DList[0]);
                 GUI.matrix = originMatrix;
-                GUI.BeginGroup(rect);
+                GUI.BeginGroup(componentGroup._groupRect);
 
                 return true;
             }

@@ -49,7 +49,7 @@ public class GUIProducerStateHandler : GUIStateHandler
                 renderRect.height = (float)Screen.height;
                 GUI.DrawTexture(renderRect, component._texture2DList[0]);
                 GUI.matrix = originMatrix;
-                GUI.BeginGroup(rect);
+                GUI.BeginGroup(componentGroup._groupRect);
 
                 return true;
             }
