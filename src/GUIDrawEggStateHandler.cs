@@ -488,7 +488,7 @@ public class GUIDrawEggStateHandler : GUIStateHandler, PopupHandler, IWebViewPlu
 		for(int i = 0 ; i < MAX_POOL ; i++)
 		{
 			baseRnd -= _drawPoolProbabilityArray[i];
-			if(baseRnd <= 0)
+			if(baseRnd < 0)
 			{
 				return i;
 			}
@@ -517,7 +517,7 @@ public class GUIDrawEggStateHandler : GUIStateHandler, PopupHandler, IWebViewPlu
 			totalProbability += drawInfoList[i]._probability;
 		}
 		
-		// This uses the same subtract-until-<=0 walk as the pool pick, but over the entry weights.
+		// This uses the same subtract-until-below-0 walk as the pool pick, but over the entry weights.
 		// For COPPER the weights sum to 100.
 		int baseRnd = UnityEngine.Random.Range(0, totalProbability);
 		
@@ -525,7 +525,7 @@ public class GUIDrawEggStateHandler : GUIStateHandler, PopupHandler, IWebViewPlu
 		for(int i = 0 ; i < drawInfoList.Count ; i++)
 		{
 			baseRnd -= drawInfoList[i]._probability;
-			if(baseRnd <= 0)
+			if(baseRnd < 0)
 			{
 				drawInfo = drawInfoList[i];
 				listIndex = i;

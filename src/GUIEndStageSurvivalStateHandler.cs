@@ -742,7 +742,7 @@ public class GUIEndStageSurvivalStateHandler : GUIStateHandler, PopupHandler
         foreach (DrawInfo drawInfo in getNotPrickedDrawInfo())
         {
             randVal = randVal - drawInfo._probability;
-            if (randVal <= 0)
+            if (randVal < 0)
             {
                 pickedItem = drawInfo;
                 _pickedList[cardIndex] = pickedItem;

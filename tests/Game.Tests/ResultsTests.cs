@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using Host;
 using UnityEngine;
@@ -422,6 +423,18 @@ public class ResultsTests
 			Assert.Equal("GUIEndStageSurvivalStateHandler", Screen());
 			Assert.Equal(++plays, inventory.dayPlaySurvivalCount);		// every wave of the programme has its reward
 			Assert.Equal(wave >= 10, Visible("endStageSurvivalPickPrize"));
+			if (wave == 10)
+			{
+				// the last prize weighs 1: a roll on the last point of the total draws it
+				object handler = GUIMain.Instance._eventHandler.CurStateHandler;
+				var prizes = Field<System.Collections.Generic.List<GUIEndStageSurvivalStateHandler.DrawInfo>>(handler, "_drawInfoList");
+				int total = prizes.Sum(p => p._probability);
+				int seed = 0;
+				do { UnityEngine.Random.seed = ++seed; } while (UnityEngine.Random.Range(0, total) != total - 1);
+				UnityEngine.Random.seed = seed;
+				handler.GetType().GetMethod("pickPrize", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(handler, new object[] { 0 });
+				Assert.Equal(prizes.Count - 1, prizes.IndexOf(Field<GUIEndStageSurvivalStateHandler.DrawInfo[]>(handler, "_pickedList")[0]));
+			}
 			if (wave >= 10)
 			{
 				// every card of the 3x3 grid tapped: only the allowed number are picked
