@@ -94,9 +94,10 @@ public class GUIGameConnectionEventHandler : GUIStateHandler, PopupHandler
 							}
 							else
 							{
-								// In this fallback path the non-freezable group is cleared, but
-								// setFreezeGUI is not called with false here.
+								// In this fallback path the non-freezable group is cleared and
+								// the GUI is unfrozen.
 								GUIMain.Instance.setNonFreezableComponentGroup(string.Empty);
+								GUIMain.Instance.setFreezeGUI(false);
 							}
 
 			                _flagFreezeGUI = false;
