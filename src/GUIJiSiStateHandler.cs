@@ -529,15 +529,15 @@ public class GUIJiSiStateHandler : GUIStateHandler
 			{
 				for (int j = 0; j < _tmpJiSiSelectedList.Count; j++)
 				{
-					// Stack rows are freshly created each reload, so this reference match finds
-					// only objects in the current list; other rows match by ItemData.
+					// Stack rows are freshly created each reload, so they match by ItemData and
+					// restore the counted copies; other rows match by ItemData too.
 					if (isPlusInfinityItem)
 					{
-						if (_itemCharSupporterInfoList[i] == _tmpJiSiSelectedList[j])
+						if (_itemCharSupporterInfoList[i].ItemData == _tmpJiSiSelectedList[j].ItemData)
 						{
 							ListItemCharSupporterInfo itemCharSupporterInfo = (ListItemCharSupporterInfo)_itemCharSupporterInfoList[i];
 							itemCharSupporterInfo._selected = true;
-							_selectedCount++;
+							_selectedCount = Mathf.Min(itemCharSupporterInfo._qtyMinusOne, _requireJiSiCardCount);
 							break;
 						}
 					}
