@@ -157,6 +157,7 @@ public class GUIMain : MonoBehaviour
         _oldMatrix = GUI.matrix;
         GUI.skin = _guiSkin;
         GUI.matrix = _matrix;
+        _preFrameDragging = false;
         if (!_freezeGUI)
         {
             drawFreezableGUI();
@@ -432,8 +433,6 @@ public class GUIMain : MonoBehaviour
     }
     void handleScrollEvent(GUIComponentGroup[] guiComponentGroupList)
     {
-        _preFrameDragging = false;
-
         if (Event.current.type != EventType.Repaint)
         {
             if (Event.current.type == EventType.MouseDown || Event.current.type == EventType.MouseDrag)
@@ -471,7 +470,7 @@ public class GUIMain : MonoBehaviour
             {
                 if (Event.current.button == 0)
                 {
-                    _preFrameDragging = _dragging;
+                    _preFrameDragging = _preFrameDragging || _dragging;
                     _dragging = false;
                     _touchPoint = Vector3.zero;
                     _curScrollGUIComponentGroup = null;
