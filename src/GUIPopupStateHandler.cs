@@ -399,6 +399,12 @@ public class GUIPopupStateHandler : GUIStateHandler
         else
         {
             _popupInfoList.Add(popupInfo);
+
+            // A popup queued behind the front one leaves the front popup's timers alone.
+            if (_popupInfoList.Count > 1)
+            {
+                return;
+            }
         }
 
         setPopup(true);

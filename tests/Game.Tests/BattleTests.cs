@@ -63,6 +63,23 @@ public class BattleTests
 	}
 
 	[Fact]
+	public void ADashBelowItsKingLevelShowsATwoSecondNoticeThatASecondPressQueuesBehind()
+	{
+		StringWriter output = new StringWriter();
+		Runner runner = Start(output);
+		string notice = "popup: Dash is available from king level 2. [NONE NONE]";
+		foreach (string wait in new[] { "wait 1.4", "wait 0.6" })
+		{
+			runner.Execute("down 885 430");
+			runner.Execute("wait 0.1");
+			runner.Execute("up");
+			runner.Execute(wait);
+		}
+		// the first notice has had its two seconds and the second one is up
+		Assert.Equal(2, Regex.Matches(output.ToString(), Regex.Escape(notice)).Count);
+	}
+
+	[Fact]
 	public void WithoutInputTheEnemiesKillTheTeamAndTheStageIsLost()
 	{
 		StringWriter output = new StringWriter();
