@@ -19,7 +19,7 @@ public class GUITutorBuZhengStateHandler : GUITutorBaseHandler
 	
 	/// <summary>
 	/// Set when an online equip press is let through, so a second press before the server answers
-	/// is not swallowed again; cleared by the result callbacks.
+	/// is not let through again; cleared by the result callbacks.
 	/// </summary>
 	private bool _waitServerResult;
 	
@@ -65,7 +65,7 @@ public class GUITutorBuZhengStateHandler : GUITutorBaseHandler
 	}
 	
 	/// <summary>
-	/// Returning false consumes the press for the tutorial; returning true lets the normal handler
+	/// Returning true consumes the press for the tutorial; returning false lets the normal handler
 	/// process it.
 	/// </summary>
 	public override bool onButtonPressed(GUIMain.GUIComponentGroup componentGroup, int listItemIndex, GUIMain.GUIComponent component)
@@ -106,8 +106,8 @@ public class GUITutorBuZhengStateHandler : GUITutorBaseHandler
 		{
 			if (compName == "btnEquip")
 			{
-				// Offline the equip press advances the step here; online the first press is
-				// consumed and the step does not advance in this method.
+				// Offline the equip press advances the step here; online the press goes to the
+				// normal handler and the step advances on the server result.
 				if (!GameConfig.OnlineMode)
 				{
 					nextTutorSubStep();
@@ -115,8 +115,8 @@ public class GUITutorBuZhengStateHandler : GUITutorBaseHandler
 				}
 				else
 				{
-					// While a server result is pending, the press falls through to the normal
-					// handler by returning true.
+					// While a server result is pending, further presses are kept from the normal
+					// handler by the final return true.
 					if (!_waitServerResult)
 					{
 						_waitServerResult = true;
@@ -281,6 +281,8 @@ public class GUITutorBuZhengStateHandler : GUITutorBaseHandler
 	private void charEquipItemResult(bool result)
 	{
 		_waitServerResult = false;
+		if (result)
+			nextTutorSubStep();
 	}
 	
 	private void equipCharResult(bool result, string charUID1, string charUID2, string charUID3)
