@@ -228,8 +228,8 @@ public class GUIXiaoXiStateHandler : GUIStateHandler
                                         // The underline length is the link width in underscore
                                         // widths, rounded. A 100 px link with 8 px underscores
                                         // gives 13. The source string holds 53 underscores, so a
-                                        // wider link makes Substring throw.
-                                        GUI.Label(row, "_____________________________________________________".Substring(0, (int)(size.x / charSize.x + 0.5f)), GUIMain._upperLeftLabel);
+                                        // wider link gets an underline of 53.
+                                        GUI.Label(row, "_____________________________________________________".Substring(0, Mathf.Min(53, (int)(size.x / charSize.x + 0.5f))), GUIMain._upperLeftLabel);
                                         // The underline is drawn in the current black; only the
                                         // link text is red, and black is restored after each
                                         // segment.
@@ -345,15 +345,15 @@ public class GUIXiaoXiStateHandler : GUIStateHandler
 
 	/// <summary>
 	/// Two hex digits are read per channel in r, g, b, a order, and alpha defaults to 1, so
-	/// "ff8000" gives (1, 0.502, 0, 1). Input must have an even length of at most 8 digits, else
-	/// Substring or the array index throws.
+	/// "ff8000" gives (1, 0.502, 0, 1). Digits beyond the eighth and an unpaired last digit are
+	/// ignored.
 	/// </summary>
 	Color colorFromHex(string hexString)
 	{
 		string s = hexString.ToLower();
 		int value = 0;
 		float[] cl = new float[4]{0,0,0,1};
-		for(int i = 0;i < s.Length; i += 2)
+		for(int i = 0;i + 1 < s.Length && i < 8; i += 2)
 		{
 			value = System.Convert.ToInt32(s.Substring(i,2),16);
 			cl[i/2] = value / 255.0f;
