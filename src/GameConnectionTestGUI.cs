@@ -131,8 +131,11 @@ public class GameConnectionTestGUI : MonoBehaviour
 				
 		case GameConnection.ResultState.STATE_FINISHED:
 			Debug.Log("GameConnection request finished");
+			if (_excutingCmd && _gameConnectionList.Count > 0)
+			{
+				_gameConnectionList.RemoveAt(0);
+			}
 			_excutingCmd = false;
-			_gameConnectionList.RemoveAt(0);
 			break;
 		// Unhandled states leave _excutingCmd set, which stops the queue until another state
 		// arrives.

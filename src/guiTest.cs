@@ -186,9 +186,12 @@ public class guiTest : LanguageUI {
 
 		case GameCenter.ResultState.STATE_FINISHED:
 			Debug.Log("GameCenter request finished");
+			if (_excutingCmd && _gameCenterCmdList.Count > 0)
+			{
+				_gameCenterCmdList.RemoveAt(0);
+			}
 			_excutingCmd = false;
 			_lastExcuteCmdTime = Time.time - _excuteCmdInterval;
-			_gameCenterCmdList.RemoveAt(0);
 			break;
 
 		default:
