@@ -95,16 +95,19 @@ public class InvItemEnhanceEffectData
 	}
 
 	/// <summary>
-	/// Destroys every instance collected by the apply methods. Each list is cleared afterwards so a
-	/// repeated call finds nothing to destroy.
+	/// Destroys every instance collected by the apply methods, except emitters that belong to the
+	/// weapon model. Each list is cleared afterwards so a repeated call finds nothing to destroy.
 	/// </summary>
 	public void newRestore()
 	{
+		bool onWeapon = enhanceEffectInfo != null && (enhanceEffectInfo.enhanceParticleOnWeapon || enhanceEffectInfo.slotsParticleOnWeapon);
+
 		if(slotsParticleInstArray != null)
 		{
 			foreach(Transform t in slotsParticleInstArray)
 			{
-				Object.Destroy (t.gameObject);
+				if (!onWeapon)
+					Object.Destroy (t.gameObject);
 			}
 			slotsParticleInstArray.Clear();
 		}
@@ -113,7 +116,8 @@ public class InvItemEnhanceEffectData
 		{
 			foreach(Transform t in enhanceParticleInstArray)
 			{
-				Object.Destroy (t.gameObject);
+				if (!onWeapon)
+					Object.Destroy (t.gameObject);
 			}
 			enhanceParticleInstArray.Clear();
 		}
@@ -133,6 +137,8 @@ public class InvItemEnhanceEffectData
 		// Runs first so instances from a previous item are gone before new ones are collected into
 		// the same lists.
 		newRestore();
+		enhanceParticleInst = null;
+		slotsParticleInst = null;
 
 		enhanceEffectInfo = itemData.itemInfo.enhanceEffectInfo;
 		int slotsQualitySum = 0;
@@ -210,6 +216,10 @@ public class InvItemEnhanceEffectData
                 }
             }
 
+            // Does nothing when the instance was not created, so it is safe to reach without the
+            // checks above.
+            applyEffectOnParticleInst(itemData, enhanceParticleInst);
+
             if (enhanceEffectInfo.slotsParticlePrefab != null)
             {
                 if (attachBone != null && slotsQualitySum >= 2)
@@ -221,10 +231,8 @@ public class InvItemEnhanceEffectData
 					slotsParticleInst.localScale = enhanceEffectInfo.slotsParticlePrefab.localScale;
                 }
 
-                // Both calls do nothing when their instance was not created, so they are safe to
-                // reach without the checks above.
-                applyEffectOnParticleInst(itemData, enhanceParticleInst);
-
+                // This call does nothing when its instance was not created, so it is safe to
+                // reach without the check above.
                 applyEffectOnSlotsParticleInst(itemData, slotsQualitySum, slotsParticleInst);
             }
         }
