@@ -143,6 +143,7 @@ public abstract class DynLoadedRes : MonoBehaviour, IStoreAssetPath
 						if (@object == null)
 						{
 							Debug.LogError(string.Format("Resoures.Load {0} failed", path));
+							errorFlag = true;
 						}
 						else
 						{
