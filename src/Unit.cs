@@ -482,7 +482,7 @@ public class Unit : MonoBehaviour, IAttacker, IAttacked
             nextAttackEvent = getNextAttackEvent(0f);
             // The buffer flag is reset for the new skill from its data. This overrides the reset
             // made in updateAction.
-            srcUnit.acceptingBufferedActionFlag = skillInfo.initAcceptingBufferedAction ? 1 : 0;
+            srcUnit.acceptingBufferedActionFlag = skillInfo != null && skillInfo.initAcceptingBufferedAction ? 1 : 0;
 
             Vector3 delta = srcUnit.transform.eulerAngles;
             // The facing is only written when it differs by more than 0.5°.
@@ -544,7 +544,7 @@ public class Unit : MonoBehaviour, IAttacker, IAttacked
                     {
                         localDelta.y += SKILL_FALL_SPEED * srcUnit.curActionPlayedDeltaTime;
                     }
-                    srcUnit.characterController.Move(srcUnit.transform.TransformDirection(localDelta) + srcUnit.impactVelocity);
+                    srcUnit.characterController.Move(srcUnit.transform.TransformDirection(localDelta) + srcUnit.impactVelocity * srcUnit.curActionPlayedDeltaTime);
 
                     srcUnit.walkGiven = true;
                 }
@@ -2051,7 +2051,7 @@ public class Unit : MonoBehaviour, IAttacker, IAttacked
                                 transform.rotation * Quaternion.Euler(eachEvent.paraEulerAngles));
                             bulletObj.init(this, skillInfo,
                                 skillInfo.bulletEvents[eachEvent.para3],
-                                unitAttribComponent.calcBattleAttrib(skillInfo.bulletEvents[eachEvent.para1].paraDamageType),
+                                unitAttribComponent.calcBattleAttrib(skillInfo.bulletEvents[eachEvent.para3].paraDamageType),
                                 eachEvent.paraVelocity);
                             curActionParticles[para1] = bulletObj.transform;
                         }
