@@ -32,6 +32,10 @@ public class UnitPreviewer : MonoBehaviour
     {
         hasPendingChar = false;
         pendingChar = null;
+        // A load coroutine stopped by deactivation never reaches its own exit paths; one that only
+        // sees the component disabled ends by itself.
+        if (!gameObject.active)
+            loadingCharInProgress = false;
         freeCurUnit();
     }
 
@@ -187,7 +191,7 @@ public class UnitPreviewer : MonoBehaviour
         {
             Vector2 minPoint = GUIUtility.GUIToScreenPoint(new Vector2(drawRect.x, drawRect.y));
             Vector2 maxPoint = GUIUtility.GUIToScreenPoint(new Vector2(drawRect.xMax, drawRect.yMax));
-            viewCamera.pixelRect = Rect.MinMaxRect(minPoint.x, minPoint.y, maxPoint.x, maxPoint.y);
+            viewCamera.pixelRect = Rect.MinMaxRect(minPoint.x, Screen.height - maxPoint.y, maxPoint.x, Screen.height - minPoint.y);
             viewCamera.Render();
         }
 
