@@ -29,7 +29,7 @@ public class WebViewPluginMsgManager : MonoBehaviour
 	
 	private void OnDestroy()
 	{
-		if (_instance != null) {
+		if (_instance == this) {
 			_instance = null;
 		}
 	}
