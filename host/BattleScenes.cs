@@ -38,7 +38,7 @@ namespace Host
 		{
 			BattlePrefabs prefabs = BattlePrefabs.Get();
 
-			// GUI: the end-stage root holds "Default" during the fight (results come with issue 11).
+			// GUI: the end-stage root holds "Default" during the fight; the results screens follow it.
 			GameObject guiObject = new GameObject("GUIMain");
 			GUIEndStageEventHandler root = Add<GUIEndStageEventHandler>(guiObject);
 			AddGUIMain(guiObject, "Battle", root);

@@ -5,7 +5,7 @@ using Host;
 using UnityEngine;
 using Xunit;
 
-// The battle (issue 10): the four runs through the host's builders and command runner, and the
+// The battle: the runs through the host's builders and command runner, and the
 // rules beneath them.
 public class BattleTests
 {

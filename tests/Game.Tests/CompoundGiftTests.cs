@@ -8,8 +8,7 @@ using UnityEngine;
 using Xunit;
 using static GameScripts;
 
-// Issue 7: compound, composition, draw egg, login gifts, keycode and the draw-egg web view,
-// played through the host's builders and command runner.
+// Compound, composition, draw egg, login gifts and keycode, played through the host's builders and command runner.
 public class CompoundGiftTests
 {
 	static readonly Inventory.TutorLesson[] campLessons = { Inventory.TutorLesson.GUI_START_BATTLE_1,

@@ -336,7 +336,7 @@ public class EnhanceTests
 	{
 		StringWriter output = new StringWriter();
 		Runner runner = NewGameToCamp(NewDataDir(), output);
-		// No screen of the game enters the sacrifice pick (gaps/jobs.md B8): it is entered here the
+		// No screen of the game enters the sacrifice pick: it is entered here the
 		// way its parameter describes, for Lin Feng's plain level up.
 		GUIMainEventHandler root = GUIMainEventHandler.Instance;
 		ItemCharSupporterInfo linFeng = new ItemCharSupporterInfo();

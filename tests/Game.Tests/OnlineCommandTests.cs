@@ -6,7 +6,7 @@ using Host;
 using UnityEngine;
 using Xunit;
 
-// Online lobby and battle commands (issue 13): start stage, login gifts, level-up, messages, ally backing,
+// Online lobby and battle commands: start stage, login gifts, level-up, messages, ally backing,
 // tutorial flag, through the host's runner against the stand-in server (stubs/GameServer), which each test
 // starts on a free 127.0.0.1 port and stops.
 public class OnlineCommandTests : IDisposable

@@ -5,7 +5,7 @@ using Host;
 using UnityEngine;
 using Xunit;
 
-// Online mode (issue 12): the game through the host's runner against the stand-in server (stubs/GameServer),
+// Online mode: the game through the host's runner against the stand-in server (stubs/GameServer),
 // which each test starts on a free 127.0.0.1 port and stops.
 public class OnlineTests : IDisposable
 {

@@ -4,7 +4,7 @@ using Host;
 using UnityEngine;
 using Xunit;
 
-// Issue 9: the lobby screens quests (RenWu), achievements (ChengJiu), ranking (PaiHang) and the
+// The lobby screens quests (RenWu), achievements (ChengJiu), ranking (PaiHang) and the
 // daily prize draw (DrawPrize), played through the host's builders and command runner.
 public class QuestTests
 {

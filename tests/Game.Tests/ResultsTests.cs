@@ -7,7 +7,7 @@ using UnityEngine;
 using Xunit;
 using static GameScripts;
 
-// After the battle (issue 11): the results screens of the battle scene, the quick level-up screen
+// After the battle: the results screens of the battle scene, the quick level-up screen
 // and the ways back to the camp, the survival results, the UP_LEVEL_1 lesson; then the rules.
 public class ResultsTests
 {

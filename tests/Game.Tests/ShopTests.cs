@@ -5,7 +5,7 @@ using UnityEngine;
 using Xunit;
 using static GameScripts;
 
-// The item mall (issue 8): the shop, VIP, the CashGoldChange box and the store stand-in, played
+// The item mall: the shop, VIP, the CashGoldChange box and the store stand-in, played
 // through the host's builders and command runner.
 public class ShopTests
 {
