@@ -75,26 +75,20 @@ public abstract class DynLoadedRes : MonoBehaviour, IStoreAssetPath
 		DynLoadedRes.LoadVars loadVars = this.getLoadVars();
 		// Step 0 means idle; 1 is loading dependencies, 2 is loading this item's own art, and any
 		// negative step is final (-1 failed, -2 preset, -3 loaded here).
-		if (loadVars.loadResStep == 0)
+		if (loadVars.loadResStep == INIT_STEP)
 		{
 			// An object already assigned in the scene counts as a preset success: nothing is
 			// loaded, but the count still starts at 1 so freeRes can balance it.
 			if (this.resObjectRef != null)
 			{
 				loadVars.loadRefCount = 1;
-				DynLoadedRes dynLoadedRes = this;
-				int num;
-				loadVars.loadResStep = (num = -2);
-				dynLoadedRes.loadResStepDebug = num;
+				this.loadResStepDebug = (loadVars.loadResStep = SUCCESS_STATIC);
 				this.onLoadResSuccess();
 			}
 			else
 			{
 				bool errorFlag = false;
-				DynLoadedRes dynLoadedRes2 = this;
-				int num;
-				loadVars.loadResStep = (num = 1);
-				dynLoadedRes2.loadResStepDebug = num;
+				this.loadResStepDebug = (loadVars.loadResStep = 1);
 				loadVars.loadingParent = 0;
 				// Dependencies load in array order, and loadingParent records how far this got so
 				// a failure frees only the ones already counted.
@@ -106,7 +100,7 @@ public abstract class DynLoadedRes : MonoBehaviour, IStoreAssetPath
 					{
 						this.dependentParents[loadVars.loadingParent].addLoadResRefCount();
 					}
-					else if (this.dependentParents[loadVars.loadingParent].getLoadVars().loadResStep == 0)
+					else if (this.dependentParents[loadVars.loadingParent].getLoadVars().loadResStep == INIT_STEP)
 					{
 						IEnumerator loadResEnum = this.dependentParents[loadVars.loadingParent].loadRes();
 						while (loadResEnum.MoveNext())
@@ -130,24 +124,22 @@ public abstract class DynLoadedRes : MonoBehaviour, IStoreAssetPath
 				}
 				if (!errorFlag)
 				{
-					DynLoadedRes dynLoadedRes3 = this;
-					loadVars.loadResStep = (num = 2);
-					dynLoadedRes3.loadResStepDebug = num;
+					this.loadResStepDebug = (loadVars.loadResStep = 2);
 					loadVars.loadingParent = 0;
 					// Resource path example: "Assets/Resources/Hero/Body.prefab" loads as
 					// "Hero/Body".
 					string path = this.resourcesLoadPath();
 					if (this.dynLoadMethod == DynLoadedRes.DynLoadMethod.LOAD_RESOURCES)
 					{
-						UnityEngine.Object @object = Resources.Load(path);
-						if (@object == null)
+						UnityEngine.Object loadedObject = Resources.Load(path);
+						if (loadedObject == null)
 						{
 							Debug.LogError(string.Format("Resoures.Load {0} failed", path));
 							errorFlag = true;
 						}
 						else
 						{
-							this.setResLoaded(@object);
+							this.setResLoaded(loadedObject);
 						}
 					}
 					else if (this.dynLoadMethod == DynLoadedRes.DynLoadMethod.LOAD_ASSET_BUNDLE)
@@ -197,9 +189,7 @@ public abstract class DynLoadedRes : MonoBehaviour, IStoreAssetPath
 				if (!errorFlag)
 				{
 					loadVars.loadRefCount = 1;
-					DynLoadedRes dynLoadedRes4 = this;
-					loadVars.loadResStep = (num = -3);
-					dynLoadedRes4.loadResStepDebug = num;
+					this.loadResStepDebug = (loadVars.loadResStep = SUCCESS_DYNAMIC);
 					this.onLoadResSuccess();
 				}
 				else
@@ -223,16 +213,14 @@ public abstract class DynLoadedRes : MonoBehaviour, IStoreAssetPath
 							loadVars.loadingParent--;
 						}
 					}
-					DynLoadedRes dynLoadedRes5 = this;
-					loadVars.loadResStep = (num = -1);
-					dynLoadedRes5.loadResStepDebug = num;
+					this.loadResStepDebug = (loadVars.loadResStep = FAIL_STEP);
 					// This static flag is only ever set here, never cleared, so one failure stays
 					// visible to every reader.
 					DynLoadedRes.loadResErrorFlag = true;
 				}
 			}
 		}
-		else if (loadVars.loadResStep == -1)
+		else if (loadVars.loadResStep == FAIL_STEP)
 		{
 			// A failed item is not retried; each later call only raises the error flag again.
 			DynLoadedRes.loadResErrorFlag = true;
@@ -252,15 +240,14 @@ public abstract class DynLoadedRes : MonoBehaviour, IStoreAssetPath
 		DynLoadedRes.LoadVars loadVars = this.getLoadVars();
 		if (this.isLoadResSuccess())
 		{
-			int num;
 			// The item is released only when the count reaches 0, after which its dependencies
 			// lose one count each. Calls on an item that has not succeeded are ignored.
-			loadVars.loadRefCount = (num = loadVars.loadRefCount - 1);
-			if (num <= 0)
+			loadVars.loadRefCount--;
+			if (loadVars.loadRefCount <= 0)
 			{
 				// A preset object (-2) is never unloaded and keeps its success state, while its
 				// dependencies are still released.
-				if (loadVars.loadResStep == -3)
+				if (loadVars.loadResStep == SUCCESS_DYNAMIC)
 				{
 					this.setResLoaded(null);
 					if (this.dynLoadMethod == DynLoadedRes.DynLoadMethod.LOAD_ASSET_BUNDLE)
@@ -275,13 +262,11 @@ public abstract class DynLoadedRes : MonoBehaviour, IStoreAssetPath
 					{
 					}
 					// Back at step 0, the next loadRes call loads everything again from scratch.
-					this.loadResStepDebug = (loadVars.loadResStep = 0);
+					this.loadResStepDebug = (loadVars.loadResStep = INIT_STEP);
 				}
-				DynLoadedRes[] array = this.dependentParents;
-				for (int i = 0; i < array.Length; i++)
+				for (int i = 0; i < this.dependentParents.Length; i++)
 				{
-					DynLoadedRes dynLoadedRes = array[i];
-					dynLoadedRes.freeRes();
+					this.dependentParents[i].freeRes();
 				}
 			}
 		}
@@ -301,7 +286,7 @@ public abstract class DynLoadedRes : MonoBehaviour, IStoreAssetPath
 	public bool isLoadResSuccess()
 	{
 		int loadResStep = this.getLoadVars().loadResStep;
-		return loadResStep == -2 || loadResStep == -3;
+		return loadResStep == SUCCESS_STATIC || loadResStep == SUCCESS_DYNAMIC;
 	}
 
 	public bool isLoadResFinish()
@@ -316,13 +301,7 @@ public abstract class DynLoadedRes : MonoBehaviour, IStoreAssetPath
 
 	protected virtual string wwwUrl()
 	{
-		return WWW.EscapeURL(string.Format("http://203.0.113.10/ThreeKingdomP1/{0}/{1}/{2}/{3}.unity3d", new object[]
-		{
-			"1",
-			"iOS",
-			Application.unityVersion,
-			this.assetPath
-		}));
+		return WWW.EscapeURL(string.Format(wwwUrlFormatStr, gameVersion, runtimePlatformDirParam, Application.unityVersion, this.assetPath));
 	}
 
 	/// <summary>
@@ -333,30 +312,25 @@ public abstract class DynLoadedRes : MonoBehaviour, IStoreAssetPath
 	{
 		if (this.dynLoadMethod == DynLoadedRes.DynLoadMethod.LOAD_RESOURCES)
 		{
-			int num = this.assetPath.StartsWith("Assets/Resources/", StringComparison.InvariantCultureIgnoreCase) ? "Assets/Resources/".Length : 0;
-			int num2 = this.assetPath.LastIndexOf('.');
-			if (num2 < 0)
+			int start = this.assetPath.StartsWith("Assets/Resources/", StringComparison.InvariantCultureIgnoreCase) ? "Assets/Resources/".Length : 0;
+			int end = this.assetPath.LastIndexOf('.');
+			if (end < 0)
 			{
-				num2 = this.assetPath.Length;
+				end = this.assetPath.Length;
 			}
-			return this.assetPath.Substring(num, num2 - num);
+			return this.assetPath.Substring(start, end - start);
 		}
-		int num3 = 0;
+		int bundleStart = 0;
 
 		if (dynLoadMethod == DynLoadedRes.DynLoadMethod.LOAD_ASSET_BUNDLE)
 		{
-			num3 = this.assetPath.StartsWith("Assets/", StringComparison.InvariantCultureIgnoreCase) ? "Assets/".Length : 0;
-			int num4 = this.assetPath.LastIndexOf('.');
-			if (num4 < 0)
+			bundleStart = this.assetPath.StartsWith("Assets/", StringComparison.InvariantCultureIgnoreCase) ? "Assets/".Length : 0;
+			int bundleEnd = this.assetPath.LastIndexOf('.');
+			if (bundleEnd < 0)
 			{
-				num4 = this.assetPath.Length;
+				bundleEnd = this.assetPath.Length;
 			}
-			return string.Format("{0}/{1}/{2}", new object[]
-			{
-				"iOS",
-				Application.unityVersion,
-				this.assetPath.Substring(num3, num4 - num3)
-			});
+			return string.Format(resourcesLoadPathFormatStr, runtimePlatformDirParam, Application.unityVersion, this.assetPath.Substring(bundleStart, bundleEnd - bundleStart));
 		}
 		return this.assetPath;
 	}
@@ -415,7 +389,7 @@ public class DynLoadedResFreer : MonoBehaviour
 		}
 		this.freeQueue = new List<DynLoadedRes>();
 		// Six null slots are queued here, and Update checks the count against 3.
-		for (int i = 0; i < 3; i++)
+		for (int i = 0; i < DELAY_FRAME; i++)
 		{
 			this.freeQueue.Add(null);
 			this.freeQueue.Add(null);
@@ -433,7 +407,7 @@ public class DynLoadedResFreer : MonoBehaviour
 	private void Update()
 	{
 		// With three or fewer entries the component turns itself off and does nothing more.
-		if (this.freeQueue.Count <= 3)
+		if (this.freeQueue.Count <= DELAY_FRAME)
 		{
 			base.enabled = false;
 			return;
@@ -446,7 +420,7 @@ public class DynLoadedResFreer : MonoBehaviour
 				break;
 			}
 		}
-		if (i == 0 && this.freeQueue.Count <= 3)
+		if (i == 0 && this.freeQueue.Count <= DELAY_FRAME)
 		{
 			this.freeQueue.RemoveRange(0, i + 1);
 			this.freeQueue.Add(null);
