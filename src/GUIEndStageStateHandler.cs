@@ -96,11 +96,11 @@ public class GUIEndStageStateHandler : GUIStateHandler, PopupHandler, ItemmallPa
 			}
 			else if (this._animStep == 1)
 			{
-				float num = Time.realtimeSinceStartup - this._startAnimTime;
+				float animTime = Time.realtimeSinceStartup - this._startAnimTime;
 				// 1.34 matches the last key time of _animationCurve. Past it, the final sum is
 				// assigned exactly, so float rounding in the cast cannot leave the display a
 				// little short.
-				if (num >= 1.34f)
+				if (animTime >= 1.34f)
 				{
 					this._startAnimTime = Time.realtimeSinceStartup;
 					this._animStep = 2;
@@ -111,7 +111,7 @@ public class GUIEndStageStateHandler : GUIStateHandler, PopupHandler, ItemmallPa
 					// Cash counts up from _reserveCash to _reserveCash + _totalWinCash along the 0
 					// to 1.34 s curve. With both keys at zero tangent the midpoint is 0.5, so with
 					// reserve 0 and total 300 it shows 150 at 0.67 s.
-					this._animTotalCash = (int)((float)this._reserveCash + (float)this._totalWinCash * this._animationCurve.Evaluate(num));
+					this._animTotalCash = (int)(this._reserveCash + this._totalWinCash * this._animationCurve.Evaluate(animTime));
 				}
 			}
 		}
@@ -166,16 +166,16 @@ public class GUIEndStageStateHandler : GUIStateHandler, PopupHandler, ItemmallPa
 					}
 					else
 					{
-						PopupInfo popupInfo2 = PopupInfo.Create(this, "RequireVIP", string.Format(TextResLang.get(GameConfig.TextResGroupEnum.Popup, 156), 1), PopupType.MANUAL_CANCEL, PopupButtonType.OK, PopupButtonType.NONE, 1f, -1);
-						GUIPopupStateHandler.Instance.addPopup(popupInfo2);
+						PopupInfo popupInfo = PopupInfo.Create(this, "RequireVIP", string.Format(TextResLang.get(GameConfig.TextResGroupEnum.Popup, 156), 1), PopupType.MANUAL_CANCEL, PopupButtonType.OK, PopupButtonType.NONE, 1f, -1);
+						GUIPopupStateHandler.Instance.addPopup(popupInfo);
 					}
 				}
 				return true;
 			}
 			if (name == "btnDummy")
 			{
-				GUIStateHandler stateHandler2 = GUIStateHandler.attachComponentTo<GUIEndStageUpLevelStateHandler>(base.gameObject);
-				GUIEndStageEventHandler.Instance.updateState(stateHandler2, null);
+				GUIStateHandler stateHandler = GUIStateHandler.attachComponentTo<GUIEndStageUpLevelStateHandler>(base.gameObject);
+				GUIEndStageEventHandler.Instance.updateState(stateHandler, null);
 				return true;
 			}
 		}
@@ -189,7 +189,7 @@ public class GUIEndStageStateHandler : GUIStateHandler, PopupHandler, ItemmallPa
 			// In online mode the VIP prompt only closes. The item mall is loaded offline only.
 			if (buttonType == PopupButtonType.OK && !GameConfig.OnlineMode)
 			{
-				OfflineManager.Instance.ResourceLoader.loadItemmall(new OfflineResourceLoader.LoadItemmallResultDelegate(this.loadItemmallResult));
+				OfflineManager.Instance.ResourceLoader.loadItemmall(this.loadItemmallResult);
 			}
 			return true;
 		}
@@ -215,9 +215,9 @@ public class GUIEndStageStateHandler : GUIStateHandler, PopupHandler, ItemmallPa
 				{
 					Texture2D texture2D = component._texture2DList[this._grade];
 					// This centers the texture horizontally in the slot at its native size.
-					rect.x += (rect.width - (float)texture2D.width) / 2f;
-					rect.width = (float)texture2D.width;
-					rect.height = (float)texture2D.height;
+					rect.x += (rect.width - texture2D.width) / 2f;
+					rect.width = texture2D.width;
+					rect.height = texture2D.height;
 					GUI.DrawTexture(rect, texture2D);
 				}
 				return true;
@@ -236,13 +236,12 @@ public class GUIEndStageStateHandler : GUIStateHandler, PopupHandler, ItemmallPa
 			}
 			if (name == "playTime")
 			{
-				int num = this._battleMain.battleDuration % 60;
-				int num2 = this._battleMain.battleDuration / 60 % 60;
-				int num3 = this._battleMain.battleDuration / 3600;
+				int seconds = this._battleMain.battleDuration % 60;
+				int minutes = this._battleMain.battleDuration / 60 % 60;
+				int hours = this._battleMain.battleDuration / 3600;
 				// Arguments are given seconds-first but formatted hours-first. For example, 3725 s
 				// shows 01:02:05.
-				string text = string.Format("{2:00}:{1:00}:{0:00}", num, num2, num3);
-				GUI.Label(rect, text, GUIMain._middleCenterNumLabel);
+				GUI.Label(rect, string.Format("{2:00}:{1:00}:{0:00}", seconds, minutes, hours), GUIMain._middleCenterNumLabel);
 				return true;
 			}
 		}
@@ -251,17 +250,17 @@ public class GUIEndStageStateHandler : GUIStateHandler, PopupHandler, ItemmallPa
 			// During the first second only bg, lose and grade are drawn, with the other components
 			// skipped. The curve scales them 0.5 to 1.2 to 1, and alpha is clamped at 1 during the
 			// overshoot.
-			float num4 = Time.realtimeSinceStartup - this._endStageLoseGroupAnimCurveTime;
-			if (num4 < 1f)
+			float animTime = Time.realtimeSinceStartup - this._endStageLoseGroupAnimCurveTime;
+			if (animTime < 1f)
 			{
 				if (name == "bg" || name == "lose" || name == "grade")
 				{
 					Color white = Color.white;
-					white.a = Mathf.Min(1f, this._endStageLoseGroupAnimCurve.Evaluate(num4));
+					white.a = Mathf.Min(1f, this._endStageLoseGroupAnimCurve.Evaluate(animTime));
 					GUI.color = white;
 					// The same curve value drives scale and alpha. Scaling is around the rect
 					// center, so the panel grows in place.
-					GUIUtility.ScaleAroundPivot(new Vector2(this._endStageLoseGroupAnimCurve.Evaluate(num4), this._endStageLoseGroupAnimCurve.Evaluate(num4)), new Vector2(rect.x + rect.width / 2f, rect.y + rect.height / 2f));
+					GUIUtility.ScaleAroundPivot(new Vector2(this._endStageLoseGroupAnimCurve.Evaluate(animTime), this._endStageLoseGroupAnimCurve.Evaluate(animTime)), new Vector2(rect.x + rect.width / 2f, rect.y + rect.height / 2f));
 					GUI.DrawTexture(rect, component._texture2DList[0]);
 				}
 				return true;
@@ -349,32 +348,32 @@ public class GUIEndStageStateHandler : GUIStateHandler, PopupHandler, ItemmallPa
 		{
 			this._totalWinCash += Inventory.mainInstance.battleStageInfo.replayRewardCash;
 		}
-		RewardItemRec[] array = Inventory.mainInstance.battleStageInfo.rewardRandomItems;
+		RewardItemRec[] rewardItems = Inventory.mainInstance.battleStageInfo.rewardRandomItems;
 		// While fewer than 10 of the configured material are held, a fixed entry is appended to a
 		// copy of the stage's list. It has quantity 1 and probability 20, so the stage data itself
 		// is left unchanged.
 		if (GameConfig.StageDropMaterialId > 0 && Inventory.mainInstance.getItemQtyX(GameConfig.StageDropMaterialId) < 10)
 		{
-			RewardItemRec[] array2 = new RewardItemRec[array.Length + 1];
-			for (int i = 0; i < array.Length; i++)
+			RewardItemRec[] withMaterial = new RewardItemRec[rewardItems.Length + 1];
+			for (int i = 0; i < rewardItems.Length; i++)
 			{
-				array2[i] = array[i];
+				withMaterial[i] = rewardItems[i];
 			}
-			RewardItemRec rewardItemRec = new RewardItemRec();
-			rewardItemRec.itemInfo = Inventory.mainInstance.invItemInfoRes.getItemInfo(GameConfig.StageDropMaterialId);
-			rewardItemRec.qtyMin = 1;
-			rewardItemRec.qtyMax = 1;
-			rewardItemRec.probability = 20;
-			array2[array.Length] = rewardItemRec;
-			array = array2;
+			RewardItemRec materialRec = new RewardItemRec();
+			materialRec.itemInfo = Inventory.mainInstance.invItemInfoRes.getItemInfo(GameConfig.StageDropMaterialId);
+			materialRec.qtyMin = 1;
+			materialRec.qtyMax = 1;
+			materialRec.probability = 20;
+			withMaterial[rewardItems.Length] = materialRec;
+			rewardItems = withMaterial;
 		}
-		RewardItemRec rewardItemRec2 = RewardItemRec.randomRewardItem(array);
-		int qty = rewardItemRec2.qtyRandom();
+		RewardItemRec reward = RewardItemRec.randomRewardItem(rewardItems);
+		int qty = reward.qtyRandom();
 		this._itemReward = new GUIEndStageStateHandler.ResourceInfo();
-		GUIEndStageStateHandler.rewardItemRecToResourceInfo(rewardItemRec2, qty, this._itemReward);
+		GUIEndStageStateHandler.rewardItemRecToResourceInfo(reward, qty, this._itemReward);
 		// The roll is granted at once, before the screen shows it. The card only displays
 		// _itemReward.
-		Inventory.mainInstance.gainStageReward(Inventory.mainInstance.battleStageInfo, rewardItemRec2, qty);
+		Inventory.mainInstance.gainStageReward(Inventory.mainInstance.battleStageInfo, reward, qty);
 		Inventory.mainInstance.updateStageProgress(Inventory.mainInstance.battleStageInfo.stageId, true, true, this._battleMain.battleDuration, this._battleMain.killCount, this._battleMain.maxChainCount, false);
 		this._animStep = 0;
 		this._startAnimTime = Time.realtimeSinceStartup;
@@ -392,12 +391,12 @@ public class GUIEndStageStateHandler : GUIStateHandler, PopupHandler, ItemmallPa
 	{
 		// The grade index is the player team's dead count, with 3 or more mapped back to 0. It
 		// indexes the grade textures.
-		int num = this._battleMain.playerTeamDeadCount();
-		if (num >= 3)
+		int deadCount = this._battleMain.playerTeamDeadCount();
+		if (deadCount >= 3)
 		{
-			num = 0;
+			deadCount = 0;
 		}
-		return num;
+		return deadCount;
 	}
 
 	private void onStageLose()
