@@ -52,8 +52,8 @@ public class GUIBypassListStateHandler : GUIStateHandler
 		{
 			if (name == "btnCancel")
 			{
-				GUIStateHandler component2 = attachComponentTo<GUIStartPageStateHandler>(base.gameObject);
-				GUIStartPageEventHandler.Instance.updateState(component2, null);
+				GUIStateHandler startPageState = attachComponentTo<GUIStartPageStateHandler>(base.gameObject);
+				GUIStartPageEventHandler.Instance.updateState(startPageState, null);
 				return true;
 			}
 			if (name == "btnYes")
@@ -140,29 +140,29 @@ public class GUIBypassListStateHandler : GUIStateHandler
 	{
 		int selectedComponentIndex = -1;
 		_bypassListInfoList.Clear();
-		JSONObject jSONObject = ((json != null) ? new JSONObject(json) : null);
-		JSONObject jSONObject2 = ((jSONObject != null) ? jSONObject.GetField("status") : null);
-		if (jSONObject2 != null && jSONObject2.str == "ok")
+		JSONObject reply = (json != null) ? new JSONObject(json) : null;
+		JSONObject status = (reply != null) ? reply.GetField("status") : null;
+		if (status != null && status.str == "ok")
 		{
-			int @int = PlayerPrefs.GetInt("ByPassId", 0);
+			int savedBypassId = PlayerPrefs.GetInt("ByPassId", 0);
 			// bypassCount is read as a string and parsed. The name, id and status arrays must each
 			// hold at least this many items, since every index below it is read from all three.
-			int num = int.Parse(jSONObject.GetField("bypassCount").str);
-			JSONObject field = jSONObject.GetField("bypassName");
-			JSONObject field2 = jSONObject.GetField("bypassId");
-			JSONObject field3 = jSONObject.GetField("bypassStatus");
+			int bypassCount = int.Parse(reply.GetField("bypassCount").str);
+			JSONObject names = reply.GetField("bypassName");
+			JSONObject ids = reply.GetField("bypassId");
+			JSONObject statuses = reply.GetField("bypassStatus");
 			// Falls back to the first entry when the saved id is 0 (no saved choice) or matches no
 			// entry. With an empty bypassCount the index stays 0 against an empty list, which
 			// loginBypass rejects.
 			selectedComponentIndex = 0;
-			for (int i = 0; i < num; i++)
+			for (int i = 0; i < bypassCount; i++)
 			{
 				BypassListInfo bypassListInfo = new BypassListInfo();
-				bypassListInfo._bypassName = GameLangTranslator.translate(Util.DecodeEncodedNonAsciiCharacters(field[i].str));
-				bypassListInfo._bypassId = int.Parse(field2[i].str);
-				bypassListInfo._bypassStatus = statusStringFromCode(int.Parse(field3[i].str));
+				bypassListInfo._bypassName = GameLangTranslator.translate(Util.DecodeEncodedNonAsciiCharacters(names[i].str));
+				bypassListInfo._bypassId = int.Parse(ids[i].str);
+				bypassListInfo._bypassStatus = statusStringFromCode(int.Parse(statuses[i].str));
 				_bypassListInfoList.Add(bypassListInfo);
-				if (@int == bypassListInfo._bypassId)
+				if (savedBypassId == bypassListInfo._bypassId)
 				{
 					selectedComponentIndex = i;
 				}
@@ -177,8 +177,7 @@ public class GUIBypassListStateHandler : GUIStateHandler
 	{
 		// Status texts sit in consecutive Extra entries starting at 86. For example, status code 2
 		// reads entry 88.
-		int num = 86;
-		return TextResLang.get(GameConfig.TextResGroupEnum.Extra, num + statusCode);
+		return TextResLang.get(GameConfig.TextResGroupEnum.Extra, 86 + statusCode);
 	}
 
 	private void loginBypass()
@@ -203,8 +202,8 @@ public class GUIBypassListStateHandler : GUIStateHandler
 			}
 			else if (LoginDialog.instance().loginBypass(_bypassListInfoList[_selectedComponentIndex]._bypassId, "-", 0))
 			{
-				PopupInfo popupInfo2 = PopupInfo.Create(null, "login", TextResLang.get(GameConfig.TextResGroupEnum.Popup, 0), PopupType.LOADING, PopupButtonType.NONE, PopupButtonType.NONE, 1f, -1);
-				GUIPopupStateHandler.Instance.addPopup(popupInfo2);
+				PopupInfo popupInfo = PopupInfo.Create(null, "login", TextResLang.get(GameConfig.TextResGroupEnum.Popup, 0), PopupType.LOADING, PopupButtonType.NONE, PopupButtonType.NONE, 1f, -1);
+				GUIPopupStateHandler.Instance.addPopup(popupInfo);
 			}
 		}
 	}

@@ -448,10 +448,10 @@ public class GUIEndStageSurvivalStateHandler : GUIStateHandler, PopupHandler
             CompetitionPrizeInfo prizeInfo = _prizeInfoList[listItemIndex];
             if (groupBname == "numBg")
             {
-                int num = int.Parse(prizeInfo._myPlace);
-                if (num > 0 && num <= 3)
+                int place = int.Parse(prizeInfo._myPlace);
+                if (place > 0 && place <= 3)
                 {
-                    GUI.DrawTexture(componentRect, component._texture2DList[num - 1]);
+                    GUI.DrawTexture(componentRect, component._texture2DList[place - 1]);
                 }
                 else
                 {
