@@ -38,9 +38,9 @@ public class AchievementOwnCharSupporter : IComparable<AchievementOwnCharSupport
 	
 	public static AchievementOwnCharSupporter LoadSaveStringA(SaveDeserializer deserializer)
 	{
-		AchievementOwnCharSupporter aTactic = new AchievementOwnCharSupporter();
-		aTactic.LoadSaveString(deserializer);
-		return aTactic;
+		AchievementOwnCharSupporter achievement = new AchievementOwnCharSupporter();
+		achievement.LoadSaveString(deserializer);
+		return achievement;
 	}
 	
 	public int CompareTo(AchievementOwnCharSupporter b)
