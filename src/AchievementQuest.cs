@@ -35,9 +35,9 @@ public class AchievementQuest : IComparable<AchievementQuest>, ISaveSerializable
 	
 	public static AchievementQuest LoadSaveStringA(SaveDeserializer deserializer)
 	{
-		AchievementQuest aTactic = new AchievementQuest();
-		aTactic.LoadSaveString(deserializer);
-		return aTactic;
+		AchievementQuest quest = new AchievementQuest();
+		quest.LoadSaveString(deserializer);
+		return quest;
 	}
 	
 	public int CompareTo(AchievementQuest b)
