@@ -51,9 +51,9 @@ public class AttackHitInfo : MonoBehaviour {
 		
 		// Example: painGrade 5 with painDef 2 gives 3, picking the first entry whose painGrade is
 		// 3 or lower; null when none is.
-		int totalDef = painGrade - painDef;
+		int effectivePainGrade = painGrade - painDef;
 		for (int i = 0; i < hitDataArray.Length; i++) {
-			if (totalDef >= hitDataArray [i].painGrade) {
+			if (effectivePainGrade >= hitDataArray [i].painGrade) {
 				return hitDataArray [i];
 			}
 		}
