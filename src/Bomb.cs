@@ -40,7 +40,7 @@ public class Bomb : MonoBehaviour {
 	public void init(IAttacker srcUnit, SkillInfo srcSkillInfo){
 		sourceAttacker = srcUnit;
 		// Side 2 is used when there is no source unit.
-		sourceSideId = (srcUnit != null)? srcUnit.SideId: 2;
+		sourceSideId = (srcUnit != null)? srcUnit.SideId: Unit.HOSTILE_SIDEID;
 		sourceSkillInfo = srcSkillInfo;
 		
 		// The bomb goes off once, eventTime seconds after init; init must come after bombEvent is
@@ -55,9 +55,9 @@ public class Bomb : MonoBehaviour {
 		case SkillEventEnum.DAMAGE_MULTIPLE:
 			// bombPos is passed as the search dimension, and the search is centred on
 			// transform.position.
-			foreach (IAttacked i in searchAllTargetInArea(bombPos, bombEvent.paraEulerAngles, sourceSkillInfo.targetMask))
+			foreach (IAttacked target in searchAllTargetInArea(bombPos, bombEvent.paraEulerAngles, sourceSkillInfo.targetMask))
 			{
-				damageTarget(i);
+				damageTarget(target);
 			}
 			break;
 			
