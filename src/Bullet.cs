@@ -59,7 +59,7 @@ public class Bullet : MonoBehaviour {
 				{
 					if (Physics.GetIgnoreLayerCollision(thisLayer, i))
 					{
-						collideLayerMask &= ~(1 << (i & 0x1f));
+						collideLayerMask &= ~(1 << i);
 					}
 				}
 			}
@@ -351,12 +351,12 @@ public class Bullet : MonoBehaviour {
 	
 	public IEnumerable<IAttacked> searchAllTargetInArea(Vector3 searchDimension, Vector3 searchEAngles, SkillTargetEnum targetType){
 		
-		Vector3 charCenter = transform.position;
-		Vector3 searchCenter = charCenter;
+		Vector3 bulletPos = transform.position;
+		Vector3 searchCenter = bulletPos;
 		float searchSphereRadius = Mathf.Max(searchEAngles.z, searchDimension.magnitude);;
 		
 		// Inverse of the yaw-only pose, centred on the bullet.
-		Matrix4x4 toDeltaMatrix = Matrix4x4.TRS(charCenter, Vector3B.EulerYQuaternion(transform.eulerAngles.y), Vector3.one).inverse;
+		Matrix4x4 toDeltaMatrix = Matrix4x4.TRS(bulletPos, Vector3B.EulerYQuaternion(transform.eulerAngles.y), Vector3.one).inverse;
 
 		foreach (Collider foundCol in Physics.OverlapSphere(searchCenter, searchSphereRadius, IAttackedStatic.allAttackedLayerMask)){
 			if (!foundCol.enabled)
