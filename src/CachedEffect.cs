@@ -20,8 +20,8 @@ public class CachedEffect : MonoBehaviour
 			childs[i] = transform.GetChild(i).gameObject;
 		}
 		cEmitters = gameObject.transform.GetComponentsInChildren<ParticleEmitter>();
-		foreach (ParticleEmitter i in cEmitters){
-			i.emit = false;
+		foreach (ParticleEmitter emitter in cEmitters){
+			emitter.emit = false;
 		}
 	}
  
@@ -31,9 +31,9 @@ public class CachedEffect : MonoBehaviour
 		// is gone.
 		if (startTime + duration < Time.time) {
 			int particlesAliveCount = 0;
-			foreach (ParticleEmitter i in cEmitters){
-				i.emit = false;
-				particlesAliveCount += i.particleCount;
+			foreach (ParticleEmitter emitter in cEmitters){
+				emitter.emit = false;
+				particlesAliveCount += emitter.particleCount;
 			}
 			if (particlesAliveCount <= 0)
 			{
@@ -46,24 +46,24 @@ public class CachedEffect : MonoBehaviour
 	{
 		// The timer restarts each time the effect is enabled.
 		startTime = Time.time;
-		foreach (GameObject i in childs){
-			i.active = true;
+		foreach (GameObject child in childs){
+			child.active = true;
 		}
 		if(audio){
 			audio.Play();
 		}
 		
-		foreach (ParticleEmitter i in cEmitters){
-			i.emit = true;
+		foreach (ParticleEmitter emitter in cEmitters){
+			emitter.emit = true;
 		}
 	}
 
 	void OnDisable()
 	{
-		foreach (ParticleEmitter i in cEmitters){
+		foreach (ParticleEmitter emitter in cEmitters){
 			// Checked because the emitters may already be destroyed during teardown.
-			if (i){
-				i.emit = false;
+			if (emitter){
+				emitter.emit = false;
 			}
 		}
 	}
