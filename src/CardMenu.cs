@@ -251,7 +251,7 @@ public class CardMenu : MonoBehaviour
 		Rect cardRect = new Rect (cardPos.x, cardPos.y, cardSize.x, cardSize.y);
 		GUI.BeginGroup (cardRect);
 		GUI.DrawTexture (cardTextureRectGroup.cardTexRect, cardTextureGroupList[charAttrib.kingdomNameId].bTex);
-		GUIStyle sn1Style = backNameStyle;
+		GUIStyle nameStyle = backNameStyle;
 		// A horizontal name graphic takes precedence over the localized text name; it is drawn at
 		// its native pixel size.
 		if (charInfo.nameHGraph != null) {
@@ -260,7 +260,7 @@ public class CardMenu : MonoBehaviour
 			nameHRect.height = charInfo.nameHGraph.height;
 			GUI.DrawTexture (nameHRect, charInfo.nameHGraph);
 		} else {
-			GUI.Label (backNameRect, langStr.defLang[7][charInfo.charUniqueNameId], sn1Style);
+			GUI.Label (backNameRect, langStr.defLang[CharBaseInfo.CHAR_NAME_GROUP_ID][charInfo.charUniqueNameId], nameStyle);
 		}
 		
 		GUIStyle numberStyle = backNumberStyle;
@@ -311,51 +311,51 @@ public class CardMenu : MonoBehaviour
 			// overrun teammateMaxLine by up to two lines.
 			if (team.charUniqueNameId != 0 && team.charUniqueNameId2 != 0) {
 				if (team.displayTeamModifierNameId > 0) {
-					GUI.Box (teammateEffectCountRect, string.Format ("{0}: {1}", langStr.defLang[0][36], langStr.defLang[20][team.displayTeamModifierNameId]), style);
+					GUI.Box (teammateEffectCountRect, string.Format ("{0}: {1}", langStr.defLang[CharBaseInfo.ATTRIB_NAME_GROUP_ID][36], langStr.defLang[20][team.displayTeamModifierNameId]), style);
 				} else {
-					GUI.Box (teammateEffectCountRect, langStr.defLang[0][36], style);
+					GUI.Box (teammateEffectCountRect, langStr.defLang[CharBaseInfo.ATTRIB_NAME_GROUP_ID][36], style);
 				}
 				totalEffectNum++;
 				teammateEffectCountRect.y += teammateEffectCountRect.height;
 				Rect ownerRect = teammateEffectCountRect;
 				ownerRect.x += 10;
-				GUI.Box (ownerRect, string.Format (langStr.defLang[0][34], 
-					langStr.defLang [7] [team.charUniqueNameId],
-					langStr.defLang [7] [team.charUniqueNameId2]), style);
+				GUI.Box (ownerRect, string.Format (langStr.defLang[CharBaseInfo.ATTRIB_NAME_GROUP_ID][34], 
+					langStr.defLang [CharBaseInfo.CHAR_NAME_GROUP_ID] [team.charUniqueNameId],
+					langStr.defLang [CharBaseInfo.CHAR_NAME_GROUP_ID] [team.charUniqueNameId2]), style);
 				totalEffectNum++;
 				teammateEffectCountRect.y += teammateEffectCountRect.height;
 			} else if (team.charUniqueNameId != 0) {
 				if (team.displayTeamModifierNameId > 0) {
-					GUI.Box (teammateEffectCountRect, string.Format ("{0}: {1}", langStr.defLang[0][36], langStr.defLang[20][team.displayTeamModifierNameId]), style);
+					GUI.Box (teammateEffectCountRect, string.Format ("{0}: {1}", langStr.defLang[CharBaseInfo.ATTRIB_NAME_GROUP_ID][36], langStr.defLang[20][team.displayTeamModifierNameId]), style);
 				} else {
-					GUI.Box (teammateEffectCountRect, langStr.defLang[0][36], style);
+					GUI.Box (teammateEffectCountRect, langStr.defLang[CharBaseInfo.ATTRIB_NAME_GROUP_ID][36], style);
 				}
 				totalEffectNum++;
 				teammateEffectCountRect.y += teammateEffectCountRect.height;
 				Rect memberRect = teammateEffectCountRect;
 				memberRect.x += 10;
 
-				GUI.Box (memberRect, string.Format (langStr.defLang[0][33], 
-					langStr.defLang [7] [team.charUniqueNameId]), style);
+				GUI.Box (memberRect, string.Format (langStr.defLang[CharBaseInfo.ATTRIB_NAME_GROUP_ID][33], 
+					langStr.defLang [CharBaseInfo.CHAR_NAME_GROUP_ID] [team.charUniqueNameId]), style);
 				totalEffectNum++;
 				teammateEffectCountRect.y += teammateEffectCountRect.height;
 			} else if (team.charUniqueNameId2 != 0) {
 				if (team.displayTeamModifierNameId > 0) {
-					GUI.Box (teammateEffectCountRect, string.Format ("{0}: {1}", langStr.defLang[0][36], langStr.defLang[20][team.displayTeamModifierNameId]), style);
+					GUI.Box (teammateEffectCountRect, string.Format ("{0}: {1}", langStr.defLang[CharBaseInfo.ATTRIB_NAME_GROUP_ID][36], langStr.defLang[20][team.displayTeamModifierNameId]), style);
 				} else {
-					GUI.Box (teammateEffectCountRect, langStr.defLang[0][36], style);
+					GUI.Box (teammateEffectCountRect, langStr.defLang[CharBaseInfo.ATTRIB_NAME_GROUP_ID][36], style);
 				}
 				totalEffectNum++;
 				teammateEffectCountRect.y += teammateEffectCountRect.height;
 				Rect memberRect = teammateEffectCountRect;
 				memberRect.x += 10;
 
-				GUI.Box (memberRect, string.Format (langStr.defLang[0][33], 
-					langStr.defLang [7] [team.charUniqueNameId2]), style);
+				GUI.Box (memberRect, string.Format (langStr.defLang[CharBaseInfo.ATTRIB_NAME_GROUP_ID][33], 
+					langStr.defLang [CharBaseInfo.CHAR_NAME_GROUP_ID] [team.charUniqueNameId2]), style);
 				totalEffectNum++;
 				teammateEffectCountRect.y += teammateEffectCountRect.height;	
 			} else if (team.itemNameId != 0) {
-				GUI.Box(teammateEffectCountRect, string.Format(langStr.defLang[0][35], langStr.defLang [11] [team.itemNameId]), style);
+				GUI.Box(teammateEffectCountRect, string.Format(langStr.defLang[CharBaseInfo.ATTRIB_NAME_GROUP_ID][35], langStr.defLang [InvItemInfo.ITEM_NAME_GROUP_ID] [team.itemNameId]), style);
 				totalEffectNum++;
 				teammateEffectCountRect.y += teammateEffectCountRect.height;				
 			}
@@ -363,7 +363,7 @@ public class CardMenu : MonoBehaviour
 			foreach (UnitAttribModifierInfo unitAttribMod in team.attributeModifiers) {
 				// The localized format string from defLang[2], selected by modifier type, is used
 				// as the numeric format for the value.
-				GUI.Box (teammateEffectCountRect, unitAttribMod.modifierValue.ToString(langStr.defLang[2][(int)unitAttribMod.modifierType]), style);
+				GUI.Box (teammateEffectCountRect, unitAttribMod.modifierValue.ToString(langStr.defLang[UnitAttrib.ATTRIB_MODIFIER_NAME_GROUP_ID][(int)unitAttribMod.modifierType]), style);
 				totalEffectNum++;
 				teammateEffectCountRect.y += teammateEffectCountRect.height;
 			}
@@ -408,9 +408,9 @@ public class CardMenu : MonoBehaviour
 			cost = supporterAttrib.supporterSkills[0].mpCost;	
 		} else {
 			skillId = supporterInfo.passiveSkillNameId;
-			foreach (UnitAttribModifierInfo unitAttrib in supporterAttrib.unitAttribModifiers) {
-				if (unitAttrib.modifierType == UnitAttribModifierEnum.MP_MAX_ADD && unitAttrib.modifierValue < 0) {
-					cost = -1 * unitAttrib.modifierValue;
+			foreach (UnitAttribModifierInfo modifier in supporterAttrib.unitAttribModifiers) {
+				if (modifier.modifierType == UnitAttribModifierEnum.MP_MAX_ADD && modifier.modifierValue < 0) {
+					cost = -1 * modifier.modifierValue;
 					break;
 				}
 			}
@@ -443,14 +443,14 @@ public class CardMenu : MonoBehaviour
 		GUI.BeginGroup (cardRect);
 		GUI.DrawTexture (cardTextureRectGroup.cardTexRect, cardTextureGroupList[supporterAttrib.kingdomNameId].bTex);
 		
-		GUIStyle styleSkillName = backNameStyle;
+		GUIStyle nameStyle = backNameStyle;
 		if (supporterInfo.nameHGraph != null) {
 			Rect nameHRect = backNameHRect;
 			nameHRect.width = supporterInfo.nameHGraph.width;
 			nameHRect.height = supporterInfo.nameHGraph.height;
-			GUI.Label (nameHRect, supporterInfo.nameHGraph, styleSkillName);
+			GUI.Label (nameHRect, supporterInfo.nameHGraph, nameStyle);
 		} else {
-			GUI.Label (backNameRect, langStr.defLang[7][supporterInfo.charUniqueNameId], styleSkillName);
+			GUI.Label (backNameRect, langStr.defLang[CharBaseInfo.CHAR_NAME_GROUP_ID][supporterInfo.charUniqueNameId], nameStyle);
 		}
 		
 		Rect qualityRect = backQualityRect;
@@ -467,8 +467,8 @@ public class CardMenu : MonoBehaviour
 		int cost = 0;
 		int gpCost = 0;
 		float coolDown = 0;
-		List<string> strList = new List<string>();
-		List<string> strList2 = new List<string>();
+		List<string> effectLines = new List<string>();
+		List<string> soldierEffectLines = new List<string>();
 		
 		if (supporterAttrib.supporterSkills.Length > 0) {
 			SkillInfo skillInfo = supporterAttrib.supporterSkills[0];
@@ -482,26 +482,26 @@ public class CardMenu : MonoBehaviour
 					// Heal text gets a richer format when para3 or para2 is set. All three formats
 					// receive para1 and para2.
 					if (se.para3 != 0) {
-						fmt = langStr.defLang[0][97];	
+						fmt = langStr.defLang[CharBaseInfo.ATTRIB_NAME_GROUP_ID][97];	
 					} else if (se.para2 != 0) {
-						fmt = langStr.defLang[0][96];
+						fmt = langStr.defLang[CharBaseInfo.ATTRIB_NAME_GROUP_ID][96];
 					} else {
-						fmt = langStr.defLang[0][95];
+						fmt = langStr.defLang[CharBaseInfo.ATTRIB_NAME_GROUP_ID][95];
 					}
-					strList.Add(string.Format(fmt, se.para1, se.para2));
+					effectLines.Add(string.Format(fmt, se.para1, se.para2));
 				} else if (se.paraBuffInfo != null && (se.skillEventType == SkillEventEnum.BUFF_SINGLE || se.skillEventType == SkillEventEnum.BUFF_MULTIPLE ||
 					se.skillEventType == SkillEventEnum.DAMAGE_SINGLE || se.skillEventType == SkillEventEnum.DAMAGE_MULTIPLE)) {
-					strList.Add(se.paraBuffInfo.modifierValue.ToString(langStr.defLang[2][(int)se.paraBuffInfo.modifierType]));
-					strList.Add(string.Format(langStr.defLang[0][101], (int)se.paraBuffInfo.duration));
+					effectLines.Add(se.paraBuffInfo.modifierValue.ToString(langStr.defLang[UnitAttrib.ATTRIB_MODIFIER_NAME_GROUP_ID][(int)se.paraBuffInfo.modifierType]));
+					effectLines.Add(string.Format(langStr.defLang[CharBaseInfo.ATTRIB_NAME_GROUP_ID][101], (int)se.paraBuffInfo.duration));
 				} else if (se.skillEventType == SkillEventEnum.CLEAN_BUFF_SINGLE || se.skillEventType == SkillEventEnum.CLEAN_BUFF_MULTIPLE) {
 					// Buff cleansing: negative para1 with positive para2, positive para1, and the
 					// remaining cases each use their own message.
 					if (se.para1 < 0 && se.para2 > 0) {
-						strList.Add(langStr.defLang[0][100]);
+						effectLines.Add(langStr.defLang[CharBaseInfo.ATTRIB_NAME_GROUP_ID][100]);
 					} else if (se.para1 > 0) {
-						strList.Add(langStr.defLang[0][98]);
+						effectLines.Add(langStr.defLang[CharBaseInfo.ATTRIB_NAME_GROUP_ID][98]);
 					} else {
-						strList.Add(langStr.defLang[0][99]);
+						effectLines.Add(langStr.defLang[CharBaseInfo.ATTRIB_NAME_GROUP_ID][99]);
 					}
 				}
 
@@ -514,17 +514,17 @@ public class CardMenu : MonoBehaviour
 			for (int i = 0; i < 4; i++) {
 				int atVal = supporterAttrib.unitCharPrimaryAttribGain.getAttrib (i);
 				if (atVal != 0) {
-					strList.Add(langStr.defLang[0][40 + i] + atVal.ToString ("+#0;-#0"));
+					effectLines.Add(langStr.defLang[CharBaseInfo.ATTRIB_NAME_GROUP_ID][40 + i] + atVal.ToString ("+#0;-#0"));
 					type = 2;
 				}
 			}
-			foreach (UnitAttribModifierInfo se in supporterAttrib.unitAttribModifiers) {
+			foreach (UnitAttribModifierInfo modifier in supporterAttrib.unitAttribModifiers) {
 				// A negative MP_MAX_ADD on a passive is its cost and is not listed as an effect.
 				// gpCost is assigned here but not read again in this method.
-				if (se.modifierType == UnitAttribModifierEnum.MP_MAX_ADD && se.modifierValue < 0) {
-					gpCost = -1 * se.modifierValue;
+				if (modifier.modifierType == UnitAttribModifierEnum.MP_MAX_ADD && modifier.modifierValue < 0) {
+					gpCost = -1 * modifier.modifierValue;
 				} else {
-					strList.Add(se.modifierValue.ToString(langStr.defLang[2][(int)se.modifierType]));
+					effectLines.Add(modifier.modifierValue.ToString(langStr.defLang[UnitAttrib.ATTRIB_MODIFIER_NAME_GROUP_ID][(int)modifier.modifierType]));
 					type = 2;
 				}
 			}
@@ -535,23 +535,23 @@ public class CardMenu : MonoBehaviour
 		for (int i = 0; i < 4; i++) {
 			int atVal = supporterAttrib.soldierCharPrimaryAttribGain.getAttrib (i);
 			if (atVal != 0) {
-				strList2.Add(langStr.defLang[0][40 + i] + atVal.ToString ("+#0;-#0"));
+				soldierEffectLines.Add(langStr.defLang[CharBaseInfo.ATTRIB_NAME_GROUP_ID][40 + i] + atVal.ToString ("+#0;-#0"));
 			}
 		}
-		foreach (UnitAttribModifierInfo se in supporterAttrib.soldierAttribModifiers) {
-			strList2.Add(se.modifierValue.ToString(langStr.defLang[2][(int)se.modifierType]));	
+		foreach (UnitAttribModifierInfo modifier in supporterAttrib.soldierAttribModifiers) {
+			soldierEffectLines.Add(modifier.modifierValue.ToString(langStr.defLang[UnitAttrib.ATTRIB_MODIFIER_NAME_GROUP_ID][(int)modifier.modifierType]));	
 		}
-		foreach (UnitAttribModifierInfo se in supporterAttrib.opponentAttribModifiers) {
-			strList2.Add(se.modifierValue.ToString(langStr.defLang[2][(int)se.modifierType]));
+		foreach (UnitAttribModifierInfo modifier in supporterAttrib.opponentAttribModifiers) {
+			soldierEffectLines.Add(modifier.modifierValue.ToString(langStr.defLang[UnitAttrib.ATTRIB_MODIFIER_NAME_GROUP_ID][(int)modifier.modifierType]));
 		}
 		
 		GUIStyle styleEffect = supporterEffectStyle;
 
 		if (type != 0) {
 			if (type == 1) {
-				GUI.Label (supporterSkillLabelRect, langStr.defLang[0][73], styleEffect);
+				GUI.Label (supporterSkillLabelRect, langStr.defLang[CharBaseInfo.ATTRIB_NAME_GROUP_ID][73], styleEffect);
 			} else {
-				GUI.Label (supporterSkillLabelRect, langStr.defLang[0][74], styleEffect);
+				GUI.Label (supporterSkillLabelRect, langStr.defLang[CharBaseInfo.ATTRIB_NAME_GROUP_ID][74], styleEffect);
 			}
 			if (skillNameId != 0) {
 				GUI.Label (supporterSkillColonRect, ":", styleEffect);
@@ -562,21 +562,21 @@ public class CardMenu : MonoBehaviour
 				// Cost is shown in dice, cost/100 with at least 1 and no upper limit here, unlike
 				// the front card's clamp to the available textures.
 				diceValue = Mathf.Max (cost / 100, 1);
-				GUI.Label (supporterCostLabelRect, langStr.defLang[0][75], styleEffect);
+				GUI.Label (supporterCostLabelRect, langStr.defLang[CharBaseInfo.ATTRIB_NAME_GROUP_ID][75], styleEffect);
 				GUI.Label (supporterCostColonRect, ":", styleEffect);
-				GUI.Label (supporterCostValueRect, string.Format(langStr.defLang[0][80], diceValue), styleEffect);
+				GUI.Label (supporterCostValueRect, string.Format(langStr.defLang[CharBaseInfo.ATTRIB_NAME_GROUP_ID][80], diceValue), styleEffect);
 			}
 
 			Rect labelRect = supporterEffectLabelRect;
 			Rect descRect = supporterEffectDescRect;
 			float nextY = labelRect.y;
-			if (strList.Count > 0) {
+			if (effectLines.Count > 0) {
 				labelRect.y = nextY;
-				GUI.Label (labelRect, langStr.defLang[0][78], styleEffect);
+				GUI.Label (labelRect, langStr.defLang[CharBaseInfo.ATTRIB_NAME_GROUP_ID][78], styleEffect);
 				nextY = labelRect.yMax;
-				for (int i = 0; i < strList.Count; i++) {
+				for (int i = 0; i < effectLines.Count; i++) {
 					descRect.y = nextY;
-					GUI.Label (descRect, strList[i], styleEffect);
+					GUI.Label (descRect, effectLines[i], styleEffect);
 					nextY = descRect.yMax;
 				}
 
@@ -584,21 +584,21 @@ public class CardMenu : MonoBehaviour
 				// with a fixed note.
 				if (type == 1 && coolDown > 0) {
 					descRect.y = nextY;
-					GUI.Label (descRect, string.Format(langStr.defLang[0][81], coolDown), styleEffect);
+					GUI.Label (descRect, string.Format(langStr.defLang[CharBaseInfo.ATTRIB_NAME_GROUP_ID][81], coolDown), styleEffect);
 					nextY = descRect.yMax;
 				} else if (type == 2) {
 					descRect.y = nextY;
-					GUI.Label (descRect, langStr.defLang[0][83], styleEffect);
+					GUI.Label (descRect, langStr.defLang[CharBaseInfo.ATTRIB_NAME_GROUP_ID][83], styleEffect);
 					nextY = descRect.yMax;
 				}
 			}
-			if (strList2.Count > 0) {
+			if (soldierEffectLines.Count > 0) {
 				labelRect.y = nextY;
-				GUI.Label (labelRect, langStr.defLang[0][79], styleEffect);
+				GUI.Label (labelRect, langStr.defLang[CharBaseInfo.ATTRIB_NAME_GROUP_ID][79], styleEffect);
 				nextY = labelRect.yMax;
-				for (int i = 0; i < strList2.Count; i++) {
+				for (int i = 0; i < soldierEffectLines.Count; i++) {
 					descRect.y = nextY;
-					GUI.Label (descRect, strList2[i], styleEffect);
+					GUI.Label (descRect, soldierEffectLines[i], styleEffect);
 					nextY = descRect.yMax;
 				}
 			}
@@ -696,7 +696,7 @@ public class CardMenu : MonoBehaviour
 					if (itemData.slotItemInfos [i] != null) {
 						InvItemInfo slotItemInfo = itemData.slotItemInfos [i];
 						GUI.DrawTexture (itemSlotLampRect, itemSlotLampOn);
-						GUI.Label (itemSlotNameRect, langStr.defLang[11][itemData.slotItemInfos [i].itemNameId], numberStyle);
+						GUI.Label (itemSlotNameRect, langStr.defLang[InvItemInfo.ITEM_NAME_GROUP_ID][itemData.slotItemInfos [i].itemNameId], numberStyle);
 						
 						Rect qualityRect = itemSlotQualityRect;
 						// Slot item stars show maxQuality rather than the socketed item's own
@@ -747,7 +747,7 @@ public class CardMenu : MonoBehaviour
 		Rect curRect = itemBackModiferRect;
 		modifierCount = 0;
 		if (itemInfo.minLevel > 0) {
-			GUI.Label (curRect, langStr.defLang[0][104], statStyle);
+			GUI.Label (curRect, langStr.defLang[CharBaseInfo.ATTRIB_NAME_GROUP_ID][104], statStyle);
 			GUI.Label (new Rect(curRect.x + itemBackModifierColonRectX, curRect.y, curRect.width - itemBackModifierColonRectX, curRect.height), ":", statStyle);
 			GUI.Label(new Rect(curRect.x + itemBackModifierValueRectX, curRect.y, curRect.width - itemBackModifierValueRectX, curRect.height),
 					  itemInfo.minLevel.ToString(), statStyle);
@@ -772,7 +772,7 @@ public class CardMenu : MonoBehaviour
 						continue;
 					layedDmgRange = true;
 
-					GUI.Label (curRect, langStr.defLang[0][53], statStyle);
+					GUI.Label (curRect, langStr.defLang[CharBaseInfo.ATTRIB_NAME_GROUP_ID][53], statStyle);
 					GUI.Label (new Rect(curRect.x + itemBackModifierColonRectX, curRect.y, curRect.width - itemBackModifierColonRectX, curRect.height), ":", statStyle);
 					// Damage min is base plus DMG_RANGE_ADD and max is base plus DMG_MAX_ADD. For
 					// base 10, range 2 and max 8, the row reads "12 - 18".
@@ -784,12 +784,12 @@ public class CardMenu : MonoBehaviour
 							if (attr[i] == 0)
 							continue;
 							if (i == (int)UnitAttribModifierEnum.PHY_ATK_ADD) {
-								GUI.Label(curRect, langStr.defLang[0][54], statStyle);
+								GUI.Label(curRect, langStr.defLang[CharBaseInfo.ATTRIB_NAME_GROUP_ID][54], statStyle);
 								GUI.Label (new Rect(curRect.x + itemBackModifierColonRectX, curRect.y, curRect.width - itemBackModifierColonRectX, curRect.height), ":", statStyle);
 								GUI.Label (new Rect(curRect.x + itemBackModifierValueRectX, curRect.y, curRect.width - itemBackModifierValueRectX, curRect.height),
 											attr[i].ToString(), statStyle);
 							} else {
-								GUI.Label(curRect, attr[i].ToString(langStr.defLang[2][i]), statStyle);
+								GUI.Label(curRect, attr[i].ToString(langStr.defLang[UnitAttrib.ATTRIB_MODIFIER_NAME_GROUP_ID][i]), statStyle);
 							}
 					}
 				curRect.y += curRect.height;
@@ -800,41 +800,41 @@ public class CardMenu : MonoBehaviour
 		} else if (itemInfo.itemClass == InvItemClass.FOOD) {
 			foreach (ImmediateEffect ied in itemInfo.immediateEffects) {
 				if (ied.raiseDead) {
-					GUI.Label(curRect, string.Format(langStr.defLang[0][97], ied.hpChange, ied.hpChangePerMax), statStyle);
+					GUI.Label(curRect, string.Format(langStr.defLang[CharBaseInfo.ATTRIB_NAME_GROUP_ID][97], ied.hpChange, ied.hpChangePerMax), statStyle);
 					curRect.y += curRect.height;
 					modifierCount++;
 				} else if (ied.hpChangePerMax != 0) {
-					GUI.Label(curRect, string.Format(langStr.defLang[0][96], ied.hpChange, ied.hpChangePerMax), statStyle);
+					GUI.Label(curRect, string.Format(langStr.defLang[CharBaseInfo.ATTRIB_NAME_GROUP_ID][96], ied.hpChange, ied.hpChangePerMax), statStyle);
 					curRect.y += curRect.height;
 					modifierCount++;
 				} else if (ied.hpChange != 0) {
-					GUI.Label(curRect, string.Format(langStr.defLang[0][95], ied.hpChange, ied.hpChangePerMax), statStyle);
+					GUI.Label(curRect, string.Format(langStr.defLang[CharBaseInfo.ATTRIB_NAME_GROUP_ID][95], ied.hpChange, ied.hpChangePerMax), statStyle);
 					curRect.y += curRect.height;
 					modifierCount++;
 				}
 				if (ied.mpChangePerMax != 0) {
-					GUI.Label(curRect, string.Format(langStr.defLang[0][103], ied.mpChange, ied.mpChangePerMax), statStyle);
+					GUI.Label(curRect, string.Format(langStr.defLang[CharBaseInfo.ATTRIB_NAME_GROUP_ID][103], ied.mpChange, ied.mpChangePerMax), statStyle);
 					curRect.y += curRect.height;
 					modifierCount++;
 				} else if (ied.mpChange != 0) {
-					GUI.Label(curRect, string.Format(langStr.defLang[0][102], ied.mpChange, ied.mpChangePerMax), statStyle);
+					GUI.Label(curRect, string.Format(langStr.defLang[CharBaseInfo.ATTRIB_NAME_GROUP_ID][102], ied.mpChange, ied.mpChangePerMax), statStyle);
 					curRect.y += curRect.height;
 					modifierCount++;
 				}
 				if (ied.cleanBuffLevel > 0) {
-					GUI.Label(curRect, langStr.defLang[0][98]);
+					GUI.Label(curRect, langStr.defLang[CharBaseInfo.ATTRIB_NAME_GROUP_ID][98]);
 					curRect.y += curRect.height;
 					modifierCount++;
 				} else if (ied.cleanBuffLevel < 0) {
-					GUI.Label(curRect, langStr.defLang[0][99]);
+					GUI.Label(curRect, langStr.defLang[CharBaseInfo.ATTRIB_NAME_GROUP_ID][99]);
 					curRect.y += curRect.height;
 					modifierCount++;
 				}
 			}
 		} else if (itemInfo.itemClass == InvItemClass.SLOT_ITEM) {
-			foreach (UnitAttribModifierInfo unitAttrib in itemInfo.unitAttribModifiers) {
+			foreach (UnitAttribModifierInfo modifier in itemInfo.unitAttribModifiers) {
 				GUI.Label(curRect,
-						  unitAttrib.modifierValue.ToString(langStr.defLang[2][(int)unitAttrib.modifierType]), statStyle);
+						  modifier.modifierValue.ToString(langStr.defLang[UnitAttrib.ATTRIB_MODIFIER_NAME_GROUP_ID][(int)modifier.modifierType]), statStyle);
 				curRect.y += curRect.height;
 				if (++modifierCount >= itemBackModiferCount)
 					break;
@@ -900,7 +900,7 @@ public class CardMenu : MonoBehaviour
 
 		if (itemInfo.itemClass == InvItemClass.EQUIP) {
 			GUI.DrawTexture (itemBackLine2Rect, itemBackLine);
-			GUIStyle statStyle2 = backEffectStyle;
+			GUIStyle slotEffectStyle = backEffectStyle;
 			Rect modifierRect = itemBackSlotRowRect;
 			for (int i = 0; i < itemData.MaxSlot; i++) {
 				GUI.BeginGroup (modifierRect);
@@ -909,7 +909,7 @@ public class CardMenu : MonoBehaviour
 				if (itemData.slotItemInfos [i] != null) {
 					InvItemInfo slotItemInfo = itemData.slotItemInfos [i];
 					GUI.DrawTexture (itemSlotLampRect, itemSlotLampOn);
-					GUI.Label (itemSlotNameRect, langStr.defLang[11][itemData.slotItemInfos [i].itemNameId], statStyle);
+					GUI.Label (itemSlotNameRect, langStr.defLang[InvItemInfo.ITEM_NAME_GROUP_ID][itemData.slotItemInfos [i].itemNameId], statStyle);
 
 					Rect qualityRect = itemSlotQualityRect;
 					for (int j = 0; j <= slotItemInfo.maxQuality; j++) {
@@ -920,7 +920,7 @@ public class CardMenu : MonoBehaviour
 					// Only the first modifier of each socketed item fits in the slot row.
 					if (slotItemInfo.unitAttribModifiers.Length > 0) {
 						GUI.Box (itemBackSlotEffectRect, slotItemInfo.unitAttribModifiers [0].modifierValue.ToString(
-							langStr.defLang[2][(int)slotItemInfo.unitAttribModifiers[0].modifierType]), statStyle2);
+							langStr.defLang[UnitAttrib.ATTRIB_MODIFIER_NAME_GROUP_ID][(int)slotItemInfo.unitAttribModifiers[0].modifierType]), slotEffectStyle);
 					}
 				}
 				GUI.EndGroup ();
@@ -931,7 +931,7 @@ public class CardMenu : MonoBehaviour
 
 			// Slot items show which item subclass they can be fitted to, in the slot row area.
 			curRect.y = itemBackSlotRowRect.y;
-			GUI.Label (curRect, string.Format (langStr.defLang [EXTRA_NAME_GROUP_ID][47], langStr.defLang [4][(int)itemInfo.applyItemSubClassMin]), statStyle);
+			GUI.Label (curRect, string.Format (langStr.defLang [EXTRA_NAME_GROUP_ID][47], langStr.defLang [InvItemInfo.ITEMTYPE_NAME_GROUP_ID][(int)itemInfo.applyItemSubClassMin]), statStyle);
 			curRect.y += curRect.height;
 		}
 
@@ -941,11 +941,11 @@ public class CardMenu : MonoBehaviour
 	/// Quantities from 1 to 10 select scrapTexGroup[qty-1]; 0 or less falls back to index 0; above
 	/// 10 uses scrapTex. scrapTexGroup needs 10 entries.
 	/// </summary>
-	Texture2D getScrapTextureWith(int _qty) {
-		if (_qty > 10) {
+	Texture2D getScrapTextureWith(int qty) {
+		if (qty > 10) {
 			return scrapTex;
 		}
-		int idx = Mathf.Max (0, _qty - 1);
+		int idx = Mathf.Max (0, qty - 1);
 		return scrapTexGroup [idx];
 	}
 }
