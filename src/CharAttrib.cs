@@ -523,8 +523,7 @@ public class CharAttrib : IStoreAssetPath, ISaveSerializable
 
     public WeaponType getCurWeaponType()
     {
-		// Index 0 is WEAPON_SLOT.
-		InvItemData weapon = equipment[0];
+		InvItemData weapon = equipment[WEAPON_SLOT];
 		if(weapon != null)
 		{
 			return weapon.itemInfo.weaponType;
@@ -538,9 +537,9 @@ public class CharAttrib : IStoreAssetPath, ISaveSerializable
 	
 	public static CharAttrib LoadSaveStringA(SaveDeserializer deserializer)
 	{
-		CharAttrib r = new CharAttrib();
-		r.LoadSaveString(deserializer);
-		return r;
+		CharAttrib charAttrib = new CharAttrib();
+		charAttrib.LoadSaveString(deserializer);
+		return charAttrib;
 	}
 	
 	/// <summary>
