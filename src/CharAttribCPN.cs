@@ -79,11 +79,11 @@ public class CharAttribCPN : UnitAttribCPN
 
 			// change equipment model
 			int useEquipModelId = this.getCharInfo().equipModelId;
-            for (int attribIndex = 0; attribIndex < CharAttrib.EQUIP_SLOT_COUNT; ++attribIndex)
+            for (int slotIndex = 0; slotIndex < CharAttrib.EQUIP_SLOT_COUNT; ++slotIndex)
             {
-				if(this.charAttrib.equipment[attribIndex] != null)
+				if(this.charAttrib.equipment[slotIndex] != null)
 				{
-					InvItemInfo itemInfo = this.charAttrib.equipment[attribIndex].itemInfo;
+					InvItemInfo itemInfo = this.charAttrib.equipment[slotIndex].itemInfo;
 
 					if (useEquipModelId >= 0 && useEquipModelId < itemInfo.changePartPrefabRef.Length)
 					{
@@ -95,28 +95,28 @@ public class CharAttribCPN : UnitAttribCPN
 					}
 					if(itemInfo.attachModelPrefabRef != null && ! string.IsNullOrEmpty(itemInfo.attachBoneName))
 					{
-						unitComponent.changeEquipmentAttachment(attribIndex, itemInfo.attachModelPrefabRef.getResLoaded(), itemInfo.attachBoneName);
+						unitComponent.changeEquipmentAttachment(slotIndex, itemInfo.attachModelPrefabRef.getResLoaded(), itemInfo.attachBoneName);
 					}
 					
 					// An effect holder is created only for items with an effect, and kept
 					// afterwards; empty slots restore any holder left from before.
-					if (unitComponent.equipEnhanceEffectData[attribIndex] == null)
+					if (unitComponent.equipEnhanceEffectData[slotIndex] == null)
 					{
 						if (itemInfo.enhanceEffectInfo != null)
 						{	// effect need to be updated
-							unitComponent.equipEnhanceEffectData[attribIndex] = new InvItemEnhanceEffectData();
+							unitComponent.equipEnhanceEffectData[slotIndex] = new InvItemEnhanceEffectData();
 						}
 					}
-					if(unitComponent.equipEnhanceEffectData[attribIndex] != null)
+					if(unitComponent.equipEnhanceEffectData[slotIndex] != null)
 					{
-						unitComponent.equipEnhanceEffectData[attribIndex].updateInvItemData(this.charAttrib.equipment[attribIndex], unitComponent);
+						unitComponent.equipEnhanceEffectData[slotIndex].updateInvItemData(this.charAttrib.equipment[slotIndex], unitComponent);
 					}
 				}
 				else
 				{
-					if (unitComponent.equipEnhanceEffectData[attribIndex] != null)
+					if (unitComponent.equipEnhanceEffectData[slotIndex] != null)
 					{
-						unitComponent.equipEnhanceEffectData[attribIndex].restore();
+						unitComponent.equipEnhanceEffectData[slotIndex].restore();
 					}
 				}
 			}
