@@ -66,40 +66,40 @@ public class CharBaseInfo : MonoBehaviour, IIndexedInfo
     public static void sortInfoArray(IIndexedInfoRes infoRes)
     {
         IIndexedInfo[] infoArray = infoRes.InfoArray;
-        int minCharacterInfoId = Int32.MaxValue, maxCharacterInfoId = Int32.MinValue;
+        int minInfoId = Int32.MaxValue, maxInfoId = Int32.MinValue;
         int count = 0;
         for (int i = 0; i < infoArray.Length; ++i)
         {
             if (infoArray[i] != null)
             {
-                minCharacterInfoId = Mathf.Min(minCharacterInfoId, infoArray[i].InfoId);
-                maxCharacterInfoId = Mathf.Max(maxCharacterInfoId, infoArray[i].InfoId);
+                minInfoId = Mathf.Min(minInfoId, infoArray[i].InfoId);
+                maxInfoId = Mathf.Max(maxInfoId, infoArray[i].InfoId);
                 ++count;
             }
         }
-        if (maxCharacterInfoId < minCharacterInfoId)
+        if (maxInfoId < minInfoId)
             return; //  empty array
 
-        if (minCharacterInfoId < infoRes.FirstInfoId)
-            infoRes.FirstInfoId = minCharacterInfoId;
+        if (minInfoId < infoRes.FirstInfoId)
+            infoRes.FirstInfoId = minInfoId;
 
         // Example: FirstInfoId 100, ids 100 to 120 gives 21 slots; missing ids stay null.
-        IIndexedInfo[] newCharArray = new IIndexedInfo[maxCharacterInfoId - infoRes.FirstInfoId + 1];
+        IIndexedInfo[] newInfoArray = new IIndexedInfo[maxInfoId - infoRes.FirstInfoId + 1];
         for (int i = 0; i < infoArray.Length; ++i)
         {
             if (infoArray[i] == null)
                 continue;
 
             int pos = infoArray[i].InfoId - infoRes.FirstInfoId;
-            if (newCharArray[pos] != null && !System.Object.ReferenceEquals(newCharArray[pos], infoArray[i]))
+            if (newInfoArray[pos] != null && !System.Object.ReferenceEquals(newInfoArray[pos], infoArray[i]))
             {
                 Debug.Log("duplicated infoId " + infoArray[i].InfoId);
                 return;
             }
-            newCharArray[pos] = infoArray[i];
+            newInfoArray[pos] = infoArray[i];
         }
 
-        infoRes.InfoArray = newCharArray;
+        infoRes.InfoArray = newInfoArray;
     }
 
 }
