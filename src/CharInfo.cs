@@ -43,15 +43,15 @@ public class CharInfo : CharBaseInfo, IIndexedInfo, IStoreAssetPath
     {
         // Pass 0 is exact matching only; pass 1 is the NSHOOT fallback, so an exact match anywhere
         // in the array always wins over an earlier melee entry.
-        for (int onlyZeroCheckTwoWeaponOnHand = 0; onlyZeroCheckTwoWeaponOnHand < 2; onlyZeroCheckTwoWeaponOnHand++)
+        for (int pass = 0; pass < 2; pass++)
         {
             foreach (WeaponOnHandCategory weaponOnHandCategory in weaponCategories)
             {
-                if (onlyZeroCheckTwoWeaponOnHand == 0 && weaponOnHandCategory.weaponType == weaponType)
+                if (pass == 0 && weaponOnHandCategory.weaponType == weaponType)
                 {
                     return weaponOnHandCategory;
                 }
-                else if (onlyZeroCheckTwoWeaponOnHand != 0)
+                else if (pass != 0)
                 {
                     // For any other weapon type the second pass returns nothing, so a missing
                     // exact category yields null.
