@@ -541,7 +541,7 @@ public class EndStageMenu : MonoBehaviour
 		// 1136x640: 640*960 < 1136*640, so scale = 1 and each side bar is 88 px wide.
 		if (Screen.height * BASE_GUI_WIDTH >= Screen.width * BASE_GUI_HEIGHT)
         {
-            guiScaleVector.x = guiScaleVector.y = (float)Screen.width / (float)BASE_GUI_WIDTH;
+            guiScaleVector.x = guiScaleVector.y = (float)Screen.width / BASE_GUI_WIDTH;
             translateVector.y = (Screen.height - BASE_GUI_HEIGHT * guiScaleVector.y) / 2;
             // The first bar's size is rounded up with CeilToInt so that no fractional gap appears
             // at the edge.
@@ -550,7 +550,7 @@ public class EndStageMenu : MonoBehaviour
         }
         else
         {
-            guiScaleVector.x = guiScaleVector.y = (float)Screen.height / (float)BASE_GUI_HEIGHT;
+            guiScaleVector.x = guiScaleVector.y = (float)Screen.height / BASE_GUI_HEIGHT;
             translateVector.x = (Screen.width - BASE_GUI_WIDTH * guiScaleVector.x) / 2;
             GUI.DrawTexture(new Rect(0, 0, Mathf.CeilToInt(translateVector.x), Screen.height), fillBlackTex);
             GUI.DrawTexture(new Rect(Screen.width - translateVector.x, 0, translateVector.x, Screen.height), fillBlackTex);
@@ -668,12 +668,12 @@ public class EndStageMenu : MonoBehaviour
 					if (Inventory.mainInstance == null
 						 || Inventory.mainInstance.isInvBagSizeFull())
 					{
-                        openDialog(null, 1, textResInstance.defLang[POPUP_NAME_GROUP_ID][64], null, null);
+                        openDialog(null, DialogMenu.TYPE_OK, textResInstance.defLang[POPUP_NAME_GROUP_ID][64], null, null);
 					}
 					else if ((paidBox.costCash > 0 && Inventory.mainInstance.cash < paidBox.costCash)
 				         || (paidBox.costGoldCoin > 0 && Inventory.mainInstance.goldcoin < paidBox.costGoldCoin))
 					{
-                        openDialog(null, 1, textResInstance.defLang[EXTRA_NAME_GROUP_ID][8], null, null);
+                        openDialog(null, DialogMenu.TYPE_OK, textResInstance.defLang[EXTRA_NAME_GROUP_ID][8], null, null);
 					}
 					else
 					{
@@ -1112,24 +1112,24 @@ public class EndStageMenu : MonoBehaviour
             {
                 case Inventory.QuantityResourceEnum.CASH:
                     GUI.Box(chestBoxDialogCharIconRect, cashIconTex, rewardQtyStyle);
-                    statusName = textResInstance.defLang[0][8];
+                    statusName = textResInstance.defLang[Inventory.ATTRIB_NAME_GROUP_ID][8];
                     break;
                 case Inventory.QuantityResourceEnum.GOLDCOIN:
                     GUI.Box(chestBoxDialogCharIconRect, goldCoinIconTex, rewardQtyStyle);
-                    statusName = textResInstance.defLang[0][9];
+                    statusName = textResInstance.defLang[Inventory.ATTRIB_NAME_GROUP_ID][9];
                     break;
                 case Inventory.QuantityResourceEnum.FAME:
-                    statusName = textResInstance.defLang[0][4];
+                    statusName = textResInstance.defLang[Inventory.ATTRIB_NAME_GROUP_ID][4];
                     break;
                 case Inventory.QuantityResourceEnum.BATTLE_ENERGY:
-                    statusName = textResInstance.defLang[0][10];
+                    statusName = textResInstance.defLang[Inventory.ATTRIB_NAME_GROUP_ID][10];
                     break;
                 case Inventory.QuantityResourceEnum.VERSUS_ENERGY:
-                    statusName = textResInstance.defLang[0][11];
+                    statusName = textResInstance.defLang[Inventory.ATTRIB_NAME_GROUP_ID][11];
                     break;
                 case Inventory.QuantityResourceEnum.EXP:
                     GUI.Box(chestBoxDialogCharIconRect, expIconTex, rewardQtyStyle);
-                    statusName = textResInstance.defLang[0][7];
+                    statusName = textResInstance.defLang[Inventory.ATTRIB_NAME_GROUP_ID][7];
                     break;
             }
             if (drawStatusLine)
@@ -1147,12 +1147,12 @@ public class EndStageMenu : MonoBehaviour
             {
                 GUI.Box(chestBoxDialogStatusRect,
                     string.Format(textResInstance.defLang[EXTRA_NAME_GROUP_ID][52],
-                        textResInstance.defLang[11][randomItem.itemInfo.itemNameId]),
+                        textResInstance.defLang[InvItemInfo.ITEM_NAME_GROUP_ID][randomItem.itemInfo.itemNameId]),
                     chestBoxDialogStatusStyle);
             }
             GUI.DrawTexture(chestBoxDialogCharIconRect, randomItem.itemInfo.iconTexture);
             GUI.Label(chestBoxDialogItemNameRect,
-                    textResInstance.defLang[11][randomItem.itemInfo.itemNameId],
+                    textResInstance.defLang[InvItemInfo.ITEM_NAME_GROUP_ID][randomItem.itemInfo.itemNameId],
                     chestBoxDialogNameStyle);
             if (randomItem.itemInfo.itemClass == InvItemClass.SLOT_ITEM)
             {
@@ -1192,12 +1192,12 @@ public class EndStageMenu : MonoBehaviour
             {
                 GUI.Box(chestBoxDialogStatusRect,
                     string.Format(textResInstance.defLang[EXTRA_NAME_GROUP_ID][52],
-                        textResInstance.defLang[7][randomItem.charBaseInfo.charUniqueNameId]),
+                        textResInstance.defLang[CharBaseInfo.CHAR_NAME_GROUP_ID][randomItem.charBaseInfo.charUniqueNameId]),
                     chestBoxDialogStatusStyle);
             }
             GUI.DrawTexture(chestBoxDialogCharIconRect, randomItem.charBaseInfo.headIcon);
             GUI.Label(chestBoxDialogItemNameRect,
-                    textResInstance.defLang[7][randomItem.charBaseInfo.charUniqueNameId],
+                    textResInstance.defLang[CharBaseInfo.CHAR_NAME_GROUP_ID][randomItem.charBaseInfo.charUniqueNameId],
                     chestBoxDialogNameStyle);
             // maxQuality defaults to qty, so a base type that is neither CharInfo nor
             // SupporterInfo draws no off pips.
@@ -1280,7 +1280,7 @@ public class EndStageMenu : MonoBehaviour
 				charData.exp = 0;
 				charData.addCharPrimaryAttrib = new CharPrimaryAttrib();
 				charData.addUnitAttrib = new UnitAttrib();
-				charData.equipment = new InvItemData[5];
+				charData.equipment = new InvItemData[CharAttrib.EQUIP_SLOT_COUNT];
 				
 				cardDataOk = true;
 				cardViewTarget = (RewardItemReceived)itemReceived.Clone();
@@ -1293,7 +1293,7 @@ public class EndStageMenu : MonoBehaviour
 				supporterData.supporterInfo = supporterInfo;
 				supporterData.kingdomNameId = supporterInfo.kingdomNameId;
 				supporterData.quality = itemReceived.rewardItemQty;
-				supporterData.equipment = new InvItemData[2];
+				supporterData.equipment = new InvItemData[SupporterAttrib.EQUIP_SLOT_COUNT];
 				
 				cardDataOk = true;
 				cardViewTarget = (RewardItemReceived)itemReceived.Clone();
@@ -1349,7 +1349,7 @@ public class EndStageMenu : MonoBehaviour
 				charData.exp = 0;
 				charData.addCharPrimaryAttrib = new CharPrimaryAttrib();
 				charData.addUnitAttrib = new UnitAttrib();
-				charData.equipment = new InvItemData[5];
+				charData.equipment = new InvItemData[CharAttrib.EQUIP_SLOT_COUNT];
 				
 				cardDataOk = true;
 				cardViewTarget = new RewardItemReceived();
@@ -1364,7 +1364,7 @@ public class EndStageMenu : MonoBehaviour
 				supporterData.supporterInfo = supporterInfo;
 				supporterData.kingdomNameId = supporterInfo.kingdomNameId;
 				supporterData.quality = itemQty;
-				supporterData.equipment = new InvItemData[2];
+				supporterData.equipment = new InvItemData[SupporterAttrib.EQUIP_SLOT_COUNT];
 				
 				cardDataOk = true;
 				cardViewTarget = new RewardItemReceived();
@@ -1438,58 +1438,58 @@ public class EndStageMenu : MonoBehaviour
 		bool cardDataOk = false;
 		bool vacantCard = true;
 		
-		RewardItemReceived cardViewTarget = confirmPaidBoxCardViewTarget;
-		if (cardViewTarget != null)
+		RewardItemReceived previewTarget = confirmPaidBoxCardViewTarget;
+		if (previewTarget != null)
 		{
-			if (cardViewTarget.sourceRec.itemInfo != null)
+			if (previewTarget.sourceRec.itemInfo != null)
 			{
-				if (cardViewTarget.itemData != null)
+				if (previewTarget.itemData != null)
 				{
 					if (!confirmPaidBoxCardBack)
 					{
-						if (cardViewTarget.itemData.itemInfo.itemClass == InvItemClass.EQUIP
-							|| cardViewTarget.itemData.itemInfo.itemClass == InvItemClass.SLOT_ITEM)
+						if (previewTarget.itemData.itemInfo.itemClass == InvItemClass.EQUIP
+							|| previewTarget.itemData.itemInfo.itemClass == InvItemClass.SLOT_ITEM)
 						{
-							cardMenu.drawItemCard(confirmPaidBoxCardPos, cardViewTarget.itemData, textResInstance, false);
+							cardMenu.drawItemCard(confirmPaidBoxCardPos, previewTarget.itemData, textResInstance, false);
 							vacantCard = false;
 						}
 					}
 					if (vacantCard)
 					{
-						cardMenu.drawItemBackCard(confirmPaidBoxCardPos, cardViewTarget.itemData, textResInstance);
+						cardMenu.drawItemBackCard(confirmPaidBoxCardPos, previewTarget.itemData, textResInstance);
 						vacantCard = false;
 					}
 				}
 			}
-			else if (cardViewTarget.sourceRec.charBaseInfo != null
-			         && cardViewTarget.sourceRec.charBaseInfo is CharInfo)
+			else if (previewTarget.sourceRec.charBaseInfo != null
+			         && previewTarget.sourceRec.charBaseInfo is CharInfo)
 			{
-				if (cardViewTarget.charData != null)
+				if (previewTarget.charData != null)
 				{
 					if (!confirmPaidBoxCardBack)
 					{
-						cardMenu.drawCharCard(confirmPaidBoxCardPos, cardViewTarget.charData, textResInstance);
+						cardMenu.drawCharCard(confirmPaidBoxCardPos, previewTarget.charData, textResInstance);
 						vacantCard = false;
 					}
 					else
 					{
-						cardMenu.drawCharCardBack(confirmPaidBoxCardPos, cardViewTarget.charData, textResInstance, null, null);
+						cardMenu.drawCharCardBack(confirmPaidBoxCardPos, previewTarget.charData, textResInstance, null, null);
 						vacantCard = false;
 					}
 				}
 			}
-			else if (cardViewTarget.sourceRec.charBaseInfo != null
-			         && cardViewTarget.sourceRec.charBaseInfo is SupporterInfo
-			         && cardViewTarget.supporterData != null)
+			else if (previewTarget.sourceRec.charBaseInfo != null
+			         && previewTarget.sourceRec.charBaseInfo is SupporterInfo
+			         && previewTarget.supporterData != null)
 			{
 			    if (!confirmPaidBoxCardBack)
 				{
-					cardMenu.drawSupporterCard(confirmPaidBoxCardPos, cardViewTarget.supporterData, textResInstance);
+					cardMenu.drawSupporterCard(confirmPaidBoxCardPos, previewTarget.supporterData, textResInstance);
 					vacantCard = false;
 				}
 				else
 				{
-					cardMenu.drawSupporterCardBack(confirmPaidBoxCardPos, cardViewTarget.supporterData, textResInstance);
+					cardMenu.drawSupporterCardBack(confirmPaidBoxCardPos, previewTarget.supporterData, textResInstance);
 					vacantCard = false;
 				}
 			}
@@ -1620,7 +1620,7 @@ public class EndStageMenu : MonoBehaviour
         for (int i = dialogStack.Count - 1; i < dialogStack.Count && !dialogStackBreakTraverse; ++i)
         {
             DialogHandle dialog = dialogStack[i];
-            int diaout = drawDialog(dialogStack[i]);
+            int diaout = drawDialog(dialog);
             if (diaout == DialogMenu.RESULT_YES
                 || diaout == DialogMenu.RESULT_OK)
             {
@@ -1661,19 +1661,19 @@ public class EndStageMenu : MonoBehaviour
         switch (dialog.dialogType)
         {
             case DIALOGTYPE_BASE_ROULETTE:
-                diaout = drawChestBoxDialog(baseBox) ? 1 : 0;
+                diaout = drawChestBoxDialog(baseBox) ? DialogMenu.RESULT_OK : 0;
                 break;
             
             case DIALOGTYPE_PAID_ROULETTE:
-                diaout = drawChestBoxDialog(paidBox) ? 1 : 0;
+                diaout = drawChestBoxDialog(paidBox) ? DialogMenu.RESULT_OK : 0;
                 break;
             
             case DIALOGTYPE_LOSE_ADVICE:
-                diaout = drawLoseAdviceDialog() ? 1 : 0;
+                diaout = drawLoseAdviceDialog() ? DialogMenu.RESULT_OK : 0;
                 break;
             
             case DIALOGTYPE_CARD_VIEW:
-                diaout = drawCardViewDialog() ? 1 : 0;
+                diaout = drawCardViewDialog() ? DialogMenu.RESULT_OK : 0;
                 break;
             
             case DIALOGTYPE_CONFIRM_PAID_BOX:
@@ -1769,13 +1769,13 @@ public class EndStageMenu : MonoBehaviour
 				
 				if (GUI.Button(confirmPaidBoxYesButtonRect, string.Empty, dialogMenu.dialogYesButtonStyle))
 				{
-					diaout = 1;
+					diaout = DialogMenu.RESULT_YES;
 					confirmPaidBoxActiveIndex = -1;
 					confirmPaidBoxCardViewTarget = null;
 				}
 				if (GUI.Button(confirmPaidBoxNoButtonRect, string.Empty, dialogMenu.dialogNoButtonStyle))
 				{
-					diaout = 2;
+					diaout = DialogMenu.RESULT_NO;
 					confirmPaidBoxActiveIndex = -1;
 					confirmPaidBoxCardViewTarget = null;
 				}
