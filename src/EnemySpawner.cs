@@ -82,8 +82,8 @@ public class EnemySpawner : MonoBehaviour {
 						
 			if (battleMain != null && spawnProgramme != null) {
 				// dyn load res
-				for(int lastEv = 0; lastEv < spawnProgramme.spawnEvents.Length; lastEv++){
-					NPCInfo[] loadInfoArr = { spawnProgramme.spawnEvents[lastEv].spawnNPCInfo, spawnProgramme.spawnEvents[lastEv].spawnNPCInfo2 };
+				for(int evIndex = 0; evIndex < spawnProgramme.spawnEvents.Length; evIndex++){
+					NPCInfo[] loadInfoArr = { spawnProgramme.spawnEvents[evIndex].spawnNPCInfo, spawnProgramme.spawnEvents[evIndex].spawnNPCInfo2 };
 					foreach (NPCInfo info in  loadInfoArr) {
 						if (info == null) {
 							continue;
@@ -110,9 +110,9 @@ public class EnemySpawner : MonoBehaviour {
 				
 				int totalMobCount = 0;
 				int totalWave = 0;
-				for(int lastEv = 0; lastEv < spawnProgramme.spawnEvents.Length; lastEv++){
-					totalMobCount += spawnProgramme.spawnEvents[lastEv].headCount + spawnProgramme.spawnEvents[lastEv].headCount2;
-					totalWave = Mathf.Max(totalWave, spawnProgramme.spawnEvents[lastEv].waveNumber);
+				for(int evIndex = 0; evIndex < spawnProgramme.spawnEvents.Length; evIndex++){
+					totalMobCount += spawnProgramme.spawnEvents[evIndex].headCount + spawnProgramme.spawnEvents[evIndex].headCount2;
+					totalWave = Mathf.Max(totalWave, spawnProgramme.spawnEvents[evIndex].waveNumber);
 				}
 				// Steps before the first event of the start wave are skipped, and their heads are
 				// counted as already spawned so the progress display matches. A start wave not
@@ -120,12 +120,12 @@ public class EnemySpawner : MonoBehaviour {
 				int startWave = Mathf.Min(Inventory.mainInstance.battleStageStartWave, totalWave);
 				totalSpawnNPCCount = 0;
 				if (startWave > 0) {
-					for(int lastEv = 0; lastEv < spawnProgramme.spawnEvents.Length; lastEv++){
-						if (spawnProgramme.spawnEvents[lastEv].waveNumber == startWave) {
-							programmeStep = lastEv;
+					for(int evIndex = 0; evIndex < spawnProgramme.spawnEvents.Length; evIndex++){
+						if (spawnProgramme.spawnEvents[evIndex].waveNumber == startWave) {
+							programmeStep = evIndex;
 							break;
 						} else {
-							totalSpawnNPCCount += spawnProgramme.spawnEvents[lastEv].headCount + spawnProgramme.spawnEvents[lastEv].headCount2;
+							totalSpawnNPCCount += spawnProgramme.spawnEvents[evIndex].headCount + spawnProgramme.spawnEvents[evIndex].headCount2;
 						}
 					}
 				}
@@ -188,7 +188,7 @@ public class EnemySpawner : MonoBehaviour {
 		// spawn point chosen.
 		if (ev.headCount + ev.headCount2 > 0 || ev.spawnChest || ev.extraProgramme != null) {
 			EnemySpawnPoint usingSpawnPoint = null;
-			float usingHotRateScore = float.MaxValue;
+			float bestScore = float.MaxValue;
 			Vector3 playerPos = Vector3.zero;
 			if (battleMain != null && battleMain.PlayerUnit != null) {
 				playerPos = battleMain.PlayerUnit.transform.position;
@@ -214,9 +214,9 @@ public class EnemySpawner : MonoBehaviour {
 				// Random.value adds up to 1 so that equal points are chosen in turn.
 				float scoreHot = (spawnPoint.SpawnHotRate - ev.preferSpawnHotRate)*(spawnPoint.SpawnHotRate - ev.preferSpawnHotRate) * 1.5f;
 				float finalScore = scoreDist1 * scoreDist1 + scoreDist2 * scoreDist2 + scoreHot + UnityEngine.Random.value;
-				if (usingSpawnPoint == null || finalScore < usingHotRateScore) {
+				if (usingSpawnPoint == null || finalScore < bestScore) {
 					usingSpawnPoint = spawnPoint;
-					usingHotRateScore = finalScore;
+					bestScore = finalScore;
 				}
 			}
 			if (usingSpawnPoint != null) {
