@@ -38,7 +38,7 @@ public class GUIBackingStateHandler : GUIStateHandler, PopupHandler
 
 		_backingScrollListGroup = GUIMain.Instance.getGUIComponentGroup ("backingScrollList");
 
-		_charIconHandler = (GUICharIconHandler)attachComponentTo<GUICharIconHandler> (gameObject);
+		_charIconHandler = attachComponentTo<GUICharIconHandler> (gameObject);
 	}
 
 	public override string getName ()
@@ -150,7 +150,7 @@ public class GUIBackingStateHandler : GUIStateHandler, PopupHandler
 
 				GUIMainEventHandler.DefaultState ();
 
-				GUIStateHandler state = (GUIStateHandler)attachComponentTo<GUIZhengTaoStateHandler> (gameObject);
+				GUIStateHandler state = attachComponentTo<GUIZhengTaoStateHandler> (gameObject);
 				
 				GUIMainEventHandler.Instance.updateState (state);
 
