@@ -29,14 +29,14 @@ public class GUIBuZhengStateHandler : GUIStateHandler
 	
 	Texture2D _equipItemTexture;
 	
-	bool _iconTexture;
+	bool _hasEquipIcon;
 	
 	
 	GUIMain.GUIComponent _btn3D;
 	
 	public override void init ()
 	{
-		_charIconHandler = (GUICharIconHandler)attachComponentTo<GUICharIconHandler> (gameObject);
+		_charIconHandler = attachComponentTo<GUICharIconHandler> (gameObject);
 		
 		
 		GUIMainEventHandler guiMainEventHandler = gameObject.GetComponent<GUIMainEventHandler> ();
@@ -132,7 +132,7 @@ public class GUIBuZhengStateHandler : GUIStateHandler
 			    componentName == "radTuiJia" ||
 			    componentName == "radShiPin") {
 				
-				GUIStateHandler state = (GUIStateHandler)attachComponentTo<GUIZhuangBeiStateHandler> (gameObject);
+				GUIStateHandler state = attachComponentTo<GUIZhuangBeiStateHandler> (gameObject);
 
 
 				if (state != null) {
@@ -156,7 +156,7 @@ public class GUIBuZhengStateHandler : GUIStateHandler
 			if (componentName == "radSupporterWuQi" || 
 			    componentName == "radSupporterFaBao") {
 				
-				GUIStateHandler state = (GUIStateHandler)attachComponentTo<GUIZhuangBeiStateHandler> (gameObject);
+				GUIStateHandler state = attachComponentTo<GUIZhuangBeiStateHandler> (gameObject);
 
 				if (state != null) {
 
@@ -187,7 +187,7 @@ public class GUIBuZhengStateHandler : GUIStateHandler
 
                     // Only opens the equipment list when the selected slot has a card; with an
                     // empty slot the press is swallowed.
-                    GUIMainEventHandler.Instance.updateState((GUIStateHandler)attachComponentTo<GUICangKuStateHandler>(gameObject), new EnterStateFilterQiangFaParam {
+                    GUIMainEventHandler.Instance.updateState(attachComponentTo<GUICangKuStateHandler>(gameObject), new EnterStateFilterQiangFaParam {
                         _stringParam = "btnWuQi",
                         _selectedItemCharSupporterInfo = itemCharSupporterInfo,
                         _isFilterZhuangBei = true,
@@ -208,8 +208,8 @@ public class GUIBuZhengStateHandler : GUIStateHandler
 				
                 // Slot 3 opens the btnJunShi filter and the others btnWuJiang; the slot index is
                 // appended to the equip type, e.g. "btnChangeChar2".
-                GUIMainEventHandler.Instance.updateState((GUIStateHandler)attachComponentTo<GUICangKuStateHandler>(gameObject), new EnterStateFilterQiangFaParam {
-                    _stringParam = _selectedCardIndex == 3 ? "btnJunShi" : "btnWuJiang",
+                GUIMainEventHandler.Instance.updateState(attachComponentTo<GUICangKuStateHandler>(gameObject), new EnterStateFilterQiangFaParam {
+                    _stringParam = _selectedCardIndex == GUICharIconHandler.SUPPORTER_SLOT ? "btnJunShi" : "btnWuJiang",
                     _equipType = componentName + _selectedCardIndex.ToString(),
                     _isFilterZhuangBei = true,
                     _selectedItemCharSupporterInfo = itemCharSupporterInfo
@@ -225,7 +225,7 @@ public class GUIBuZhengStateHandler : GUIStateHandler
 				ItemCharSupporterInfo itemCharSupporterInfo = _charIconHandler.getCharCardInfoList (_selectedCardIndex);
 
 
-                GUIMainEventHandler.Instance.updateState((GUIStateHandler)attachComponentTo<GUICangKuStateHandler>(gameObject), new EnterStateFilterQiangFaParam {
+                GUIMainEventHandler.Instance.updateState(attachComponentTo<GUICangKuStateHandler>(gameObject), new EnterStateFilterQiangFaParam {
                     _stringParam = "btnJunXu",
                     _isFilterZhuangBei = true,
                     _equipType = componentName,
@@ -386,7 +386,7 @@ public class GUIBuZhengStateHandler : GUIStateHandler
 				
 			} else if (componentName == "btnHeadIcon4") {
 				
-				if (_selectedCardIndex == 3) {
+				if (_selectedCardIndex == GUICharIconHandler.SUPPORTER_SLOT) {
 					
 					GUI.DrawTexture (componentRect, component._texture2DList [1]);
 				} else {
@@ -527,7 +527,6 @@ public class GUIBuZhengStateHandler : GUIStateHandler
 	void changeSelected ()
 	{
 		
-		ItemCharSupporterInfo itemCharSupporterInfo = getSelectedCharSupporter ();
 		
 		updateEquipButtonIcon (getSelectedCharSupporter ());
 
@@ -543,25 +542,25 @@ public class GUIBuZhengStateHandler : GUIStateHandler
 	{
 		_equipItemTexture = null;
 
-		_iconTexture = false;
+		_hasEquipIcon = false;
 
 		if (selectedInfo != null) {
 			
 			if (selectedInfo._isChar) {
 				
-				foreach(InvItemData iii in selectedInfo.CharAttrib.equipment)
+				foreach(InvItemData equippedItem in selectedInfo.CharAttrib.equipment)
 				{
 					
-					if (iii == null) {
+					if (equippedItem == null) {
 						continue;
 					}
 					
 					
-					if (iii.itemInfo.itemSubClass == InvItemSubClass.WEAPON) {
+					if (equippedItem.itemInfo.itemSubClass == InvItemSubClass.WEAPON) {
 						
-						_equipItemTexture = iii.itemInfo.iconTexture;
+						_equipItemTexture = equippedItem.itemInfo.iconTexture;
 
-						_iconTexture = true;
+						_hasEquipIcon = true;
 
 						break;
 					}
@@ -569,19 +568,19 @@ public class GUIBuZhengStateHandler : GUIStateHandler
 
 			} else if (selectedInfo._isSupporter) {
 
-				foreach(InvItemData iii in selectedInfo.SupporterAttrib.equipment)
+				foreach(InvItemData equippedItem in selectedInfo.SupporterAttrib.equipment)
 				{
 					
-					if (iii == null) {
+					if (equippedItem == null) {
 						continue;
 					}
 					
 					
-					if (iii.itemInfo.itemSubClass == InvItemSubClass.WEAPON) {
+					if (equippedItem.itemInfo.itemSubClass == InvItemSubClass.WEAPON) {
 						
-						_equipItemTexture = iii.itemInfo.iconTexture;
+						_equipItemTexture = equippedItem.itemInfo.iconTexture;
 
-						_iconTexture = true;
+						_hasEquipIcon = true;
 
 						break;
 					}
@@ -602,7 +601,7 @@ public class GUIBuZhengStateHandler : GUIStateHandler
 	{
 		
 		// The 3D button is hidden for slot 3 and shown for slots 0 to 2.
-		_btn3D._visible = _selectedCardIndex < 3;
+		_btn3D._visible = _selectedCardIndex < GUICharIconHandler.SUPPORTER_SLOT;
 
 		// When the model is not meant to show, the previewer's enabled state is left as it was.
 		if (_displayModel && _unitPreviewer != null) {
