@@ -285,9 +285,9 @@ public class GUICompoundStateHandler : GUIStateHandler
                     }
                 }
 
-                // i captures the count before the loop, so only the template rows are expanded and
+                // templateCount captures the count before the loop, so only the template rows are expanded and
                 // the rows appended inside it are not scanned again.
-                for (int i = _displayListInfoArray.Count, j = 0 ; j < i ; j++)
+                for (int templateCount = _displayListInfoArray.Count, j = 0 ; j < templateCount ; j++)
                 {
                     ListInfo compoundListInfo = _displayListInfoArray[j];
 
@@ -357,7 +357,7 @@ public class GUICompoundStateHandler : GUIStateHandler
                     }
                 }
 
-                for (int i = _displayListInfoArray.Count, j = 0; j < i; j++)
+                for (int templateCount = _displayListInfoArray.Count, j = 0; j < templateCount; j++)
                 {
                     ListInfo compoundListInfo = _displayListInfoArray[j];
 
@@ -513,15 +513,15 @@ public class GUICompoundStateHandler : GUIStateHandler
 
         changeMode(Mode.ITEM);
 
-        int scrollY = getTutorDrawIndex(materialItemId);
+        int rowIndex = getTutorDrawIndex(materialItemId);
 
-        if (scrollY != -1)
+        if (rowIndex != -1)
         {
             GUIMain.Instance.fixScrollPos(_compoundScrollGroup, true);
 
             // The index of the row found is multiplied by the horizontal item step, which scrolls
             // that row into view.
-            GUIMain.Instance.onScroll(_compoundScrollGroup, -scrollY * _compoundScrollGroup._listItemDetail._nextItemDeltaX, 0);
+            GUIMain.Instance.onScroll(_compoundScrollGroup, -rowIndex * _compoundScrollGroup._listItemDetail._nextItemDeltaX, 0);
         }
     }
 
@@ -530,19 +530,19 @@ public class GUICompoundStateHandler : GUIStateHandler
     /// </summary>
     public int getTutorDrawIndex(int materialItemId)
     {
-        int scrollY = -1;
+        int rowIndex = -1;
 
         for (int i = 0, j = _displayListInfoArray.Count; i < j; i++)
         {
             if (_displayListInfoArray[i]._compoundInfo.reqItemInfo.itemId == materialItemId &&
                 _displayListInfoArray[i]._canCompound)
             {
-                scrollY = i;
+                rowIndex = i;
                 break;
             }
         }
 
-        return scrollY;
+        return rowIndex;
     }
 
     public void setTutorDrawIndex(int tutorDrawIndex)
