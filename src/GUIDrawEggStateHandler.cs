@@ -243,7 +243,7 @@ public class GUIDrawEggStateHandler : GUIStateHandler, PopupHandler, IWebViewPlu
 				// before.
 				GUI.EndGroup(); // end group for indent control
 				
-				Matrix4x4 orgMatrix2 = GUI.matrix;
+				Matrix4x4 orgMatrix = GUI.matrix;
 				GUI.matrix = Matrix4x4.identity;
 				
 				Rect bgRect = orgRect;
@@ -253,7 +253,7 @@ public class GUIDrawEggStateHandler : GUIStateHandler, PopupHandler, IWebViewPlu
 				bgRect.height = Screen.height;
 				GUI.DrawTexture(bgRect, component._texture2DList[0]);
 				
-				GUI.matrix = orgMatrix2;
+				GUI.matrix = orgMatrix;
 				
 				GUI.BeginGroup(componentGroup._groupRect); // begin group again for indent control
 				return true;
