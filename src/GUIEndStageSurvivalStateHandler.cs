@@ -81,11 +81,11 @@ public class GUIEndStageSurvivalStateHandler : GUIStateHandler, PopupHandler
         _cardMaskList = new bool[MAX_PRIZE_COUNT];
 
         _drawInfoList = new List<DrawInfo>();
-        _drawInfoList.Add(new DrawInfo("item", 4031, 5, 0, WAVE_20_REQ_GOLDCOIN, 1));
-        _drawInfoList.Add(new DrawInfo("item", 4037, 5, 0, WAVE_20_REQ_GOLDCOIN, 2));
-        _drawInfoList.Add(new DrawInfo("item", 4036, 1, 0, WAVE_20_REQ_GOLDCOIN, 3));
+        _drawInfoList.Add(new DrawInfo("item", 4031, 5, 0, 10, 1));
+        _drawInfoList.Add(new DrawInfo("item", 4037, 5, 0, 10, 2));
+        _drawInfoList.Add(new DrawInfo("item", 4036, 1, 0, 10, 3));
         _drawInfoList.Add(new DrawInfo("item", 4231, 1, 0, 1, 4));
-        _drawInfoList.Add(new DrawInfo("item", 4236, 1, 0, WAVE_20_REQ_GOLDCOIN, 5));
+        _drawInfoList.Add(new DrawInfo("item", 4236, 1, 0, 10, 5));
         _drawInfoList.Add(new DrawInfo("cash", 0, 1000, 0, 20, 6)); // money
         _drawInfoList.Add(new DrawInfo("cash", 0, 5000, 0, 20, 7)); // money
         _drawInfoList.Add(new DrawInfo("item", 4235, 1, 0, 5, 8));
@@ -143,16 +143,16 @@ public class GUIEndStageSurvivalStateHandler : GUIStateHandler, PopupHandler
     public override bool onButtonPressed(GUIMain.GUIComponentGroup componentGroup, int listItemIndex, GUIMain.GUIComponent component)
     {
         string groupName = componentGroup._groupName;
-        string groupBname = component._name;
+        string componentName = component._name;
 
         if (groupName == "endStageSurvival")
         {
-            if (groupBname == "btnReplay")
+            if (componentName == "btnReplay")
             {
                 startStageSurvival(0);
                 return true;
             }
-            else if (groupBname == "btnWave20")
+            else if (componentName == "btnWave20")
             {
                 if (Inventory.mainInstance.goldcoin < WAVE_20_REQ_GOLDCOIN)
                 {
@@ -164,18 +164,18 @@ public class GUIEndStageSurvivalStateHandler : GUIStateHandler, PopupHandler
                 }
                 return true;
             }
-            else if (groupBname == "btnLeave")
+            else if (componentName == "btnLeave")
             {
                 GUIMainEventHandler.DefaultState(string.Empty);
                 GUIEndStageUpLevelStateHandler.back();
                 return true;
             }
-            else if (groupBname == "btnRankingPrizeList")
+            else if (componentName == "btnRankingPrizeList")
             {
                 displayPrizeList();
                 return true;
             }
-            else if (groupBname == "btnRankingList")
+            else if (componentName == "btnRankingList")
             {
                 displayRankingList();
                 return true;
@@ -183,7 +183,7 @@ public class GUIEndStageSurvivalStateHandler : GUIStateHandler, PopupHandler
         }
         else if (groupName == "endStageSurvivalPickPrize")
         {
-            if (groupBname == "btnOK")
+            if (componentName == "btnOK")
             {
                 _pickPrizeGroup._visible = false;
                 updateButtonState();
@@ -192,7 +192,7 @@ public class GUIEndStageSurvivalStateHandler : GUIStateHandler, PopupHandler
         }
         else if (groupName == "endStageSurvivalRankingList")
         {
-            if (groupBname == "btnClose")
+            if (componentName == "btnClose")
             {
                 _rankingListGroup._visible = false;
                 _rankingListScrollGroup._visible = false;
@@ -202,14 +202,14 @@ public class GUIEndStageSurvivalStateHandler : GUIStateHandler, PopupHandler
         }
         else if (groupName == "endStageSurvivalRankingGetPrize")
         {
-            if (groupBname == "btnClose")
+            if (componentName == "btnClose")
             {
                 GUIMain.Instance.EnableGUILayout = false;
                 _rankingGetPrizeGroup._visible = false;
                 updateButtonState();
                 return true;
             }
-            else if (groupBname == "btnOK")
+            else if (componentName == "btnOK")
             {
                 RankingManager.Instance.Ranking.applyforPrize(_prizeInfo._id, _phone);
                 GUIMain.Instance.EnableGUILayout = false;
@@ -220,7 +220,7 @@ public class GUIEndStageSurvivalStateHandler : GUIStateHandler, PopupHandler
         }
         else if (groupName == "endStageSurvivalRankingPrizeList")
         {
-            if (groupBname == "btnClose")
+            if (componentName == "btnClose")
             {
                 _rankingPrizeListGroup._visible = false;
                 _rankingPrizeListScrollGroup._visible = false;
@@ -230,7 +230,7 @@ public class GUIEndStageSurvivalStateHandler : GUIStateHandler, PopupHandler
         }
         else if (groupName == "endStageSurvivalNickname")
         {
-            if (groupBname == "btnOK")
+            if (componentName == "btnOK")
             {
                 if (!string.IsNullOrEmpty(_nickname))
                 {
@@ -272,7 +272,7 @@ public class GUIEndStageSurvivalStateHandler : GUIStateHandler, PopupHandler
     public override bool onDummyDrawComponent(GUIMain.GUIComponentGroup componentGroup, int listItemIndex, GUIMain.GUIComponent component)
     {
         string groupName = componentGroup._groupName;
-        string groupBname = component._name;
+        string componentName = component._name;
         Rect componentRect = component._rect;
         bool retVal = true;
 
@@ -280,15 +280,15 @@ public class GUIEndStageSurvivalStateHandler : GUIStateHandler, PopupHandler
         {
             Color oldColor = GUIMain._middleLeftNum2Label.normal.textColor;
             GUIMain._middleLeftNum2Label.normal.textColor = Color.black;
-            if (groupBname == "dayPlayCount")
+            if (componentName == "dayPlayCount")
             {
                 GUI.Label(componentRect, Inventory.mainInstance.dayPlaySurvivalCount.ToString() + "/5", GUIMain._middleLeftNum2Label);
             }
-            else if (groupBname == "score")
+            else if (componentName == "score")
             {
                 GUI.Label(componentRect, _survivalScore.ToString(), GUIMain._middleLeftNum2Label);
             }
-            else if (groupBname == "cashGain" && _itemReward != null)
+            else if (componentName == "cashGain" && _itemReward != null)
             {
                 GUI.Label(componentRect, _itemReward._cash.ToString(), GUIMain._middleLeftNum2Label);
             }
@@ -304,15 +304,15 @@ public class GUIEndStageSurvivalStateHandler : GUIStateHandler, PopupHandler
                 return true;
             }
 
-            if (groupBname == "wave")
+            if (componentName == "wave")
             {
                 GUI.Label(componentRect, (listItemIndex + 1).ToString(), GUIMain._middleLeftNumLabel);
             }
-            else if (groupBname == "cashIcon")
+            else if (componentName == "cashIcon")
             {
                 GUI.DrawTexture(componentRect, component._texture2DList[0]);
             }
-            else if (groupBname == "cash")
+            else if (componentName == "cash")
             {
                 GUI.Label(componentRect, Inventory.mainInstance.battleStageInfo.rewardRandomItems[listItemIndex].qtyMin.ToString(), GUIMain._middleLeftNumLabel);
             }
@@ -323,7 +323,7 @@ public class GUIEndStageSurvivalStateHandler : GUIStateHandler, PopupHandler
         }
         else if (groupName == "endStageSurvivalPickPrize")
         {
-            if (groupBname == "iconBg")
+            if (componentName == "iconBg")
             {
                 // we have 9 card to pick max.
                 for (int row = 0; row < 3; row++)
@@ -350,7 +350,7 @@ public class GUIEndStageSurvivalStateHandler : GUIStateHandler, PopupHandler
                             GUI.DrawTexture(drawRect, component._texture2DList[_pickedList[index]._textureIndex]);
                             if (_cardMaskList[index])
                             {
-                                GUI.DrawTexture(drawRect, component._texture2DList[WAVE_20_REQ_GOLDCOIN]);
+                                GUI.DrawTexture(drawRect, component._texture2DList[10]);
                             }
                         }
                     }
@@ -363,7 +363,7 @@ public class GUIEndStageSurvivalStateHandler : GUIStateHandler, PopupHandler
         }
         else if (groupName == "endStageSurvivalRankingList")
         {
-            if (groupBname == "nickname")
+            if (componentName == "nickname")
             {
                 if (_rankInfoList != null && _rankInfoList.Count > 0 && _rankInfoList[0] != null)
                 {
@@ -373,7 +373,7 @@ public class GUIEndStageSurvivalStateHandler : GUIStateHandler, PopupHandler
                     GUI.color = oldColor;
                 }
             }
-            else if (groupBname == "score")
+            else if (componentName == "score")
             {
                 if (_rankInfoList != null && _rankInfoList.Count > 0 && _rankInfoList[0] != null)
                 {
@@ -398,7 +398,7 @@ public class GUIEndStageSurvivalStateHandler : GUIStateHandler, PopupHandler
             }
 
             RankInfo rankInfo = _rankInfoList[listItemIndex + 1];
-            if (groupBname == "numBg")
+            if (componentName == "numBg")
             {
                 if (listItemIndex < 3)
                 {
@@ -413,18 +413,18 @@ public class GUIEndStageSurvivalStateHandler : GUIStateHandler, PopupHandler
                     GUI.DrawTexture(componentRect, component._texture2DList[3]);
                 }
             }
-            else if (groupBname == "num")
+            else if (componentName == "num")
             {
                 GUI.Label(componentRect, rankInfo._place);
             }
-            else if (groupBname == "nickname")
+            else if (componentName == "nickname")
             {
                 Color oldColor = GUI.color;
                 GUI.color = Color.black;
                 GUI.Label(componentRect, rankInfo._nickname);
                 GUI.color = oldColor;
             }
-            else if (groupBname == "score")
+            else if (componentName == "score")
             {
                 Color oldColor = GUI.color;
                 GUI.color = Color.black;
@@ -446,7 +446,7 @@ public class GUIEndStageSurvivalStateHandler : GUIStateHandler, PopupHandler
             }
 
             CompetitionPrizeInfo prizeInfo = _prizeInfoList[listItemIndex];
-            if (groupBname == "numBg")
+            if (componentName == "numBg")
             {
                 int place = int.Parse(prizeInfo._myPlace);
                 if (place > 0 && place <= 3)
@@ -462,25 +462,25 @@ public class GUIEndStageSurvivalStateHandler : GUIStateHandler, PopupHandler
                     GUI.DrawTexture(componentRect, component._texture2DList[3]);
                 }
             }
-            else if (groupBname == "num")
+            else if (componentName == "num")
             {
                 GUI.Label(componentRect, prizeInfo._myPlace);
             }
-            else if (groupBname == "name")
+            else if (componentName == "name")
             {
                 Color oldColor = GUI.color;
                 GUI.color = Color.black;
                 GUI.Label(componentRect, prizeInfo._name);
                 GUI.color = oldColor;
             }
-            else if (groupBname == "score")
+            else if (componentName == "score")
             {
                 Color oldColor = GUI.color;
                 GUI.color = Color.black;
                 GUI.Label(componentRect, prizeInfo._myScore);
                 GUI.color = oldColor;
             }
-            else if (groupBname == "btnGain")
+            else if (componentName == "btnGain")
             {
                 if (prizeInfo._prizeStatus == CompetitionPrizeInfo.PrizeStatus.CAN_GET_PRIZE || prizeInfo._prizeStatus == CompetitionPrizeInfo.PrizeStatus.APPLYING_PRIZE)
                 {
@@ -504,7 +504,7 @@ public class GUIEndStageSurvivalStateHandler : GUIStateHandler, PopupHandler
         }
         else if (groupName == "endStageSurvivalRankingGetPrize")
         {
-            if (groupBname == "phone")
+            if (componentName == "phone")
             {
                 Color oldColor = GUI.color;
                 GUI.color = Color.black;
@@ -518,14 +518,14 @@ public class GUIEndStageSurvivalStateHandler : GUIStateHandler, PopupHandler
         }
         else if (groupName == "endStageSurvivalNickname")
         {
-            if (groupBname == "tips")
+            if (componentName == "tips")
             {
                 Color oldColor = GUI.color;
                 GUI.color = Color.black;
                 GUI.Label(componentRect, TextResLang.get(GameConfig.TextResGroupEnum.Extra, 95));
                 GUI.color = oldColor;
             }
-            else if (groupBname == "nickname")
+            else if (componentName == "nickname")
             {
                 Color oldColor = GUI.color;
                 GUI.color = Color.black;
@@ -672,10 +672,10 @@ public class GUIEndStageSurvivalStateHandler : GUIStateHandler, PopupHandler
 
     private void checkPickPrize()
     {
-        _pickPrizeGroup._visible = _battleMain.lastWaveNum >= WAVE_20_REQ_GOLDCOIN;
+        _pickPrizeGroup._visible = _battleMain.lastWaveNum >= 10;
         _btnOK._visible = false;
         updateButtonState();
-        _prizeCanPickCount = (_battleMain.lastWaveNum + 1) / WAVE_20_REQ_GOLDCOIN;
+        _prizeCanPickCount = (_battleMain.lastWaveNum + 1) / 10;
         _curPickedCount = 0;
         for (int i = 0; i < MAX_PRIZE_COUNT; i++ )
         {
