@@ -94,11 +94,11 @@ public class GUIEndStageUpLevelStateHandler : GUIStateHandler, PopupHandler
 					upgradeInfo._itemCharSupporter.CharAttrib = charAttrib;
 					_upgradeInfoArray[index++] = upgradeInfo;
 				}
-				if(charAttrib.equipment[0] != null)
+				if(charAttrib.equipment[CharAttrib.WEAPON_SLOT] != null)
 				{
 					UpgradeInfo upgradeInfo = new UpgradeInfo();
 					upgradeInfo._itemCharSupporter = new ItemCharSupporterInfo();
-					upgradeInfo._itemCharSupporter.ItemData = charAttrib.equipment[0];
+					upgradeInfo._itemCharSupporter.ItemData = charAttrib.equipment[CharAttrib.WEAPON_SLOT];
 					_upgradeInfoArray[index++] = upgradeInfo;
 				}
 				else
@@ -321,7 +321,7 @@ public class GUIEndStageUpLevelStateHandler : GUIStateHandler, PopupHandler
 						{
 							_guiTextureFont.drawString(
 								rect, 
-								((itemCharSupporter.getLevel()+1).ToString()).ToString(), 
+								(itemCharSupporter.getLevel()+1).ToString(), 
 								1f, 
 								1f, 
 								TextAnchor.MiddleCenter);
@@ -357,10 +357,10 @@ public class GUIEndStageUpLevelStateHandler : GUIStateHandler, PopupHandler
 						{
 							// This edits the shared GUIMain style in place, so other code using
 							// the same style object sees these backgrounds.
-							GUIStyle gUIStyle = GUIMain.Instance.getGUIStyle();
-							gUIStyle.normal.background = component._texture2DList[0];
-							gUIStyle.active.background = component._texture2DList[1];
-							if(GUI.Button(rect, string.Empty, gUIStyle))
+							GUIStyle guiStyle = GUIMain.Instance.getGUIStyle();
+							guiStyle.normal.background = component._texture2DList[0];
+							guiStyle.active.background = component._texture2DList[1];
+							if(GUI.Button(rect, string.Empty, guiStyle))
 							{
 								_pendingUpgradeInfo = upgradeInfo;
 								GUIMain.Instance.onButtonPressed(componentGroup, listItemIndex, component);
