@@ -89,10 +89,10 @@ public class GUIGiftStateHandler : GUIStateHandler, PopupHandler
 		getVip2LoginGiftList();
         getVip3LoginGiftList();
         
-		GUIMain.GUIComponentGroup 	aGroup;
+		GUIMain.GUIComponentGroup 	giftLoginGroup;
 		
-		aGroup = GUIMain.Instance.getGUIComponentGroup("giftLogin");
-		_btnBuyVip = GUIMain.Instance.getGUIComponent(aGroup,"btnBuyVip");
+		giftLoginGroup = GUIMain.Instance.getGUIComponentGroup("giftLogin");
+		_btnBuyVip = GUIMain.Instance.getGUIComponent(giftLoginGroup,"btnBuyVip");
 		
 		_giftOptionBtnGroup = GUIMain.Instance.getGUIComponentGroup("giftOptionBtn");		
 	}
@@ -176,10 +176,10 @@ public class GUIGiftStateHandler : GUIStateHandler, PopupHandler
 		{
 			if(buttonType == PopupButtonType.OK)
 			{
-				GUIStateHandler			SChandler = attachComponentTo<GUIShangChengStateHandler>(gameObject);
+				GUIStateHandler			shopHandler = attachComponentTo<GUIShangChengStateHandler>(gameObject);
 				EnterStateStringParam 	param = new EnterStateStringParam();
 				param._stringParam = "chargeGoldcoin";
-				GUIMainEventHandler.Instance.updateState(SChandler,param);
+				GUIMainEventHandler.Instance.updateState(shopHandler,param);
             }
 			return true;
 		}
@@ -187,10 +187,10 @@ public class GUIGiftStateHandler : GUIStateHandler, PopupHandler
 		{
 			if(buttonType == PopupButtonType.OK)
 			{
-				GUIStateHandler			SChandler = attachComponentTo<GUIShangChengStateHandler>(gameObject);
+				GUIStateHandler			shopHandler = attachComponentTo<GUIShangChengStateHandler>(gameObject);
 				EnterStateStringParam 	param = new EnterStateStringParam();
 				param._stringParam = "vip";
-				GUIMainEventHandler.Instance.updateState(SChandler, param);
+				GUIMainEventHandler.Instance.updateState(shopHandler, param);
 			}
 			return true;
 		}
@@ -252,10 +252,10 @@ public class GUIGiftStateHandler : GUIStateHandler, PopupHandler
             }
 			else if (componentName == "btnBuyVip")
             {
-				GUIStateHandler			SChandler = attachComponentTo<GUIShangChengStateHandler>(gameObject);
+				GUIStateHandler			shopHandler = attachComponentTo<GUIShangChengStateHandler>(gameObject);
 				EnterStateStringParam 	param = new EnterStateStringParam();
 				param._stringParam = "vip";
-				GUIMainEventHandler.Instance.updateState(SChandler, param);
+				GUIMainEventHandler.Instance.updateState(shopHandler, param);
 				return true;
             }
         }
@@ -582,8 +582,8 @@ public class GUIGiftStateHandler : GUIStateHandler, PopupHandler
 				// set.
 				if(_selectedMode == Mode.PAY_DAY_LOGIN_GIFT && _itemmallManager != null )
 				{
-					Texture2D 	tr = component._texture2DList[1];
-					_itemmallManager.DrawGUI(componentRect, tr);					
+					Texture2D 	logBgTexture = component._texture2DList[1];
+					_itemmallManager.DrawGUI(componentRect, logBgTexture);					
 				}
 			}
 			return true;
@@ -907,13 +907,13 @@ public class GUIGiftStateHandler : GUIStateHandler, PopupHandler
         {
 			// A failed claim shows text 108 unless the status code is "-5" (text 119) or "-6"
 			// (text 61). Every tier's claim failure goes through this one mapping.
-			int				strCode = 108;	// setting error popup text resource code.
+			int				textId = 108;	// setting error popup text resource code.
 			if(statusCode == "-5"){
-				 strCode = 119;
+				 textId = 119;
 			}else if(statusCode == "-6"){
-				 strCode = 61;
+				 textId = 61;
 			}
-            PopupInfo       popupInfo = PopupInfo.Create(null, "error", TextResLang.get(GameConfig.TextResGroupEnum.Popup, strCode),
+            PopupInfo       popupInfo = PopupInfo.Create(null, "error", TextResLang.get(GameConfig.TextResGroupEnum.Popup, textId),
                                                           PopupType.AUTO_DISMISS, PopupButtonType.NONE, PopupButtonType.NONE, 1);
             GUIPopupStateHandler.Instance.addPopup(popupInfo);
         }
