@@ -25,9 +25,9 @@ public class GUIJiSiStateHandler : GUIStateHandler
 	private int _selectedCount = 0;
 	private int _requireJiSiCardCount;
 
-	// if _sortFlag == true : ASC
-    // if _sortFlag == false: DESC
-    private bool _sortFlag = true;
+	// if _sortAscending == true : ASC
+    // if _sortAscending == false: DESC
+    private bool _sortAscending = true;
 
 	#region State Handler Abstract Methods
 	public override void init()
@@ -97,9 +97,9 @@ public class GUIJiSiStateHandler : GUIStateHandler
 			// With nothing selected _jiSiSelectedList stays null rather than empty when handed
 			// back.
 			bool anySelected = false;
-			foreach (ItemCharSupporterInfo obj in _itemCharSupporterInfoList)
+			foreach (ItemCharSupporterInfo info in _itemCharSupporterInfoList)
 			{
-				ListItemCharSupporterInfo itemCharSupporterInfo = (ListItemCharSupporterInfo)obj;
+				ListItemCharSupporterInfo itemCharSupporterInfo = (ListItemCharSupporterInfo)info;
 				if (itemCharSupporterInfo._selected)
 				{
 					anySelected = true;
@@ -110,9 +110,9 @@ public class GUIJiSiStateHandler : GUIStateHandler
 			if (anySelected)
 			{
 				enterStateJiSiParam._jiSiSelectedList = new List<ItemCharSupporterInfo>();
-				foreach (ItemCharSupporterInfo obj in _itemCharSupporterInfoList)
+				foreach (ItemCharSupporterInfo info in _itemCharSupporterInfoList)
 				{
-					ListItemCharSupporterInfo itemCharSupporterInfo = (ListItemCharSupporterInfo)obj;
+					ListItemCharSupporterInfo itemCharSupporterInfo = (ListItemCharSupporterInfo)info;
 					if (itemCharSupporterInfo._selected)
 					{
 						// A selected stack row is added once per counted copy, so the next screen
@@ -121,12 +121,12 @@ public class GUIJiSiStateHandler : GUIStateHandler
 						{
 							for (int i = 0; i < _selectedCount; i++)
 							{
-								enterStateJiSiParam._jiSiSelectedList.Add(obj);
+								enterStateJiSiParam._jiSiSelectedList.Add(info);
 							}
 						}
 						else
 						{
-							enterStateJiSiParam._jiSiSelectedList.Add(obj);
+							enterStateJiSiParam._jiSiSelectedList.Add(info);
 						}
 					}
 				}
@@ -212,15 +212,15 @@ public class GUIJiSiStateHandler : GUIStateHandler
 				string desc;
 				if (_filterByEmbed)
 				{
-					desc = string.Format(TextResLang.@get(GameConfig.TextResGroupEnum.Extra, 50), _selectedCount, 1);
+					desc = string.Format(TextResLang.get(GameConfig.TextResGroupEnum.Extra, 50), _selectedCount, 1);
 				}
 				else if (!_filterByUpQuality)
 				{
-					desc = string.Format(TextResLang.@get(GameConfig.TextResGroupEnum.Extra, 14), _selectedCount, GameConfig.UP_LEVEL_JISI_CARD_NUM);
+					desc = string.Format(TextResLang.get(GameConfig.TextResGroupEnum.Extra, 14), _selectedCount, GameConfig.UP_LEVEL_JISI_CARD_NUM);
 				}
 				else
 				{
-					desc = string.Format(TextResLang.@get(GameConfig.TextResGroupEnum.Extra, 15), _selectedCount, _requireJiSiCardCount);
+					desc = string.Format(TextResLang.get(GameConfig.TextResGroupEnum.Extra, 15), _selectedCount, _requireJiSiCardCount);
 				}
 				GUI.Label(rect, desc, GUIMain._middleLeftLabel);
 				return true;
@@ -237,7 +237,7 @@ public class GUIJiSiStateHandler : GUIStateHandler
 			
 			rect.x += (listItemIndex * componentGroup._listItemDetail._nextItemDeltaX);
 			rect.y += (listItemIndex * componentGroup._listItemDetail._nextItemDeltaY);
-			ItemCharSupporterInfo itemCharSupporterInfo = (ItemCharSupporterInfo)_itemCharSupporterInfoList[listItemIndex];
+			ItemCharSupporterInfo itemCharSupporterInfo = _itemCharSupporterInfoList[listItemIndex];
 			if (componentName == "icon")
 			{
 				GUI.DrawTexture(rect, component._texture2DList[0]);
@@ -358,7 +358,7 @@ public class GUIJiSiStateHandler : GUIStateHandler
 				// Stack rows show spare quantity instead of level.
 				if (listItemCharSupporterInfo._qtyMinusOne > 0)
 				{
-					string qtyStr = TextResLang.@get(GameConfig.TextResGroupEnum.Extra, 9) + ": " + listItemCharSupporterInfo._qtyMinusOne;
+					string qtyStr = TextResLang.get(GameConfig.TextResGroupEnum.Extra, 9) + ": " + listItemCharSupporterInfo._qtyMinusOne;
 					GUI.Label(rect, qtyStr, GUIMain._middleCenterLabel);
 				}
 				else
@@ -374,7 +374,7 @@ public class GUIJiSiStateHandler : GUIStateHandler
 			}
 			else if (componentName == "jisi")
 			{
-				GUI.Label(rect, TextResLang.@get(GameConfig.TextResGroupEnum.Extra, 2), GUIMain._middleCenterLabel);
+				GUI.Label(rect, TextResLang.get(GameConfig.TextResGroupEnum.Extra, 2), GUIMain._middleCenterLabel);
 				return true;
 			}
 			else if (componentName == "chkBox")
@@ -449,10 +449,10 @@ public class GUIJiSiStateHandler : GUIStateHandler
 	{
 		_itemCharSupporterInfoList.Clear();
 		
-		InvItemData unEmbedItemData = _itemCharSupporterInfo.ItemData;
+		InvItemData targetItemData = _itemCharSupporterInfo.ItemData;
 		// Slot items raised in quality can sacrifice spare copies of their own stack, so that
 		// stack itself is listed as one row.
-		bool isPlusInfinityItem = (_filterByUpQuality && unEmbedItemData.itemInfo.itemSubClass == InvItemSubClass.SLOT_ITEM);
+		bool isPlusInfinityItem = (_filterByUpQuality && targetItemData.itemInfo.itemSubClass == InvItemSubClass.SLOT_ITEM);
 		
 		List<InvItemData> itemMgrInvItemDataArray = Inventory.mainInstance.invItemDataArray;
 		int itemMgrInvItemDataArrayCount = itemMgrInvItemDataArray.Count;
@@ -461,7 +461,7 @@ public class GUIJiSiStateHandler : GUIStateHandler
 			InvItemData invItemData = itemMgrInvItemDataArray[i];
 			if (isPlusInfinityItem)
 			{
-				if ((invItemData != unEmbedItemData) ||
+				if ((invItemData != targetItemData) ||
 				    (invItemData.qty < 2))
 				{
 					continue;
@@ -474,8 +474,8 @@ public class GUIJiSiStateHandler : GUIStateHandler
 			
 			// Runs for every entry, including the stack row just added, so the target never also
 			// appears as an ordinary sacrifice row.
-			if ((invItemData == unEmbedItemData) ||
-			    (invItemData.itemUniqueId == unEmbedItemData.itemUniqueId))
+			if ((invItemData == targetItemData) ||
+			    (invItemData.itemUniqueId == targetItemData.itemUniqueId))
 			{
 				continue;
 			}
@@ -488,7 +488,7 @@ public class GUIJiSiStateHandler : GUIStateHandler
 				}
 				// Only embeddables whose minimum applicable subclass equals the target's subclass
 				// are offered.
-				if (invItemData.itemInfo.applyItemSubClassMin != unEmbedItemData.itemInfo.itemSubClass)
+				if (invItemData.itemInfo.applyItemSubClassMin != targetItemData.itemInfo.itemSubClass)
 				{
 					continue;
 				}
@@ -500,13 +500,13 @@ public class GUIJiSiStateHandler : GUIStateHandler
 			else
 			{
 				if (_filterByUpQuality &&
-					((invItemData.quality != unEmbedItemData.quality) ||
-				    (invItemData.itemInfo.itemId != unEmbedItemData.itemInfo.itemId)))
+					((invItemData.quality != targetItemData.quality) ||
+				    (invItemData.itemInfo.itemId != targetItemData.itemInfo.itemId)))
 				{
 					continue;
 				}
 				
-				if (invItemData.itemInfo.itemSubClass == unEmbedItemData.itemInfo.itemSubClass)
+				if (invItemData.itemInfo.itemSubClass == targetItemData.itemInfo.itemSubClass)
 				{
 					// Equipped items are never offered as sacrifices.
 					if (!Inventory.mainInstance.isItemEquiped(invItemData))
@@ -564,22 +564,22 @@ public class GUIJiSiStateHandler : GUIStateHandler
 	{
 		_itemCharSupporterInfoList.Clear();
 		
-		CharAttrib unEmbedCharAttrib = _itemCharSupporterInfo.CharAttrib;
+		CharAttrib targetCharAttrib = _itemCharSupporterInfo.CharAttrib;
 		
 		List<CharAttrib> charMgrCharAttribArray = Inventory.mainInstance.charAttribArray;
 		int charMgrCharAttribArrayCount = charMgrCharAttribArray.Count;
 		for (int i = 0; i < charMgrCharAttribArrayCount; i++)
 		{
 			CharAttrib charAttrib = charMgrCharAttribArray[i];
-			if ((charAttrib == unEmbedCharAttrib) ||
-			    (charAttrib.charUniqueId == unEmbedCharAttrib.charUniqueId))
+			if ((charAttrib == targetCharAttrib) ||
+			    (charAttrib.charUniqueId == targetCharAttrib.charUniqueId))
 			{
 				continue;
 			}
 			
 			if (_filterByUpQuality &&
-			    ((charAttrib.quality != unEmbedCharAttrib.quality) ||
-			    (charAttrib.charInfo.charInfoId != unEmbedCharAttrib.charInfo.charInfoId)))
+			    ((charAttrib.quality != targetCharAttrib.quality) ||
+			    (charAttrib.charInfo.charInfoId != targetCharAttrib.charInfo.charInfoId)))
 			{
 				continue;
 			}
@@ -642,21 +642,21 @@ public class GUIJiSiStateHandler : GUIStateHandler
 	{
 		_itemCharSupporterInfoList.Clear();
 		
-		SupporterAttrib unEmbedSupporterAttrib = _itemCharSupporterInfo.SupporterAttrib;
+		SupporterAttrib targetSupporterAttrib = _itemCharSupporterInfo.SupporterAttrib;
 		
 		List<SupporterAttrib> supporterMgrSupporterAttribArray = Inventory.mainInstance.supporterAttribArray;
 		int supporterMgrSupporterAttribArrayCount = supporterMgrSupporterAttribArray.Count;
 		for (int i = 0; i < supporterMgrSupporterAttribArrayCount; i++)
 		{
 			SupporterAttrib supporterAttrib = supporterMgrSupporterAttribArray[i];
-			if ((supporterAttrib == unEmbedSupporterAttrib) ||
-			    (supporterAttrib.charUniqueId == unEmbedSupporterAttrib.charUniqueId))
+			if ((supporterAttrib == targetSupporterAttrib) ||
+			    (supporterAttrib.charUniqueId == targetSupporterAttrib.charUniqueId))
 			{
 				continue;
 			}
 			if (_filterByUpQuality &&
-			    ((supporterAttrib.quality != unEmbedSupporterAttrib.quality) ||
-				(supporterAttrib.supporterInfo.charInfoId != unEmbedSupporterAttrib.supporterInfo.charInfoId)))
+			    ((supporterAttrib.quality != targetSupporterAttrib.quality) ||
+				(supporterAttrib.supporterInfo.charInfoId != targetSupporterAttrib.supporterInfo.charInfoId)))
 			{
 				continue;
 			}
@@ -699,7 +699,7 @@ public class GUIJiSiStateHandler : GUIStateHandler
 		// Lists of 0 or 1 rows are left unsorted.
 		if (_itemCharSupporterInfoList.Count > 1)
 		{
-			if (_sortFlag)
+			if (_sortAscending)
 			{
 				ItemCharSupporterInfo.Sort(_itemCharSupporterInfoList, new ItemCharSupporterInfo.RareAscendingComparer());
 			}
@@ -712,9 +712,9 @@ public class GUIJiSiStateHandler : GUIStateHandler
 	
 	private void resetSelected()
 	{
-		foreach (ItemCharSupporterInfo obj in _itemCharSupporterInfoList)
+		foreach (ItemCharSupporterInfo info in _itemCharSupporterInfoList)
 		{
-			ListItemCharSupporterInfo itemCharSupporterInfo = (ListItemCharSupporterInfo)obj;
+			ListItemCharSupporterInfo itemCharSupporterInfo = (ListItemCharSupporterInfo)info;
 			itemCharSupporterInfo._selected = false;
 		}
 		_selectedCount = 0;
