@@ -117,11 +117,11 @@ public class GUIKeycodeStateHandler : GUIStateHandler
 			// Server status codes map to popup text ids; any unlisted code falls back to the
 			// generic message 103.
 			int msgId = -1;
-			if (statusCode == "-32")
+			if (statusCode == OfflineManager.STATUS_KEYCODE_NOT_EXIST)
 			{
 				msgId = 104;
 			}
-			else if (statusCode == "-33")
+			else if (statusCode == OfflineManager.STATUS_KEYCODE_USED)
 			{
 				msgId = 105;
 			}
@@ -137,7 +137,7 @@ public class GUIKeycodeStateHandler : GUIStateHandler
 			{
 				msgId = 125;
 			}
-			else if (statusCode == "WRONG_KEYCODE")
+			else if (statusCode == OfflineManager.STATUS_WRONG_KEYCODE)
 			{
 				msgId = 107;
 			}
@@ -159,7 +159,6 @@ public class GUIKeycodeStateHandler : GUIStateHandler
 			// resource type reuses the previous reward's name, or empty for the first.
 			foreach(GameKeycodeProductData.Data d in keycodeProductData._dataList)
 			{
-				ItemCharSupporterInfo p = new ItemCharSupporterInfo();	
 				
 				if (d._resourceType == "cash")
 				{
@@ -183,8 +182,8 @@ public class GUIKeycodeStateHandler : GUIStateHandler
 				}
 				else if(d._resourceType == "supporter")
 				{
-					SupporterInfo charInfo = Inventory.mainInstance.supporterInfoRes.getSupporterInfo(d._itemOrCharInfoId);
-					resourceTypeStr = TextResLang.get(GameConfig.TextResGroupEnum.Char, charInfo.charNickNameId);
+					SupporterInfo supporterInfo = Inventory.mainInstance.supporterInfoRes.getSupporterInfo(d._itemOrCharInfoId);
+					resourceTypeStr = TextResLang.get(GameConfig.TextResGroupEnum.Char, supporterInfo.charNickNameId);
 				}
 				
 				msgStr = msgStr + string.Format(TextResLang.get(GameConfig.TextResGroupEnum.Popup, 51), resourceTypeStr, d._qty) + "\n";
