@@ -235,8 +235,8 @@ public class GUILoginStateHandler : GUIStateHandler, PopupHandler
 		// 要求選擇BYPASS account對談
 		else if (param == "REQUIRE_SELECT_BYPASS")
 		{
-			GUIStateHandler loginState = attachComponentTo<GUIBypassListStateHandler>(this.gameObject);
-			GUIStartPageEventHandler.Instance.updateState(loginState);
+			GUIStateHandler bypassListState = attachComponentTo<GUIBypassListStateHandler>(this.gameObject);
+			GUIStartPageEventHandler.Instance.updateState(bypassListState);
 			return;
 		}		
 		// 台服註冊成功
