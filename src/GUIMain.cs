@@ -352,7 +352,7 @@ public class GUIMain : MonoBehaviour
             }
             if (GUI.Button(drawRect, string.Empty, _guiStyle))
             {
-                if (!_preFrameDragging && (object)_curScrollGUIComponentGroup != (object)componentGroup)
+                if (!_preFrameDragging && _curScrollGUIComponentGroup != componentGroup)
                 {
                     componentGroup._selectedComponentIndex = (index << 16) + componentListIndex;
                     onListItemPressed(componentGroup, index, component);
@@ -554,12 +554,12 @@ public class GUIMain : MonoBehaviour
         {
             return;
         }
-        int i = t.width / 2;
-        int j = t.height / 2;
-        _guiStyle.border.left = i - 2;
-        _guiStyle.border.top = j - 2;
-        _guiStyle.border.right = i + 2;
-        _guiStyle.border.bottom = j + 2;
+        int halfWidth = t.width / 2;
+        int halfHeight = t.height / 2;
+        _guiStyle.border.left = halfWidth - 2;
+        _guiStyle.border.top = halfHeight - 2;
+        _guiStyle.border.right = halfWidth + 2;
+        _guiStyle.border.bottom = halfHeight + 2;
         _guiStyle.normal.background = t;
         GUI.Box(drawRect, string.Empty, _guiStyle);
         _guiStyle.border = new RectOffset(0, 0, 0, 0);
@@ -890,7 +890,7 @@ public class GUIMain : MonoBehaviour
 
     public bool isDraging(GUIComponentGroup componentGroup)
     {
-        return _preFrameDragging || (_dragging && (object)_curScrollGUIComponentGroup == (object)componentGroup);
+        return _preFrameDragging || (_dragging && _curScrollGUIComponentGroup == componentGroup);
     }
 
     public GUIStyle getGUIStyle()
