@@ -73,17 +73,17 @@ public class GUIMainStateHandler : GUIStateHandler, PopupHandler {
         
         // Component lookups happen once here; the VIP fields are reused in enterState, so init
         // must run before the first enterState.
-        GUIMain.GUIComponentGroup group = GUIMain.Instance.getGUIComponentGroup("mainA");
-        this._vipRemainDays = GUIMain.Instance.getGUIComponent(group, "vipRemainDays");
-        this._btnBuyVip = GUIMain.Instance.getGUIComponent(group, "btnBuyVip");
+        GUIMain.GUIComponentGroup mainAGroup = GUIMain.Instance.getGUIComponentGroup("mainA");
+        this._vipRemainDays = GUIMain.Instance.getGUIComponent(mainAGroup, "vipRemainDays");
+        this._btnBuyVip = GUIMain.Instance.getGUIComponent(mainAGroup, "btnBuyVip");
 
-        GUIMain.GUIComponent btnSite2 = GUIMain.Instance.getGUIComponent(group, "btnSite2");
-        GUIMain.GUIComponent btnTicket = GUIMain.Instance.getGUIComponent(group, "btnTicket");
-        GUIMain.GUIComponent btnFB = GUIMain.Instance.getGUIComponent(group, "btnOfficialSite");
+        GUIMain.GUIComponent btnSite2 = GUIMain.Instance.getGUIComponent(mainAGroup, "btnSite2");
+        GUIMain.GUIComponent btnTicket = GUIMain.Instance.getGUIComponent(mainAGroup, "btnTicket");
+        GUIMain.GUIComponent btnOfficialSite = GUIMain.Instance.getGUIComponent(mainAGroup, "btnOfficialSite");
         
-        GUIMain.GUIComponentGroup group2 = GUIMain.Instance.getGUIComponentGroup("mainB");
-        GUIMain.GUIComponent btnPrize = GUIMain.Instance.getGUIComponent(group2, "btnDrawPrize");
-        GUIMain.GUIComponent btnEgg = GUIMain.Instance.getGUIComponent(group2, "btnDrawEgg");
+        GUIMain.GUIComponentGroup mainBGroup = GUIMain.Instance.getGUIComponentGroup("mainB");
+        GUIMain.GUIComponent btnPrize = GUIMain.Instance.getGUIComponent(mainBGroup, "btnDrawPrize");
+        GUIMain.GUIComponent btnEgg = GUIMain.Instance.getGUIComponent(mainBGroup, "btnDrawEgg");
         
         if(GameConfig.DISABLE_WEB_LINK) {
             btnSite2._visible = false;
@@ -91,7 +91,7 @@ public class GUIMainStateHandler : GUIStateHandler, PopupHandler {
         }
         
         if(GameConfig.DISABLE_3KO_LINK) {
-            btnFB._visible = false;
+            btnOfficialSite._visible = false;
         }
         
         // With both link buttons hidden, the prize and egg buttons are moved to fill the freed
@@ -397,12 +397,12 @@ public class GUIMainStateHandler : GUIStateHandler, PopupHandler {
     /// digits overflow the array, and an odd length throws in Substring.
     /// </summary>
     private Color colorFromHex(string hexString) {
-        string temp = hexString.ToLower(); int val = 0; int hexVal = 0;
-        float[] temp2 = new float[4]; temp2[3] = 1.0f;
-        for (int i = 0; i < temp.Length; i += 2) {
-            hexVal = Convert.ToInt32(temp.Substring(i, 2), 16);
-            temp2[i / 2] = (float)hexVal / (float)255;
+        string lowerHex = hexString.ToLower(); int hexVal = 0;
+        float[] rgba = new float[4]; rgba[3] = 1.0f;
+        for (int i = 0; i < lowerHex.Length; i += 2) {
+            hexVal = Convert.ToInt32(lowerHex.Substring(i, 2), 16);
+            rgba[i / 2] = (float)hexVal / 255f;
         }
-        return new Color(temp2[0], temp2[1], temp2[2], temp2[3]);
+        return new Color(rgba[0], rgba[1], rgba[2], rgba[3]);
     }
 }
