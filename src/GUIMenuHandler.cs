@@ -145,7 +145,7 @@ public class GUIMenuHandler : GUIStateHandler {
             // These textures spin about their own centre; the centre is given in screen space, so
             // the group offset is added.
             if(componentName == "btnMainAnim" || componentName == "btnShangChengAnim") {
-                Vector2 vector = new Vector2(
+                Vector2 pivot = new Vector2(
 					componentGroup._groupRect.x + drawRect.x + drawRect.width / 2.0f, 
 					componentGroup._groupRect.y + drawRect.y + drawRect.height / 2.0f);
 
@@ -158,7 +158,7 @@ public class GUIMenuHandler : GUIStateHandler {
                 float radian = angle / 360.0f * Mathf.PI / 2;
 				// Translate to the centre, rotate, translate back; GUI.matrix is restored
 				// afterwards so later widgets are not rotated.
-				GUI.matrix = GUI.matrix * Matrix4x4.TRS(vector, new Quaternion(0, 0, Mathf.Sin(radian), Mathf.Cos(radian)), Vector3.one) * Matrix4x4.TRS(-vector, Quaternion.identity, Vector3.one);
+				GUI.matrix = GUI.matrix * Matrix4x4.TRS(pivot, new Quaternion(0, 0, Mathf.Sin(radian), Mathf.Cos(radian)), Vector3.one) * Matrix4x4.TRS(-pivot, Quaternion.identity, Vector3.one);
 				// 绘制贴图
                 GUI.DrawTexture(drawRect, component._texture2DList[0]);
                 GUI.matrix = backupMatrix;
@@ -167,7 +167,7 @@ public class GUIMenuHandler : GUIStateHandler {
             } else if(componentName == "canGotTips") {
                 // Bit 4 (third bit) of serverMsgFlag marks something ready to collect; the tip
                 // blinks only while it is set.
-                if((Inventory.mainInstance.serverMsgFlag & 4u) > 0u) {
+                if((Inventory.mainInstance.serverMsgFlag & (uint)Inventory.MessageFlag.NEW_ACHIEVEMENT) > 0u) {
                     drawBlinkTexture(drawRect, component._texture2DList[0]);
                 }
                 return true;
