@@ -273,20 +273,20 @@ public class GUIPopupSettingStateHandler : GUIStateHandler, PopupHandler
 		// must exist in the group data, or the _visible assignments below throw on null.
 		if( _popupSettingAllGroup == null){
 
-			GUIMain.NonFreezableGUIComponentGroup gUIComponentGroup = GUIMain.Instance.getNonFreezableGUIComponentGroup (getName ());
-			GUIComponentGroupData data = gUIComponentGroup._guiComponentGroupData ;
+			GUIMain.NonFreezableGUIComponentGroup nonFreezableGroup = GUIMain.Instance.getNonFreezableGUIComponentGroup (getName ());
+			GUIComponentGroupData data = nonFreezableGroup._guiComponentGroupData ;
 			GUIMain.GUIComponentGroup [] list = data._componentGroupdList ;
 
-			for (int i0 = 0; i0 < list.Length; i0++) {
-				if( list[i0]._groupName == "popupSettingAll"){
-					_popupSettingAllGroup = list[i0];
-				} else if( list[i0]._groupName == "popupSettingNormal"){
-					_popupSettingNormalGroup = list[i0];
-				}else if( list[i0]._groupName == "popupSettingSoundOnly"){
-					_popupSettingSoundOnlyGroup = list[i0];
+			for (int i = 0; i < list.Length; i++) {
+				if( list[i]._groupName == "popupSettingAll"){
+					_popupSettingAllGroup = list[i];
+				} else if( list[i]._groupName == "popupSettingNormal"){
+					_popupSettingNormalGroup = list[i];
+				}else if( list[i]._groupName == "popupSettingSoundOnly"){
+					_popupSettingSoundOnlyGroup = list[i];
 				}
-				else if( list[i0]._groupName == "popupSettingIOS"){
-					_popupSettingIOSGroup = list[i0];
+				else if( list[i]._groupName == "popupSettingIOS"){
+					_popupSettingIOSGroup = list[i];
 				}
 			}
 		}
