@@ -870,10 +870,10 @@ public class GUIPopupSortStateHandler : GUIStateHandler
         int type = (int)(itemCharSupporterInfo.ItemData.itemInfo.weaponType);
 
         int index = -1;
-        int[] weaponTxts = { 1, 2, 5, 7, 9 };
-        for (int i = 0; i < weaponTxts.Length; i++)
+        int[] weaponTypes = { 1, 2, 5, 7, 9 };
+        for (int i = 0; i < weaponTypes.Length; i++)
         {
-          if (type == weaponTxts[i])
+          if (type == weaponTypes[i])
           {
             index = i;
             break;
