@@ -136,8 +136,8 @@ public class GUIPopupStateHandler : GUIStateHandler
                 GUI.matrix = Matrix4x4.identity;
                 var renderRect = rect;
                 renderRect.x = renderRect.y = 0;
-                renderRect.width = (float)Screen.width;
-                renderRect.height = (float)Screen.height;
+                renderRect.width = Screen.width;
+                renderRect.height = Screen.height;
                 GUI.DrawTexture(renderRect, component._texture2DList[0]);
                 GUI.matrix = originMatrix;
                 GUI.BeginGroup(componentGroup._groupRect);
