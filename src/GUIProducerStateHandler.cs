@@ -45,8 +45,8 @@ public class GUIProducerStateHandler : GUIStateHandler
                 GUI.matrix = Matrix4x4.identity;
                 var renderRect = rect;
                 renderRect.x = renderRect.y = 0;
-                renderRect.width = (float)Screen.width;
-                renderRect.height = (float)Screen.height;
+                renderRect.width = Screen.width;
+                renderRect.height = Screen.height;
                 GUI.DrawTexture(renderRect, component._texture2DList[0]);
                 GUI.matrix = originMatrix;
                 GUI.BeginGroup(componentGroup._groupRect);
@@ -66,7 +66,7 @@ public class GUIProducerStateHandler : GUIStateHandler
                 // The line count is taken from entry 21 of the default language. That entry must
                 // hold as many lines as the Producer text group, or get() will be asked for
                 // indexes it doesn't have.
-                int textSize = TextResLang.textResInstance.defLang[21]._textArray.Length;
+                int textSize = TextResLang.textResInstance.defLang[(int)GameConfig.TextResGroupEnum.Producer]._textArray.Length;
                 for (int i = 0; i < textSize; ++i)
                 {
                     // Lines are placed 30 pixels apart, measured from the current scroll offset.
