@@ -79,7 +79,7 @@ public class GUIQiangFaStateHandler : GUIStateHandler
 
     public override void init()
     {
-        _charIconHandler = (GUICharIconHandler)attachComponentTo<GUICharIconHandler>(gameObject);
+        _charIconHandler = attachComponentTo<GUICharIconHandler>(gameObject);
         _textureFont = GUIMainEventHandler.Instance.getGUITextureFont("fontItemQty");
 
         GUIMain GUIInstance = GUIMain.Instance;
@@ -268,7 +268,7 @@ public class GUIQiangFaStateHandler : GUIStateHandler
         {
             if (buttonClicked == PopupButtonType.OK)
             {
-                GUIStateHandler shangChengStateHandler = (GUIStateHandler)attachComponentTo<GUIShangChengStateHandler>(gameObject);
+                GUIStateHandler shangChengStateHandler = attachComponentTo<GUIShangChengStateHandler>(gameObject);
                 EnterStateStringParam param = new EnterStateStringParam();
                 param._stringParam = "chargeGoldcoin";
                 GUIMainEventHandler.Instance.updateState(shangChengStateHandler, param);
@@ -279,7 +279,7 @@ public class GUIQiangFaStateHandler : GUIStateHandler
         {
             if (buttonClicked == PopupButtonType.OK)
             {
-                GUIStateHandler shangChengStateHandler = (GUIStateHandler)attachComponentTo<GUIShangChengStateHandler>(gameObject);
+                GUIStateHandler shangChengStateHandler = attachComponentTo<GUIShangChengStateHandler>(gameObject);
                 EnterStateStringParam param = new EnterStateStringParam();
                 param._stringParam = "chargeCash";
                 GUIMainEventHandler.Instance.updateState(shangChengStateHandler, param);
@@ -321,7 +321,7 @@ public class GUIQiangFaStateHandler : GUIStateHandler
             else if (componentName == "btnBack")
             {
                 GUIMainEventHandler GUIEventHandler = GUIMainEventHandler.Instance;
-                GUIStateHandler cangKuStateHandler = (GUIStateHandler)attachComponentTo<GUICangKuStateHandler>(gameObject);
+                GUIStateHandler cangKuStateHandler = attachComponentTo<GUICangKuStateHandler>(gameObject);
                 EnterStateFilterQiangFaParam enterStateFilterQiangFa = new EnterStateFilterQiangFaParam();
                 // Returns to the storage screen filtered for levelling. Characters go to the
                 // character tab, and everything else, including a missing card, goes to the item
@@ -385,7 +385,7 @@ public class GUIQiangFaStateHandler : GUIStateHandler
             else if (componentName == "btnBack")
             {
                 GUIMainEventHandler GUIEventHandler = GUIMainEventHandler.Instance;
-                GUIStateHandler cangKuStateHandler = (GUIStateHandler)attachComponentTo<GUICangKuStateHandler>(gameObject);
+                GUIStateHandler cangKuStateHandler = attachComponentTo<GUICangKuStateHandler>(gameObject);
                 EnterStateFilterQiangFaParam enterStateFilterQiangFa = new EnterStateFilterQiangFaParam();
                 enterStateFilterQiangFa._stringParam = "btnWuQi";
                 enterStateFilterQiangFa._isFilterXiangQian = true;
@@ -552,10 +552,10 @@ public class GUIQiangFaStateHandler : GUIStateHandler
             {
                 if (_itemCharSupporterInfo != null)
                 {
-                    InvItemInfo[] embedItemInfo2 = _itemCharSupporterInfo.getEmbedItemInfo();
-                    if (embedItemInfo2 != null && embedItemInfo2.Length > 1)
+                    InvItemInfo[] embedItemInfos = _itemCharSupporterInfo.getEmbedItemInfo();
+                    if (embedItemInfos != null && embedItemInfos.Length > 1)
                     {
-                        if (embedItemInfo2[1] != null)
+                        if (embedItemInfos[1] != null)
                         {
                             GUI.DrawTexture(r, component._texture2DList[2]);
                         }
@@ -579,10 +579,10 @@ public class GUIQiangFaStateHandler : GUIStateHandler
             {
                 if (_itemCharSupporterInfo != null)
                 {
-                    InvItemInfo[] embedItemInfo3 = _itemCharSupporterInfo.getEmbedItemInfo();
-                    if (embedItemInfo3 != null && embedItemInfo3.Length > 2)
+                    InvItemInfo[] embedItemInfos = _itemCharSupporterInfo.getEmbedItemInfo();
+                    if (embedItemInfos != null && embedItemInfos.Length > 2)
                     {
-                        if (embedItemInfo3[2] != null)
+                        if (embedItemInfos[2] != null)
                         {
                             GUI.DrawTexture(r, component._texture2DList[2]);
                         }
@@ -607,20 +607,20 @@ public class GUIQiangFaStateHandler : GUIStateHandler
                 bool found = false;
                 if (_itemCharSupporterInfo != null)
                 {
-                    InvItemInfo[] embedItemInfo4 = _itemCharSupporterInfo.getEmbedItemInfo();
-                    if (embedItemInfo4 != null && embedItemInfo4.Length > _selectedSlotIndex)
+                    InvItemInfo[] embedItemInfos = _itemCharSupporterInfo.getEmbedItemInfo();
+                    if (embedItemInfos != null && embedItemInfos.Length > _selectedSlotIndex)
                     {
                         found = true;
 
-                        InvItemInfo embedItemInfo = embedItemInfo4[_selectedSlotIndex];
+                        InvItemInfo slotGemInfo = embedItemInfos[_selectedSlotIndex];
 
                         // Draws maxQuality + 1 filled stars, then pads to 5 with empty stars, each
                         // 19 px apart. For example, maxQuality 2 gives 3 filled and 2 empty. With
                         // no gem, or an unopened socket, all 5 are empty.
                         int i = 0;
-                        if (embedItemInfo != null)
+                        if (slotGemInfo != null)
                         {
-                            for (; i < embedItemInfo.maxQuality + 1; i++)
+                            for (; i < slotGemInfo.maxQuality + 1; i++)
                             {
                                 GUI.DrawTexture(r, component._texture2DList[1]);
                                 r.x += 19.0f;
@@ -657,15 +657,15 @@ public class GUIQiangFaStateHandler : GUIStateHandler
                     if (embedItemInfo != null && embedItemInfo.Length > _selectedSlotIndex)
                     {
                         found = true;
-                        InvItemInfo embedItemInfo2 = embedItemInfo[_selectedSlotIndex];
-                        if (embedItemInfo2 != null)
+                        InvItemInfo slotGemInfo = embedItemInfo[_selectedSlotIndex];
+                        if (slotGemInfo != null)
                         {
                             // The text shows the removal cost and chance (offsets 6 to 8) for a
                             // filled socket.
-                            sMsg = string.Format(TextResLang.@get(GameConfig.TextResGroupEnum.Extra, 42), TextResLang.@get(GameConfig.TextResGroupEnum.Extra, 44), XiangQianReq[_selectedSlotIndex * 9 + 7],
-                                (XiangQianReq[_selectedSlotIndex * 9 + 6] == 0) ? TextResLang.@get(GameConfig.TextResGroupEnum.Attribute, 8) : TextResLang.@get(GameConfig.TextResGroupEnum.Attribute, 9));
+                            sMsg = string.Format(TextResLang.get(GameConfig.TextResGroupEnum.Extra, 42), TextResLang.get(GameConfig.TextResGroupEnum.Extra, 44), XiangQianReq[_selectedSlotIndex * 9 + 7],
+                                (XiangQianReq[_selectedSlotIndex * 9 + 6] == 0) ? TextResLang.get(GameConfig.TextResGroupEnum.Attribute, 8) : TextResLang.get(GameConfig.TextResGroupEnum.Attribute, 9));
                             sMsg = sMsg + "\n";
-                            sMsg = sMsg + string.Format(TextResLang.@get(GameConfig.TextResGroupEnum.Extra, 41), XiangQianReq[_selectedSlotIndex * 9 + 8]);
+                            sMsg = sMsg + string.Format(TextResLang.get(GameConfig.TextResGroupEnum.Extra, 41), XiangQianReq[_selectedSlotIndex * 9 + 8]);
 
                             GUI.Label(r, sMsg, GUIMain._upperLeftLabel);
 
@@ -674,16 +674,16 @@ public class GUIQiangFaStateHandler : GUIStateHandler
                             r.width = 92.0f;
                             r.height = 94.0f;
                             GUI.DrawTexture(r, component._texture2DList[1]);
-                            GUI.DrawTexture(r, embedItemInfo2.iconTexture);
+                            GUI.DrawTexture(r, slotGemInfo.iconTexture);
 
                             r.x = r.xMax + 10.0f;
                             r.width = 150.0f;
                             r.height = 100.0f;
-                            GUI.Label(r, TextResLang.@get(GameConfig.TextResGroupEnum.Item, embedItemInfo2.itemNameId), GUIMain._upperLeftLabel);
+                            GUI.Label(r, TextResLang.get(GameConfig.TextResGroupEnum.Item, slotGemInfo.itemNameId), GUIMain._upperLeftLabel);
 
                             // Builds a temporary one-item info object only to read the gem's first
                             // attribute for display.
-                            InvItemData itemData = InvItemData.createItemData(embedItemInfo2, 1, embedItemInfo2.maxQuality);
+                            InvItemData itemData = InvItemData.createItemData(slotGemInfo, 1, slotGemInfo.maxQuality);
                             ItemCharSupporterInfo itemCharSupporterInfo = new ItemCharSupporterInfo();
                             itemCharSupporterInfo.ItemData = itemData;
 
@@ -707,10 +707,10 @@ public class GUIQiangFaStateHandler : GUIStateHandler
                         {
                             // The text shows the cost and chance for setting a gem (offsets 3 to
                             // 5) in an open empty socket.
-                            sMsg = string.Format(TextResLang.@get(GameConfig.TextResGroupEnum.Extra, 42), TextResLang.@get(GameConfig.TextResGroupEnum.Extra, 39), XiangQianReq[_selectedSlotIndex * 9 + 4],
-                                (XiangQianReq[_selectedSlotIndex * 9 + 3] == 0) ? TextResLang.@get(GameConfig.TextResGroupEnum.Attribute, 8) : TextResLang.@get(GameConfig.TextResGroupEnum.Attribute, 9));
+                            sMsg = string.Format(TextResLang.get(GameConfig.TextResGroupEnum.Extra, 42), TextResLang.get(GameConfig.TextResGroupEnum.Extra, 39), XiangQianReq[_selectedSlotIndex * 9 + 4],
+                                (XiangQianReq[_selectedSlotIndex * 9 + 3] == 0) ? TextResLang.get(GameConfig.TextResGroupEnum.Attribute, 8) : TextResLang.get(GameConfig.TextResGroupEnum.Attribute, 9));
                             sMsg = sMsg + "\n";
-                            sMsg = sMsg + string.Format(TextResLang.@get(GameConfig.TextResGroupEnum.Extra, 41), XiangQianReq[_selectedSlotIndex * 9 + 5]);
+                            sMsg = sMsg + string.Format(TextResLang.get(GameConfig.TextResGroupEnum.Extra, 41), XiangQianReq[_selectedSlotIndex * 9 + 5]);
 
                             GUI.Label(r, sMsg, GUIMain._upperLeftLabel);
 
@@ -726,7 +726,7 @@ public class GUIQiangFaStateHandler : GUIStateHandler
                             // back through _embedItemCharSupporterInfo in enterState.
                             if (GUI.Button(r, string.Empty, guiStyle))
                             {
-                                GUIStateHandler cangKuStateHandler = (GUIStateHandler)attachComponentTo<GUICangKuStateHandler>(gameObject);
+                                GUIStateHandler cangKuStateHandler = attachComponentTo<GUICangKuStateHandler>(gameObject);
                                 EnterStateFilterQiangFaParam enterStateFilterQiangFa = new EnterStateFilterQiangFaParam();
                                 enterStateFilterQiangFa._stringParam = "btnBaoZhu";
                                 enterStateFilterQiangFa._selectedItemCharSupporterInfo = _itemCharSupporterInfo;
@@ -745,11 +745,11 @@ public class GUIQiangFaStateHandler : GUIStateHandler
                             r.height = 100.0f;
                             if(_selectedSlotItemData != null)
                             {
-                                GUI.Label(r, TextResLang.@get(GameConfig.TextResGroupEnum.Item, _selectedSlotItemData.itemInfo.itemNameId), GUIMain._upperLeftLabel);
+                                GUI.Label(r, TextResLang.get(GameConfig.TextResGroupEnum.Item, _selectedSlotItemData.itemInfo.itemNameId), GUIMain._upperLeftLabel);
                             }
                             else
                             {
-                                GUI.Label(r, TextResLang.@get(GameConfig.TextResGroupEnum.Extra, 46), GUIMain._upperLeftLabel);
+                                GUI.Label(r, TextResLang.get(GameConfig.TextResGroupEnum.Extra, 46), GUIMain._upperLeftLabel);
                             }
 
                             if(_selectedSlotItemData != null)
@@ -777,10 +777,10 @@ public class GUIQiangFaStateHandler : GUIStateHandler
                 // an unopened socket, or when there is no card.
                 if (found == false)
                 {
-                    sMsg = string.Format(TextResLang.@get(GameConfig.TextResGroupEnum.Extra, 42), TextResLang.@get(GameConfig.TextResGroupEnum.Extra, 43), XiangQianReq[_selectedSlotIndex * 9 + 1],
-                        (XiangQianReq[_selectedSlotIndex * 9 + 0] == 0) ? TextResLang.@get(GameConfig.TextResGroupEnum.Attribute, 8) : TextResLang.@get(GameConfig.TextResGroupEnum.Attribute, 9));
+                    sMsg = string.Format(TextResLang.get(GameConfig.TextResGroupEnum.Extra, 42), TextResLang.get(GameConfig.TextResGroupEnum.Extra, 43), XiangQianReq[_selectedSlotIndex * 9 + 1],
+                        (XiangQianReq[_selectedSlotIndex * 9 + 0] == 0) ? TextResLang.get(GameConfig.TextResGroupEnum.Attribute, 8) : TextResLang.get(GameConfig.TextResGroupEnum.Attribute, 9));
                     sMsg = sMsg + "\n";
-                    sMsg = sMsg + string.Format(TextResLang.@get(GameConfig.TextResGroupEnum.Extra, 41), XiangQianReq[_selectedSlotIndex * 9 + 2]);
+                    sMsg = sMsg + string.Format(TextResLang.get(GameConfig.TextResGroupEnum.Extra, 41), XiangQianReq[_selectedSlotIndex * 9 + 2]);
 
                     GUI.Label(r, sMsg, GUIMain._upperLeftLabel);
                 }
@@ -882,13 +882,13 @@ public class GUIQiangFaStateHandler : GUIStateHandler
 
             InvItemData tmpItemData = _itemCharSupporterInfo.ItemData.Clone();
             tmpItemData.modLevel += 1;
-            int[] modifierOut2 = new int[44];
-            tmpItemData.postToModifierVector(modifierOut2, true);
-            _addValue1 = modifierOut2[6] + modifierOut2[42] - _value1;
-            _addValue2 = modifierOut2[6] + modifierOut2[43] - _value2;
+            int[] nextLevelModifierOut = new int[44];
+            tmpItemData.postToModifierVector(nextLevelModifierOut, true);
+            _addValue1 = nextLevelModifierOut[6] + nextLevelModifierOut[42] - _value1;
+            _addValue2 = nextLevelModifierOut[6] + nextLevelModifierOut[43] - _value2;
             tmpItemData = null;
             modifierOut = null;
-            modifierOut2 = null;
+            nextLevelModifierOut = null;
         }
         else if (_itemCharSupporterInfo._isChar)
         {
@@ -973,7 +973,7 @@ public class GUIQiangFaStateHandler : GUIStateHandler
         {
             if (_itemCharSupporterInfo._isItem && _itemCharSupporterInfo.ItemData.modLevel + 1 >= InvItemInfo.modExpTable.Length)
             {
-                string sError = string.Format(TextResLang.@get(GameConfig.TextResGroupEnum.Popup, 71), TextResLang.@get(GameConfig.TextResGroupEnum.Attribute, 32));
+                string sError = string.Format(TextResLang.get(GameConfig.TextResGroupEnum.Popup, 71), TextResLang.get(GameConfig.TextResGroupEnum.Attribute, 32));
 
                 PopupInfo errorPopupInfo = PopupInfo.Create(null, "upLevelLimit", sError, PopupType.AUTO_DISMISS, PopupButtonType.NONE, PopupButtonType.NONE, 1.0f);
                 GUIPopupStateHandler.Instance.addPopup(errorPopupInfo);
@@ -982,7 +982,7 @@ public class GUIQiangFaStateHandler : GUIStateHandler
             }
             else if (_itemCharSupporterInfo._isChar && _itemCharSupporterInfo.CharAttrib.level + 1 >= CharAttrib.expTable.Length)
             {
-                string sError = string.Format(TextResLang.@get(GameConfig.TextResGroupEnum.Popup, 71), TextResLang.@get(GameConfig.TextResGroupEnum.Attribute, 20));
+                string sError = string.Format(TextResLang.get(GameConfig.TextResGroupEnum.Popup, 71), TextResLang.get(GameConfig.TextResGroupEnum.Attribute, 20));
 
                 PopupInfo errorPopupInfo = PopupInfo.Create(null, "upLevelLimit", sError, PopupType.AUTO_DISMISS, PopupButtonType.NONE, PopupButtonType.NONE, 1.0f);
                 GUIPopupStateHandler.Instance.addPopup(errorPopupInfo);
@@ -1079,7 +1079,7 @@ public class GUIQiangFaStateHandler : GUIStateHandler
         }
         else
         {
-            PopupInfo popupInfo = PopupInfo.Create(null, "fail", TextResLang.@get(GameConfig.TextResGroupEnum.Popup, 132), PopupType.MANUAL_CANCEL, PopupButtonType.OK, PopupButtonType.NONE, 1.0f);
+            PopupInfo popupInfo = PopupInfo.Create(null, "fail", TextResLang.get(GameConfig.TextResGroupEnum.Popup, 132), PopupType.MANUAL_CANCEL, PopupButtonType.OK, PopupButtonType.NONE, 1.0f);
             GUIPopupStateHandler.Instance.addPopup(popupInfo);
         }
     }
@@ -1190,17 +1190,17 @@ public class GUIQiangFaStateHandler : GUIStateHandler
     {
         if (_itemCharSupporterInfo == null)
         {
-            string TEXT_WORD = TextResLang.@get(GameConfig.TextResGroupEnum.Extra, 39); // equipment
+            string TEXT_WORD = TextResLang.get(GameConfig.TextResGroupEnum.Extra, 39); // equipment
 
-            string sError = string.Format(TextResLang.@get(GameConfig.TextResGroupEnum.Extra, 0), TEXT_WORD);
+            string sError = string.Format(TextResLang.get(GameConfig.TextResGroupEnum.Extra, 0), TEXT_WORD);
             PopupInfo popupInfo = PopupInfo.Create(null, "reqSelectCard", sError, PopupType.MANUAL_CANCEL, PopupButtonType.OK, PopupButtonType.NONE, 1.0f);
             GUIPopupStateHandler.Instance.addPopup(popupInfo);
 
             return;
         }
 
-        InvItemInfo[] embedItemInfo2 = _itemCharSupporterInfo.getEmbedItemInfo();
-        if (embedItemInfo2 != null && embedItemInfo2.Length >= 3)
+        InvItemInfo[] embedItemInfo = _itemCharSupporterInfo.getEmbedItemInfo();
+        if (embedItemInfo != null && embedItemInfo.Length >= 3)
         {
             return;
         }
@@ -1236,7 +1236,6 @@ public class GUIQiangFaStateHandler : GUIStateHandler
         }
         else
         {
-            InvItemInfo[] embedItemInfo = embedItemInfo2;
             int slotLen = (embedItemInfo == null) ? 0 : embedItemInfo.Length;
 
             // Offline, only the next socket in order can be opened. For example, with 1 socket
@@ -1360,15 +1359,15 @@ public class GUIQiangFaStateHandler : GUIStateHandler
 
                 // Counts the filled sockets after placing the gem, for the achievement. For
                 // example, two filled sockets report 2.
-                int c = 0;
+                int filledSlotCount = 0;
                 for (int i = 0; i < slotLen; i++)
                 {
                     if (embedItemInfo[i] != null)
                     {
-                        c++;
+                        filledSlotCount++;
                     }
                 }
-                if (OfflineManager.Instance != null) OfflineManager.Instance.updateAchievementQuest("EMBED_EQUIP_GE", c, 0);
+                if (OfflineManager.Instance != null) OfflineManager.Instance.updateAchievementQuest("EMBED_EQUIP_GE", filledSlotCount, 0);
             }
 
             Inventory.mainInstance.saveGame();
@@ -1410,7 +1409,7 @@ public class GUIQiangFaStateHandler : GUIStateHandler
             return;
         }
 
-        PopupInfo popupInfo = PopupInfo.Create(this, "unEmbed", TextResLang.@get(GameConfig.TextResGroupEnum.Popup, 89), PopupType.MANUAL_CANCEL, PopupButtonType.OK, PopupButtonType.CANCEL, 1.0f);
+        PopupInfo popupInfo = PopupInfo.Create(this, "unEmbed", TextResLang.get(GameConfig.TextResGroupEnum.Popup, 89), PopupType.MANUAL_CANCEL, PopupButtonType.OK, PopupButtonType.CANCEL, 1.0f);
         GUIPopupStateHandler.Instance.addPopup(popupInfo);
     }
 
@@ -1430,7 +1429,7 @@ public class GUIQiangFaStateHandler : GUIStateHandler
                 GUIMain.Instance.callBuyGoldBox();
                 break;
             case -3:
-                popupInfo = PopupInfo.Create(null, "error", TextResLang.@get(GameConfig.TextResGroupEnum.Popup, 88), PopupType.MANUAL_CANCEL | PopupType.AUTO_DISMISS, PopupButtonType.NONE, PopupButtonType.NONE, 1.0f);
+                popupInfo = PopupInfo.Create(null, "error", TextResLang.get(GameConfig.TextResGroupEnum.Popup, 88), PopupType.MANUAL_CANCEL | PopupType.AUTO_DISMISS, PopupButtonType.NONE, PopupButtonType.NONE, 1.0f);
                 break;
         }
 
@@ -1452,26 +1451,26 @@ public class GUIQiangFaStateHandler : GUIStateHandler
             string sResult = string.Empty;
             if (xqResult > 0)
             {
-                sResult = TextResLang.@get(GameConfig.TextResGroupEnum.Popup, 91);
+                sResult = TextResLang.get(GameConfig.TextResGroupEnum.Popup, 91);
             }
             else
             {
-                sResult = TextResLang.@get(GameConfig.TextResGroupEnum.Popup, 90);
+                sResult = TextResLang.get(GameConfig.TextResGroupEnum.Popup, 90);
             }
 
             string act = string.Empty;
 
             if (mode == 0)
             {
-                act = TextResLang.@get(GameConfig.TextResGroupEnum.Extra, 43);
+                act = TextResLang.get(GameConfig.TextResGroupEnum.Extra, 43);
             }
             else if (mode == 1)
             {
-                act = TextResLang.@get(GameConfig.TextResGroupEnum.Extra, 39);
+                act = TextResLang.get(GameConfig.TextResGroupEnum.Extra, 39);
             }
             else if (mode == 2)
             {
-                act = TextResLang.@get(GameConfig.TextResGroupEnum.Extra, 44);
+                act = TextResLang.get(GameConfig.TextResGroupEnum.Extra, 44);
             }
 
             PopupInfo popupInfo = PopupInfo.Create(null, "ok", string.Format(sResult, act), PopupType.MANUAL_CANCEL, PopupButtonType.OK, PopupButtonType.NONE, 1.0f);
@@ -1481,7 +1480,7 @@ public class GUIQiangFaStateHandler : GUIStateHandler
         }
         else
         {
-            PopupInfo popupInfo = PopupInfo.Create(null, "fail", TextResLang.@get(GameConfig.TextResGroupEnum.Popup, 132), PopupType.MANUAL_CANCEL, PopupButtonType.OK, PopupButtonType.NONE, 1.0f);
+            PopupInfo popupInfo = PopupInfo.Create(null, "fail", TextResLang.get(GameConfig.TextResGroupEnum.Popup, 132), PopupType.MANUAL_CANCEL, PopupButtonType.OK, PopupButtonType.NONE, 1.0f);
             GUIPopupStateHandler.Instance.addPopup(popupInfo);
         }
     }
