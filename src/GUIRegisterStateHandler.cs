@@ -17,8 +17,8 @@ public class GUIRegisterStateHandler : GUIStateHandler, PopupHandler
 
     private string _emailCheckAvailable;
 
-    private UTF8Encoding _unicodeEncoding = new UTF8Encoding();
-    private Regex _regex = new Regex("^([a-zA-Z0-9])+([a-zA-Z0-9\\._-])*@([a-zA-Z0-9])+([a-zA-Z0-9\\._-])*\\.([a-zA-Z])+$", RegexOptions.Compiled);
+    private UTF8Encoding _utf8Encoding = new UTF8Encoding();
+    private Regex _emailRegex = new Regex("^([a-zA-Z0-9])+([a-zA-Z0-9\\._-])*@([a-zA-Z0-9])+([a-zA-Z0-9\\._-])*\\.([a-zA-Z])+$", RegexOptions.Compiled);
 
     private bool[] _validFormat = new bool[5];
 
@@ -65,11 +65,11 @@ public class GUIRegisterStateHandler : GUIStateHandler, PopupHandler
         if (_validFormat[0])
         {
             UTF8Encoding utf8 = new UTF8Encoding();
-            byte[] unicodeBytes = utf8.GetBytes(_nickname);
+            byte[] utf8Bytes = utf8.GetBytes(_nickname);
             // A nickname fails only when it is both over 10 UTF-8 bytes and over 5 characters, so
             // five CJK characters (15 bytes) pass, while ten ASCII characters (10 bytes) also
             // pass; the text field caps input at 10 characters.
-            if (unicodeBytes.Length > 10 && _nickname.Length > 5)
+            if (utf8Bytes.Length > 10 && _nickname.Length > 5)
             {
                 _validFormat[0] = false;
             }
@@ -132,7 +132,7 @@ public class GUIRegisterStateHandler : GUIStateHandler, PopupHandler
         //username: 6-16 alpha or number, first char should be an alpha
         if (string.IsNullOrEmpty(_username) || _username.Length < 6 ||
             ((_username[0] < 'A' || _username[0] > 'Z') && (_username[0] < 'a' || _username[0] > 'z')) ||
-            _username.Length != _unicodeEncoding.GetBytes(_username).Length)
+            _username.Length != _utf8Encoding.GetBytes(_username).Length)
         {
             _validFormat[1] = false;
         }
@@ -188,7 +188,7 @@ public class GUIRegisterStateHandler : GUIStateHandler, PopupHandler
                 _validFormat[4] = false;
             }
         }
-        else if (string.IsNullOrEmpty(_email) || !_email.Contains("@") || !_email.Contains(".") || !_regex.IsMatch(_email))
+        else if (string.IsNullOrEmpty(_email) || !_email.Contains("@") || !_email.Contains(".") || !_emailRegex.IsMatch(_email))
         {
             _validFormat[4] = false;
 
@@ -220,14 +220,14 @@ public class GUIRegisterStateHandler : GUIStateHandler, PopupHandler
     /// </summary>
     public override void init()
     {
-        GUIMain.GUIComponentGroup loginGroup = GUIMain.Instance.getGUIComponentGroup("register");
+        GUIMain.GUIComponentGroup registerGroup = GUIMain.Instance.getGUIComponentGroup("register");
         if (GameConfig.ENABLE_KEYCODE_REGISTER)
         {
-            GUIMain.GUIComponent emailTitle = GUIMain.Instance.getGUIComponent(loginGroup, "emailTitle");
-            GUIMain.GUIComponent emailField = GUIMain.Instance.getGUIComponent(loginGroup, "emailField");
-            GUIMain.GUIComponent email      = GUIMain.Instance.getGUIComponent(loginGroup, "email");
-            GUIMain.GUIComponent emailState = GUIMain.Instance.getGUIComponent(loginGroup, "emailState");
-            GUIMain.GUIComponent emailTips  = GUIMain.Instance.getGUIComponent(loginGroup, "emailTips");
+            GUIMain.GUIComponent emailTitle = GUIMain.Instance.getGUIComponent(registerGroup, "emailTitle");
+            GUIMain.GUIComponent emailField = GUIMain.Instance.getGUIComponent(registerGroup, "emailField");
+            GUIMain.GUIComponent email      = GUIMain.Instance.getGUIComponent(registerGroup, "email");
+            GUIMain.GUIComponent emailState = GUIMain.Instance.getGUIComponent(registerGroup, "emailState");
+            GUIMain.GUIComponent emailTips  = GUIMain.Instance.getGUIComponent(registerGroup, "emailTips");
 
             emailTitle._visible = false;
             emailField._visible = false;
@@ -237,11 +237,11 @@ public class GUIRegisterStateHandler : GUIStateHandler, PopupHandler
         }
         else
         {
-            GUIMain.GUIComponent keycodeTitle = GUIMain.Instance.getGUIComponent(loginGroup, "keycodeTitle");
-            GUIMain.GUIComponent keycodeField = GUIMain.Instance.getGUIComponent(loginGroup, "keycodeField");
-            GUIMain.GUIComponent keycode      = GUIMain.Instance.getGUIComponent(loginGroup, "keycode");
-            GUIMain.GUIComponent keycodeState = GUIMain.Instance.getGUIComponent(loginGroup, "keycodeState");
-            GUIMain.GUIComponent keycodeTips  = GUIMain.Instance.getGUIComponent(loginGroup, "keycodeTips");
+            GUIMain.GUIComponent keycodeTitle = GUIMain.Instance.getGUIComponent(registerGroup, "keycodeTitle");
+            GUIMain.GUIComponent keycodeField = GUIMain.Instance.getGUIComponent(registerGroup, "keycodeField");
+            GUIMain.GUIComponent keycode      = GUIMain.Instance.getGUIComponent(registerGroup, "keycode");
+            GUIMain.GUIComponent keycodeState = GUIMain.Instance.getGUIComponent(registerGroup, "keycodeState");
+            GUIMain.GUIComponent keycodeTips  = GUIMain.Instance.getGUIComponent(registerGroup, "keycodeTips");
 
             keycodeTitle._visible = false;
             keycodeField._visible = false;
@@ -386,7 +386,7 @@ public class GUIRegisterStateHandler : GUIStateHandler, PopupHandler
         GUIStartPageEventHandler eventHandler = gameObject.GetComponent<GUIStartPageEventHandler>();
         if (eventHandler != null)
         {
-            GUILoginStateHandler loginState = (GUILoginStateHandler)attachComponentTo<GUILoginStateHandler>(gameObject);
+            GUILoginStateHandler loginState = attachComponentTo<GUILoginStateHandler>(gameObject);
             eventHandler.updateState(loginState);
         }
     }
@@ -472,7 +472,7 @@ public class GUIRegisterStateHandler : GUIStateHandler, PopupHandler
             GUIStartPageEventHandler eventHandler = gameObject.GetComponent<GUIStartPageEventHandler>();
             if (eventHandler != null)
             {
-                GUILoginStateHandler loginState = (GUILoginStateHandler)attachComponentTo<GUILoginStateHandler>(gameObject);
+                GUILoginStateHandler loginState = attachComponentTo<GUILoginStateHandler>(gameObject);
                 eventHandler.updateState(loginState);
                 // The credentials are set after the state change, on the handler instance that was
                 // just attached.
