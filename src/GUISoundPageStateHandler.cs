@@ -39,7 +39,6 @@ public class GUISoundPageStateHandler : GUIStateHandler
     {	
 		string groupName = componentGroup._groupName;
 		string componentName = component._name;
-		Rect componentRect = component._rect;
 		
 		if (groupName == "soundPage") {
 			if (componentName == "btnOpen") {
@@ -53,7 +52,7 @@ public class GUISoundPageStateHandler : GUIStateHandler
 				PlayerPrefs.Save();
 				
 				// Reuses a start-page handler already on this object, or adds and initializes one.
-				GUIStateHandler guiStartPageStateHandler = (GUIStateHandler)GUIStateHandler.attachComponentTo<GUIStartPageStateHandler>(gameObject);
+				GUIStateHandler guiStartPageStateHandler = GUIStateHandler.attachComponentTo<GUIStartPageStateHandler>(gameObject);
 	                        
 				// Music is started here only on the open choice; the close choice goes to the
 				// start page silently.
@@ -67,7 +66,7 @@ public class GUISoundPageStateHandler : GUIStateHandler
 				PlayerPrefs.SetInt("BGMusic", GameConfig.EnableBackgroundMusic ? 1 : 0); //0:none 1:Enable
 				PlayerPrefs.SetInt("SoundEffect", GameConfig.EnableSoundEffect ? 1 : 0); //0:none 1:Enable
 				PlayerPrefs.Save();
-				GUIStateHandler guiStartPageStateHandler = (GUIStateHandler)GUIStateHandler.attachComponentTo<GUIStartPageStateHandler>(gameObject);
+				GUIStateHandler guiStartPageStateHandler = GUIStateHandler.attachComponentTo<GUIStartPageStateHandler>(gameObject);
 				
 				GUIStartPageEventHandler.Instance.updateState(guiStartPageStateHandler);
 				return true;
