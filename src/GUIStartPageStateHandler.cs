@@ -194,11 +194,11 @@ public class GUIStartPageStateHandler : GUIStateHandler
 		// When the sound page is not shown, saved choices are loaded here; keys never written
 		// count as 1, so sound and music start on.
 		if (! GameConfig.DisplaySoundPage) {
-			int count = PlayerPrefs.GetInt("BGMusic", 1);
-			int value = PlayerPrefs.GetInt("SoundEffect", 1);
+			int bgMusicSetting = PlayerPrefs.GetInt("BGMusic", 1);
+			int soundEffectSetting = PlayerPrefs.GetInt("SoundEffect", 1);
 			
-			GameConfig.EnableBackgroundMusic = (count > 0);
-			GameConfig.EnableSoundEffect = (value > 0);
+			GameConfig.EnableBackgroundMusic = (bgMusicSetting > 0);
+			GameConfig.EnableSoundEffect = (soundEffectSetting > 0);
 			
 			if (GameConfig.EnableBackgroundMusic) {
 				GUIStartPageEventHandler.Instance.playMusic(true);
@@ -232,11 +232,11 @@ public class GUIStartPageStateHandler : GUIStateHandler
 				
 			} else {
 				//进入起始页
-				GUIStateHandler guiStartPageStateHandler = (GUIStateHandler)GUIStateHandler.attachComponentTo<GUILoginStateHandler>(gameObject);
+				GUIStateHandler loginStateHandler = GUIStateHandler.attachComponentTo<GUILoginStateHandler>(gameObject);
                 // attachComponentTo returns null only when gameObject is null.
-                if(guiStartPageStateHandler != null)
+                if(loginStateHandler != null)
 				{
-					GUIStartPageEventHandler.Instance.updateState(guiStartPageStateHandler);
+					GUIStartPageEventHandler.Instance.updateState(loginStateHandler);
 				}
 			}
 		}
@@ -266,14 +266,14 @@ public class GUIStartPageStateHandler : GUIStateHandler
 		}
 
 		if (componentName == "btnPressToStart") {
-			GUIStyle customStyle1 = GUIMain.Instance.getGUIStyle();
+			GUIStyle buttonStyle = GUIMain.Instance.getGUIStyle();
 			
 			if (GameConfig.ENABLE_360_GAMECENTER) {
 				//登录按钮修改优化
 				Rect normalRect = new Rect (670, 550, 180, 84);
-				customStyle1.normal.background = component._texture2DList[1];  
-				customStyle1.active.background = component._texture2DList[2];  
-				if (GUI.Button (normalRect, string.Empty, customStyle1)) {
+				buttonStyle.normal.background = component._texture2DList[1];  
+				buttonStyle.active.background = component._texture2DList[2];  
+				if (GUI.Button (normalRect, string.Empty, buttonStyle)) {
 		               	GUIMain.Instance.playButtonSound ();
 				}
 			}
@@ -308,7 +308,7 @@ public class GUIStartPageStateHandler : GUIStateHandler
 			GUIStartPageEventHandler guiStartPageEventHandler = GetComponent<GUIStartPageEventHandler>();
 			
 			if (guiStartPageEventHandler != null) {
-				GUIStateHandler guiLoginStateHandler = (GUIStateHandler)GUIStateHandler.attachComponentTo<GUILoginStateHandler>(gameObject);
+				GUIStateHandler guiLoginStateHandler = GUIStateHandler.attachComponentTo<GUILoginStateHandler>(gameObject);
 				// The code reaches the login state as its enter parameter.
 				EnterStateStringParam param = new EnterStateStringParam();
 				param._stringParam = authorCode;
