@@ -260,8 +260,8 @@ public class GUITutorStateHandler : GUIStateHandler
             case TutorFlag.GUI_BU_ZHENG:
                 if (GUIMainEventHandler.Instance == null)
                     return;
-                StageProgress spCM = Inventory.mainInstance.getStageProcess(402);
-                if (spCM == null || spCM.playCount <= 0)
+                StageProgress stageProgress = Inventory.mainInstance.getStageProcess(402);
+                if (stageProgress == null || stageProgress.playCount <= 0)
                     return;
                 bool find = false;
                 foreach (CharAttrib ca in Inventory.mainInstance.charAttribArray)
