@@ -164,15 +164,15 @@ public class GUITutorUpLevel2StateHandler : GUITutorBaseHandler
 						GUI.BeginGroup(_endStageUpLevelContent._groupRect);
 						GUIMain.Instance.drawGUIComponent(_endStageUpLevelContent, 0, _btnUpLevel, 0);
 						
-						Rect fullBg = _btnUpLevel._rect;
+						Rect blinkRect = _btnUpLevel._rect;
 						// Grow the rect by 2 on each side, e.g. 100x40 becomes 104x44, so the
 						// blink frames the button.
-						fullBg.x -= 2;
-						fullBg.y -= 2;
-						fullBg.width += 4;
-						fullBg.height += 4;
+						blinkRect.x -= 2;
+						blinkRect.y -= 2;
+						blinkRect.width += 4;
+						blinkRect.height += 4;
 					
-						drawBlinkTexture(fullBg, tutorBlink);
+						drawBlinkTexture(blinkRect, tutorBlink);
 						
 						GUI.EndGroup();
 
@@ -203,16 +203,16 @@ public class GUITutorUpLevel2StateHandler : GUITutorBaseHandler
 						GUI.BeginGroup(_endStageUpLevelContent._groupRect);
 						GUIMain.Instance.drawGUIComponent(_endStageUpLevelContent, 0, _btnUpLevel, 0);
 						
-						Rect fullBg = _btnUpLevel._rect;
+						Rect blinkRect = _btnUpLevel._rect;
 						// The second slot sits HORI_DELTA_X to the right of the first, so shift
 						// the frame before padding it.
-						fullBg.x += endStageUplevelHandler.HORI_DELTA_X;
-						fullBg.x -= 2;
-						fullBg.y -= 2;
-						fullBg.width += 4;
-						fullBg.height += 4;
+						blinkRect.x += endStageUplevelHandler.HORI_DELTA_X;
+						blinkRect.x -= 2;
+						blinkRect.y -= 2;
+						blinkRect.width += 4;
+						blinkRect.height += 4;
 					
-						drawBlinkTexture(fullBg, tutorBlink);
+						drawBlinkTexture(blinkRect, tutorBlink);
 						
 						GUI.EndGroup();
 
