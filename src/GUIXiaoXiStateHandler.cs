@@ -135,11 +135,11 @@ public class GUIXiaoXiStateHandler : GUIStateHandler
                 {
                     if (_systemMessage != null)
                     {
-                        int height = 29;
+                        int lineHeight = 29;
                         // Each line takes 29 px, and the content adds 45 px of margin, so 10 lines
                         // give 290 + 45 = 335 px. The board is 40 px taller than the lines and 20
                         // px narrower to leave room for the scroll bar.
-                        int msgHeight = _systemMessage._msg.Count * height;
+                        int msgHeight = _systemMessage._msg.Count * lineHeight;
                         int contentHeight = msgHeight + 45;
                         float scrollViewHeight = Mathf.Max(componentGroup._groupRect.height, contentHeight);
                         Rect viewRect = new Rect(innerRect.x, innerRect.y, innerRect.width, scrollViewHeight);
@@ -163,23 +163,23 @@ public class GUIXiaoXiStateHandler : GUIStateHandler
                         // Tag bodies cannot contain '[', so tags cannot nest. A line matching the
                         // colour pattern is drawn as colour segments only, and url tags in it stay
                         // as plain text.
-                        string pattern = @"(\[color#([0-9a-fA-F]+)\])([^\[]*)(\[/color\])";
-                        string pattern2 = @"(\[url#([^\]]+)\])([^\[]*)(\[/url\])";
-                        Regex regex = new Regex(pattern);
-                        Regex regex2 = new Regex(pattern2);
+                        string colorPattern = @"(\[color#([0-9a-fA-F]+)\])([^\[]*)(\[/color\])";
+                        string urlPattern = @"(\[url#([^\]]+)\])([^\[]*)(\[/url\])";
+                        Regex colorRegex = new Regex(colorPattern);
+                        Regex urlRegex = new Regex(urlPattern);
                         Vector2 size;
                         for (int idx = 0; idx < _systemMessage._msg.Count; idx++)
                         {
                             string msg = _systemMessage._msg[idx];
-                            Rect row = new Rect(innerRect.x + 20, innerRect.y + idx * height + 20, innerRect.width, height);
-                            if (regex.IsMatch(msg))
+                            Rect row = new Rect(innerRect.x + 20, innerRect.y + idx * lineHeight + 20, innerRect.width, lineHeight);
+                            if (colorRegex.IsMatch(msg))
                             {
                                 // Split keeps the four captured groups, so each tag adds entries
                                 // after the text before it: text, opening tag, hex, body, closing
                                 // tag. That is why the step is 5. For example,
                                 // "a[color#12ab34]b[/color]c" gives a, [color#12ab34], 12ab34, b,
                                 // [/color], c; at i = 5 only the trailing "c" remains.
-                                string[] parts = regex.Split(msg);
+                                string[] parts = colorRegex.Split(msg);
                                 int c = parts.Length;
                                 for (int i = 0; i < c; i += 5)
                                 {
@@ -206,9 +206,9 @@ public class GUIXiaoXiStateHandler : GUIStateHandler
                                     GUIMain._upperLeftLabel.normal.textColor = Color.black;
                                 }
                             }
-                            else if (regex2.IsMatch(msg))
+                            else if (urlRegex.IsMatch(msg))
                             {
-                                string[] parts = regex2.Split(msg);
+                                string[] parts = urlRegex.Split(msg);
                                 int c = parts.Length;
                                 for (int i = 0; i < c; i += 5)
                                 {
@@ -352,12 +352,12 @@ public class GUIXiaoXiStateHandler : GUIStateHandler
 	{
 		string s = hexString.ToLower();
 		int value = 0;
-		float[] cl = new float[4]{0,0,0,1};
+		float[] channels = new float[4]{0,0,0,1};
 		for(int i = 0;i + 1 < s.Length && i < 8; i += 2)
 		{
 			value = System.Convert.ToInt32(s.Substring(i,2),16);
-			cl[i/2] = value / 255.0f;
+			channels[i/2] = value / 255.0f;
 		}
-		return new Color(cl[0],cl[1],cl[2],cl[3]);
+		return new Color(channels[0],channels[1],channels[2],channels[3]);
 	}
 }
