@@ -9,7 +9,7 @@ public class GUIZenvaliaLogoStateHandler : GUIStateHandler
 {
     private GUIMain.GUIComponentGroup zenvaliaLogoGroup;
     private GUIMain.GUIComponent loadingProgressBar;
-    private bool _displayLogo = false;
+    private bool _logoDisplayFinished = false;
     private int _logoIndex = 0;
 
     private Color _colorAlpha;
@@ -65,7 +65,7 @@ public class GUIZenvaliaLogoStateHandler : GUIStateHandler
             // counts as finished at once.
             GUIMain.Instance._dummyTexture = GUIStartPageEventHandler.Instance._blackTexture;
             _logoIndex = 0;
-            _displayLogo = true;
+            _logoDisplayFinished = true;
         }
     }
 
@@ -158,7 +158,7 @@ public class GUIZenvaliaLogoStateHandler : GUIStateHandler
     /// </summary>
     IEnumerator waitLogoDisplay()
     {
-        _displayLogo = false;
+        _logoDisplayFinished = false;
         if (GameConfig.ENABLE_360_LOGO)
         {
             yield return new WaitForSeconds(1.5f);
@@ -175,14 +175,14 @@ public class GUIZenvaliaLogoStateHandler : GUIStateHandler
             _logoIndex++;
             yield return new WaitForSeconds(3f);
         }
-        _displayLogo = true;
+        _logoDisplayFinished = true;
     }
 
     public bool IsFinishedDisplayLogo
     {
         get
         {
-            return _displayLogo;
+            return _logoDisplayFinished;
         }
     }
 
