@@ -251,7 +251,7 @@ public class GUIZhengTaoChapterStateHandler : GUIStateHandler, PopupHandler
                         {
                             string text = string.Format(TextResLang.get(GameConfig.TextResGroupEnum.Popup, 156), vipLevel);
                             PopupInfo info;
-                            info = info = PopupInfo.Create(this, "vip" + vipLevel, text, PopupType.MANUAL_CANCEL, PopupButtonType.OK, PopupButtonType.CANCEL, 1.0f, -1);
+                            info = PopupInfo.Create(this, "vip" + vipLevel, text, PopupType.MANUAL_CANCEL, PopupButtonType.OK, PopupButtonType.CANCEL, 1.0f, -1);
                             GUIPopupStateHandler.Instance.addPopup(info);
                         }
                     }
@@ -365,14 +365,13 @@ public class GUIZhengTaoChapterStateHandler : GUIStateHandler, PopupHandler
 
     void autoChapterSelect(bool stageType, int hardMode, int chapterNameId)
     {
-        int tempSelectIndex = chapterNameId;
         // This is the farthest the list can scroll: the total item width minus the visible width.
         // For example, 10 items at 200 wide in an 800-wide group gives a maximum of 1200.
         float allMaxScrollSize = this._chapterGroup._listItemDetail._curItemCount * this._chapterGroup._listItemDetail._nextItemDeltaX - this._chapterGroup._groupRect.width;
         // The offset is clamped so the last page is never scrolled past. It is negated because
         // scrolling toward later items uses a negative X. Passing chapterNameId directly as the
         // index puts that chapter's successor at the left edge.
-        float scrolledX = -Mathf.Min(allMaxScrollSize, tempSelectIndex * this._chapterGroup._listItemDetail._nextItemDeltaX);
+        float scrolledX = -Mathf.Min(allMaxScrollSize, chapterNameId * this._chapterGroup._listItemDetail._nextItemDeltaX);
         GUIMain.Instance.onScroll(this._chapterGroup, scrolledX, 0);
     }
 
@@ -407,11 +406,11 @@ public class GUIZhengTaoChapterStateHandler : GUIStateHandler, PopupHandler
 
     void updateChapterLock()
     {
-        int nmm = countChapterMax(this._hardMode, false);
+        int chapterCount = countChapterMax(this._hardMode, false);
         // Chapter IDs start at 1, so the highest non-survival chapterNameId is the array length
         // and slot i stands for chapter i + 1. If the mode has no stages, the count is -1 and this
         // allocation throws.
-        this._chapterLock = new bool[nmm];
+        this._chapterLock = new bool[chapterCount];
         for (int i = 0; i < this._chapterLock.Length; i++)
         {
             // 确定第一关
