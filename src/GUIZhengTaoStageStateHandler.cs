@@ -345,7 +345,7 @@ public class GUIZhengTaoStageStateHandler : GUIStateHandler, PopupHandler {
 					r.height = 126;
 					GUI.BeginGroup(r);
 					{
-						Color temp;
+						Color savedColor;
 						float top;
 						float left;
 						
@@ -357,10 +357,10 @@ public class GUIZhengTaoStageStateHandler : GUIStateHandler, PopupHandler {
 						r.height = 26;
 						// The label style is shared across the GUI, so each colour change is
 						// restored right after drawing.
-						temp = GUIMain._middleCenterLabel.normal.textColor;
+						savedColor = GUIMain._middleCenterLabel.normal.textColor;
 						GUIMain._middleCenterLabel.normal.textColor = Color.red;
 						GUI.Label(r, rankInfo._rank, GUIMain._middleCenterLabel);
-						GUIMain._middleCenterLabel.normal.textColor = temp;
+						GUIMain._middleCenterLabel.normal.textColor = savedColor;
 						
 						top = 26;
 						left = 26;
@@ -380,19 +380,19 @@ public class GUIZhengTaoStageStateHandler : GUIStateHandler, PopupHandler {
 						r.y = 74;
 						r.width = 102;
 						r.height = 26;
-						temp = GUIMain._middleCenterLabel.normal.textColor;
+						savedColor = GUIMain._middleCenterLabel.normal.textColor;
 						GUIMain._middleCenterLabel.normal.textColor = Color.yellow;
 						GUI.Label(r, rankInfo._score, GUIMain._middleCenterLabel);
-						GUIMain._middleCenterLabel.normal.textColor = temp;
+						GUIMain._middleCenterLabel.normal.textColor = savedColor;
 						
 						r.x = 0;
 						r.y = 100;
 						r.width = 102;
 						r.height = 26;
-						temp = GUIMain._middleCenterLabel.normal.textColor;
+						savedColor = GUIMain._middleCenterLabel.normal.textColor;
 						GUIMain._middleCenterLabel.normal.textColor = Color.black;
 						GUI.Label(r, rankInfo._nickname, GUIMain._middleCenterLabel);
-						GUIMain._middleCenterLabel.normal.textColor = temp;
+						GUIMain._middleCenterLabel.normal.textColor = savedColor;
 					}
 					GUI.EndGroup();
 					rect.x += componentGroup._listItemDetail._nextItemDeltaX;
@@ -446,8 +446,8 @@ public class GUIZhengTaoStageStateHandler : GUIStateHandler, PopupHandler {
 			
 			// The popup uses the MANUAL_CANCEL type with no buttons. It shows while the level
 			// loads.
-			PopupInfo pinfo = PopupInfo.Create(this, "zhengTao", TextResLang.get(GameConfig.TextResGroupEnum.Popup, INSTANCE_BASE_CHAPTER), PopupType.MANUAL_CANCEL, PopupButtonType.NONE, PopupButtonType.NONE, 1.0f);
-			GUIPopupStateHandler.Instance.addPopup(pinfo);
+			PopupInfo popupInfo = PopupInfo.Create(this, "zhengTao", TextResLang.get(GameConfig.TextResGroupEnum.Popup, 11), PopupType.MANUAL_CANCEL, PopupButtonType.NONE, PopupButtonType.NONE, 1.0f);
+			GUIPopupStateHandler.Instance.addPopup(popupInfo);
 			
 			// The last started stage is remembered here so that returning with "PreStage" reopens
 			// it.
