@@ -714,7 +714,7 @@ public class GameConnectionEvent : MonoBehaviour
 				charAttrib.exp = charData._exp;
 				if (charData._charPrimaryAttrib != null) charAttrib.addCharPrimaryAttrib = charData._charPrimaryAttrib;
 				if (charData._unitAttrib != null) charAttrib.addUnitAttrib = charData._unitAttrib;
-				for (int j = 0; j < 5 && j < charData._equipItemUIDs.Length; j++)
+				for (int j = 0; j < CharAttrib.EQUIP_SLOT_COUNT && j < charData._equipItemUIDs.Length; j++)
 				{
 					if (charData._equipItemUIDs[j] > 0)
 					{
@@ -746,7 +746,7 @@ public class GameConnectionEvent : MonoBehaviour
 				supporterAttrib.charUniqueId = charData._id + "";
 				supporterAttrib.kingdomNameId = charData._kingdomNameId;
 				supporterAttrib.quality = charData._quality;
-				for (int j = 0; j < 2 && j < charData._equipItemUIDs.Length; j++)
+				for (int j = 0; j < SupporterAttrib.EQUIP_SLOT_COUNT && j < charData._equipItemUIDs.Length; j++)
 				{
 					if (charData._equipItemUIDs[j] > 0)
 					{
