@@ -10,7 +10,7 @@ public class GameConnectionTestGUI : MonoBehaviour
 {
 	bool _excutingCmd = false;
 	string _msg = null;
-	bool _flag;
+	bool _loginDialogShown;
 	float _excuteCmdInterval;
 	float _lastExcuteCmdTime = 0.0f;
 	
@@ -53,11 +53,11 @@ public class GameConnectionTestGUI : MonoBehaviour
 	
 	void OnGUI()
 	{
-		if (GUI.Button(new Rect(0, 0, 200, 50), _flag ? "hide" : "show"))
+		if (GUI.Button(new Rect(0, 0, 200, 50), _loginDialogShown ? "hide" : "show"))
 		{
-			_flag = !_flag;
+			_loginDialogShown = !_loginDialogShown;
 			
-			if (_flag )
+			if (_loginDialogShown )
 			{
 				LoginDialog.instance().show();
 			}
@@ -264,7 +264,7 @@ public class GameConnectionTestGUI : MonoBehaviour
 						
 						// Characters have five equipment slots and supporters two; a uid of zero
 						// or less means the slot is empty.
-						for(int j = 0; j < 5; j++) {
+						for(int j = 0; j < CharAttrib.EQUIP_SLOT_COUNT; j++) {
 							if(charData._equipItemUIDs[j] > 0) {
 								InvItemData itemData = getInvItemDataFromList(inventory.invItemDataArray,
 									charData._equipItemUIDs[j]);
@@ -292,14 +292,14 @@ public class GameConnectionTestGUI : MonoBehaviour
 							Debug.Log("SupporterInfo not found: "+charData._charInfoId);
 							continue;
 						}
-						SupporterAttrib charAttrib = new SupporterAttrib();
-						inventory.supporterAttribArray.Add(charAttrib);
-						charAttrib.supporterInfo = supporterInfo;
-						charAttrib.charUniqueId = charData._id+"";
-						charAttrib.kingdomNameId = charData._kingdomNameId;			
-						charAttrib.quality = charData._quality;
+						SupporterAttrib supporterAttrib = new SupporterAttrib();
+						inventory.supporterAttribArray.Add(supporterAttrib);
+						supporterAttrib.supporterInfo = supporterInfo;
+						supporterAttrib.charUniqueId = charData._id+"";
+						supporterAttrib.kingdomNameId = charData._kingdomNameId;			
+						supporterAttrib.quality = charData._quality;
 						
-						for(int j = 0; j < 2; j++) {
+						for(int j = 0; j < SupporterAttrib.EQUIP_SLOT_COUNT; j++) {
 							if(charData._equipItemUIDs[j] > 0) {
 								InvItemData itemData = getInvItemDataFromList(inventory.invItemDataArray, 
 									charData._equipItemUIDs[j]);
@@ -308,7 +308,7 @@ public class GameConnectionTestGUI : MonoBehaviour
 									continue;
 								}
 								
-								charAttrib.equipment[j] = itemData;
+								supporterAttrib.equipment[j] = itemData;
 							}
 						}
 					}
