@@ -176,24 +176,24 @@ public class InvItemEnhanceEffectData
 			if (enhanceEffectInfo.enhanceParticleOnWeapon)
 			{
 				// unitMeleeWeapon must be non-null here; it is dereferenced without a check.
-				Transform[] tarray = unitMeleeWeapon.getEnhanceParticleEmitter();
-				if(tarray != null)
+				Transform[] enhanceEmitters = unitMeleeWeapon.getEnhanceParticleEmitter();
+				if(enhanceEmitters != null)
 				{
-					foreach(Transform tmpT in tarray)
+					foreach(Transform emitter in enhanceEmitters)
 					{
-						applyEffectOnParticleInst(itemData, tmpT);
+						applyEffectOnParticleInst(itemData, emitter);
 					}
 				}
 
 			}
             if (enhanceEffectInfo.slotsParticleOnWeapon)
             {
-				Transform[] tarray = unitMeleeWeapon.getSlotsParticleEmitter();
-				if(tarray != null)
+				Transform[] slotsEmitters = unitMeleeWeapon.getSlotsParticleEmitter();
+				if(slotsEmitters != null)
 				{
-					foreach(Transform tmpT in tarray)
+					foreach(Transform emitter in slotsEmitters)
 					{
-						applyEffectOnSlotsParticleInst(itemData, slotsQualitySum, tmpT);
+						applyEffectOnSlotsParticleInst(itemData, slotsQualitySum, emitter);
 					}
 				}
 			}
@@ -293,9 +293,9 @@ public class InvItemEnhanceEffectData
 
 			// Quality sum is clamped to 1..24 and divided by 24, so a sum of 12 halves emission
 			// and 24 or more keeps it.
-			float colorMulti = Mathf.Clamp(slotsQualitySum, 1, 24) / 24.0f;
-            emitter.minEmission = emitter.minEmission * colorMulti;
-            emitter.maxEmission = emitter.maxEmission * colorMulti;
+			float emissionMulti = Mathf.Clamp(slotsQualitySum, 1, 24) / 24.0f;
+            emitter.minEmission = emitter.minEmission * emissionMulti;
+            emitter.maxEmission = emitter.maxEmission * emissionMulti;
 
 			// Each slot after the first adds a quarter to lifetime: 3 slots give 1.5.
 			float particleMulti = itemData.slotItemInfos != null && itemData.slotItemInfos.Length > 1 ? 1 + (itemData.slotItemInfos.Length - 1) * 0.25f : 1;
@@ -449,10 +449,10 @@ public class InvItemEnhanceEffectData
 			emitter.enabled = slotsQualitySum >= 2;
 			renderer.enabled = slotsQualitySum >= 2;
 
-			float colorMulti = Mathf.Clamp(slotsQualitySum, 1, 24) / 24.0f;
+			float emissionMulti = Mathf.Clamp(slotsQualitySum, 1, 24) / 24.0f;
 
-			emitter.minEmission = slotsParticleMinEmission * colorMulti;
-			emitter.maxEmission = slotsParticleMaxEmission * colorMulti;
+			emitter.minEmission = slotsParticleMinEmission * emissionMulti;
+			emitter.maxEmission = slotsParticleMaxEmission * emissionMulti;
 
 			float particleMulti = itemData.slotItemInfos != null && itemData.slotItemInfos.Length > 1 ? 1 + (itemData.slotItemInfos.Length - 1) * 0.25f : 1;
 
