@@ -343,7 +343,7 @@ public class Inventory : MonoBehaviour , ISaveSerializable
 			uint tutorFlag = 0;
 			for( int i=0; i<tutorFlags.Length; i++ )
 			{
-				tutorFlag |= (uint)((tutorFlags[i] ? 1 : 0) << (i & 0x1f));
+				tutorFlag |= (uint)((tutorFlags[i] ? 1 : 0) << i);
 			}
 			return tutorFlag;
 		}
@@ -351,7 +351,7 @@ public class Inventory : MonoBehaviour , ISaveSerializable
 		{
 			for( int i=0; i<tutorFlags.Length; i++ )
 			{
-				tutorFlags[i] = !(0L == (value & (1 << i)));
+				tutorFlags[i] = (value & (1 << i)) != 0;
 			}
 		}
 	}
@@ -424,8 +424,8 @@ public class Inventory : MonoBehaviour , ISaveSerializable
 	{
 		if( !GameConfig.OnlineMode )
 		{
-			Array.Resize(ref fameTable, RANK_NAME_GROUP_ID);
-			Array.Resize(ref salaryTable, RANK_NAME_GROUP_ID);
+			Array.Resize(ref fameTable, MAX_RANK + 1);
+			Array.Resize(ref salaryTable, MAX_RANK + 1);
 			
 			Array.Resize( ref CharAttrib.expTable, MAX_CHAR_LEVEL+1 );
 			Array.Resize( ref InvItemInfo.modExpTable, MAX_MOD_LEVEL+1 );
@@ -445,7 +445,7 @@ public class Inventory : MonoBehaviour , ISaveSerializable
 			{
 				CharAttrib.nextUniqueId = old_id + 1;
 			}
-			for( int i=0; i<5; i++ )
+			for( int i=0; i<CharAttrib.EQUIP_SLOT_COUNT; i++ )
 			{
 				InvItemData invItemData = tempCharAttrib.equipment[i];
 				if( invItemData != null )
@@ -462,7 +462,7 @@ public class Inventory : MonoBehaviour , ISaveSerializable
 			{
 				SupporterAttrib.nextUniqueId = old_id + 1;
 			}
-			for( int i=0; i<2; i++ )
+			for( int i=0; i<SupporterAttrib.EQUIP_SLOT_COUNT; i++ )
 			{
 				InvItemData invItemData = tempSupporterAttrib.equipment[i];
 				if( invItemData != null )
@@ -537,11 +537,11 @@ public class Inventory : MonoBehaviour , ISaveSerializable
 		
 		if( OfflineManager.Instance != null )
 		{
-			foreach( CharAttrib claupCharAttrib in charAttribArray )
+			foreach( CharAttrib charAttrib in charAttribArray )
 			{
-				OfflineManager.Instance.updateAchievementQuest( "QUALITY_CHAR_GE", claupCharAttrib.quality, 1 );
-				OfflineManager.Instance.updateAchievementQuest( "LEVEL_CHAR_GE", claupCharAttrib.level, 0 );
-				OfflineManager.Instance.updateAchievementOwnCharSupporter( "CHAR", claupCharAttrib.charInfo.charInfoId, 1 );
+				OfflineManager.Instance.updateAchievementQuest( "QUALITY_CHAR_GE", charAttrib.quality, 1 );
+				OfflineManager.Instance.updateAchievementQuest( "LEVEL_CHAR_GE", charAttrib.level, 0 );
+				OfflineManager.Instance.updateAchievementOwnCharSupporter( "CHAR", charAttrib.charInfo.charInfoId, 1 );
 			}
 		}
 		
@@ -974,14 +974,14 @@ public class Inventory : MonoBehaviour , ISaveSerializable
 		DateTime nowTime = DateTime.Now;
 		// 体力恢复
 		int battleEnergyAdd = Mathf.FloorToInt( Mathf.Clamp( (float)((nowTime-lastGenBattleEnergyTime).TotalHours*BATTLE_ENERGY_PER_HOUR), 0, 10000) );
-		int temp_battle_max = BattleEnergyMax;
+		int energyMax = BattleEnergyMax;
 		if( battleEnergyAdd >= 1 )
 		{
-			if( battleEnergy+battleEnergyAdd >= temp_battle_max )
+			if( battleEnergy+battleEnergyAdd >= energyMax )
 			{
-				if( battleEnergy < temp_battle_max )
+				if( battleEnergy < energyMax )
 				{
-					battleEnergy = temp_battle_max;
+					battleEnergy = energyMax;
 				}
 				lastGenBattleEnergyTime = nowTime;
 			}
@@ -994,14 +994,14 @@ public class Inventory : MonoBehaviour , ISaveSerializable
 		}
 		
 		int versusEnergyAdd = Mathf.FloorToInt( Mathf.Clamp( (float)((nowTime-lastGenVersusEnergyTime).TotalHours*VERSUS_ENERGY_PER_HOUR), 0, 10000) );
-		temp_battle_max = VersusEnergyMax;
+		energyMax = VersusEnergyMax;
 		if( versusEnergyAdd >= 1 )
 		{
-			if( versusEnergy+versusEnergyAdd >= temp_battle_max )
+			if( versusEnergy+versusEnergyAdd >= energyMax )
 			{
-				if( versusEnergy < temp_battle_max )
+				if( versusEnergy < energyMax )
 				{
-					versusEnergy = temp_battle_max;
+					versusEnergy = energyMax;
 				}
 				lastGenVersusEnergyTime = nowTime;
 			}
@@ -1496,7 +1496,7 @@ public class Inventory : MonoBehaviour , ISaveSerializable
 		resultCharAttrib.exp = 0;
 		resultCharAttrib.addCharPrimaryAttrib = new CharPrimaryAttrib();
 		resultCharAttrib.addUnitAttrib = new UnitAttrib();
-		resultCharAttrib.equipment = new InvItemData[5];
+		resultCharAttrib.equipment = new InvItemData[CharAttrib.EQUIP_SLOT_COUNT];
 		charAttribArray.Add(resultCharAttrib);
 		return resultCharAttrib;
 	}
@@ -1517,7 +1517,7 @@ public class Inventory : MonoBehaviour , ISaveSerializable
 		resultSupporterAttrib.charUniqueId = SupporterAttrib.nextUniqueId++ + "";
 		resultSupporterAttrib.kingdomNameId = supporterInfo.kingdomNameId;
 		resultSupporterAttrib.quality = (quality<0) ? supporterInfo.defaultQuality : quality;
-		resultSupporterAttrib.equipment = new InvItemData[2];
+		resultSupporterAttrib.equipment = new InvItemData[SupporterAttrib.EQUIP_SLOT_COUNT];
 		supporterAttribArray.Add(resultSupporterAttrib);
 		return resultSupporterAttrib;
 	}
