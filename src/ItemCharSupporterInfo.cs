@@ -66,8 +66,8 @@ public class ItemCharSupporterInfo
             _isItem = true;
 
             // One slot per modifier type; getAttr reads fixed indices 6, 42 and 43 from it, so it
-            // must stay at least 44 long.
-            _tmpModifierVector = new int[44];
+            // must stay at least COUNT (44) long.
+            _tmpModifierVector = new int[(int)UnitAttribModifierEnum.COUNT];
             bool showBaseLevel = _invItemData.itemInfo.itemClass == InvItemClass.EQUIP;
             _invItemData.postToModifierVector(_tmpModifierVector, showBaseLevel);
         }
@@ -164,15 +164,15 @@ public class ItemCharSupporterInfo
     {
         if (_isItem)
         {
-            return languageString.defLang[11][_invItemData.itemInfo.itemNameId];
+            return languageString.defLang[InvItemInfo.ITEM_NAME_GROUP_ID][_invItemData.itemInfo.itemNameId];
         }
         else if (_isChar)
         {
-            return languageString.defLang[7][_charAttrib.charInfo.charNickNameId];
+            return languageString.defLang[CharBaseInfo.CHAR_NAME_GROUP_ID][_charAttrib.charInfo.charNickNameId];
         }
         else if (_isSupporter)
         {
-            return languageString.defLang[7][_supporterAttrib.supporterInfo.charNickNameId];
+            return languageString.defLang[CharBaseInfo.CHAR_NAME_GROUP_ID][_supporterAttrib.supporterInfo.charNickNameId];
         }
         return string.Empty;
     }
@@ -301,7 +301,7 @@ public class ItemCharSupporterInfo
         }
         else
         {
-            extraString = languageString.defLang[0][18]; // Level
+            extraString = languageString.defLang[CharBaseInfo.ATTRIB_NAME_GROUP_ID][18]; // Level
         }
 
         extraString += ": ";
@@ -430,7 +430,7 @@ public class ItemCharSupporterInfo
             // Level requirement
             if (_invItemData.itemInfo.itemClass == InvItemClass.EQUIP && _invItemData.itemInfo.minLevel > 0)
             {
-                attrTitle = attrString = languageString.defLang[0][104];
+                attrTitle = attrString = languageString.defLang[CharBaseInfo.ATTRIB_NAME_GROUP_ID][104];
                 attrValue = _invItemData.itemInfo.minLevel;
                 extraFlag = 0;
 
@@ -469,7 +469,7 @@ public class ItemCharSupporterInfo
                         {
                             if (showPhyAttack && showAtackCount == 1)
                             {
-                                attrTitle = attrString = languageString.defLang[0][53];
+                                attrTitle = attrString = languageString.defLang[CharBaseInfo.ATTRIB_NAME_GROUP_ID][53];
                                 if (splitTitle)
                                 {
                                     attrString = string.Empty;
@@ -477,9 +477,9 @@ public class ItemCharSupporterInfo
                                 // Averages (base + low) and (base + high) into one figure, for
                                 // example 10, 4 and 8 gives (14 + 18) / 2 = 16; integer division
                                 // drops a half. It is appended as text, so attrValue stays 0.
-                                attrString = attrString + (_tmpModifierVector[6]
-                                                            + _tmpModifierVector[42] 
-                                                            + (_tmpModifierVector[6] + _tmpModifierVector[43])) / 2;
+                                attrString = attrString + (_tmpModifierVector[(int)UnitAttribModifierEnum.PHY_ATK_ADD]
+                                                            + _tmpModifierVector[(int)UnitAttribModifierEnum.PHY_ATK_ADD_LOW] 
+                                                            + (_tmpModifierVector[(int)UnitAttribModifierEnum.PHY_ATK_ADD] + _tmpModifierVector[(int)UnitAttribModifierEnum.PHY_ATK_ADD_HIGH])) / 2;
 
                                 extraFlag = 2;
                                 return true;
@@ -525,18 +525,18 @@ public class ItemCharSupporterInfo
                 if (splitTitle)
                 {
                     attrTitle = languageString.defLang[15][51];
-                    attrString = languageString.defLang[4][(int)_invItemData.itemInfo.applyItemSubClassMin];
+                    attrString = languageString.defLang[InvItemInfo.ITEMTYPE_NAME_GROUP_ID][(int)_invItemData.itemInfo.applyItemSubClassMin];
                     attrValue = 0;
                     extraFlag = 2;
                 }
                 else
                 {
                     attrTitle = attrString = string.Format(languageString.defLang[15][47],
-                                                              languageString.defLang[4][(int)_invItemData.itemInfo.applyItemSubClassMin]);
+                                                              languageString.defLang[InvItemInfo.ITEMTYPE_NAME_GROUP_ID][(int)_invItemData.itemInfo.applyItemSubClassMin]);
 
                     if (_invItemData.itemInfo.applyItemSubClassMin != _invItemData.itemInfo.applyItemSubClassMax)
                     {
-                        attrTitle += (" " + languageString.defLang[4][(int)_invItemData.itemInfo.applyItemSubClassMax]);
+                        attrTitle += (" " + languageString.defLang[InvItemInfo.ITEMTYPE_NAME_GROUP_ID][(int)_invItemData.itemInfo.applyItemSubClassMax]);
                         attrString = attrTitle;
                     }
                     attrValue = 0;
@@ -584,7 +584,7 @@ public class ItemCharSupporterInfo
                 {
                     if (temp == attrCount)
                     {
-                        attrString = string.Format(languageString.defLang[0][97], immediateEffect.hpChange, immediateEffect.hpChangePerMax);
+                        attrString = string.Format(languageString.defLang[CharBaseInfo.ATTRIB_NAME_GROUP_ID][97], immediateEffect.hpChange, immediateEffect.hpChangePerMax);
                         extraFlag = 2;
                         return true;
                     }
@@ -595,7 +595,7 @@ public class ItemCharSupporterInfo
                 {
                     if (temp == attrCount)
                     {
-                        attrString = string.Format(languageString.defLang[0][96], immediateEffect.hpChange, immediateEffect.hpChangePerMax);
+                        attrString = string.Format(languageString.defLang[CharBaseInfo.ATTRIB_NAME_GROUP_ID][96], immediateEffect.hpChange, immediateEffect.hpChangePerMax);
                         extraFlag = 2;
                         return true;
                     }
@@ -606,7 +606,7 @@ public class ItemCharSupporterInfo
                 {
                     if (temp == attrCount)
                     {
-                        attrString = string.Format(languageString.defLang[0][95], immediateEffect.hpChange, immediateEffect.hpChangePerMax);
+                        attrString = string.Format(languageString.defLang[CharBaseInfo.ATTRIB_NAME_GROUP_ID][95], immediateEffect.hpChange, immediateEffect.hpChangePerMax);
                         extraFlag = 2;
                         return true;
                     }
@@ -619,7 +619,7 @@ public class ItemCharSupporterInfo
                 {
                     if (temp == attrCount)
                     {
-                        attrString = string.Format(languageString.defLang[0][103], immediateEffect.mpChange, immediateEffect.mpChangePerMax);
+                        attrString = string.Format(languageString.defLang[CharBaseInfo.ATTRIB_NAME_GROUP_ID][103], immediateEffect.mpChange, immediateEffect.mpChangePerMax);
                         extraFlag = 2;
                         return true;
                     }
@@ -630,7 +630,7 @@ public class ItemCharSupporterInfo
                 {
                     if (temp == attrCount)
                     {
-                        attrString = string.Format(languageString.defLang[0][102], immediateEffect.mpChange, immediateEffect.mpChangePerMax);
+                        attrString = string.Format(languageString.defLang[CharBaseInfo.ATTRIB_NAME_GROUP_ID][102], immediateEffect.mpChange, immediateEffect.mpChangePerMax);
                         extraFlag = 2;
                         return true;
                     }
@@ -643,7 +643,7 @@ public class ItemCharSupporterInfo
                 {
                     if (temp == attrCount)
                     {
-                        attrString = languageString.defLang[0][98];
+                        attrString = languageString.defLang[CharBaseInfo.ATTRIB_NAME_GROUP_ID][98];
                         extraFlag = 2;
                         return true;
                     }
@@ -654,7 +654,7 @@ public class ItemCharSupporterInfo
                 {
                     if (temp == attrCount)
                     {
-                        attrString = languageString.defLang[0][99];
+                        attrString = languageString.defLang[CharBaseInfo.ATTRIB_NAME_GROUP_ID][99];
                         extraFlag = 2;
                         return true;
                     }
@@ -670,7 +670,7 @@ public class ItemCharSupporterInfo
             // into the shared temp object.
             if (attrIndex < 2)
             {
-                attrTitle = attrString = languageString.defLang[0][40 + attrIndex];
+                attrTitle = attrString = languageString.defLang[CharBaseInfo.ATTRIB_NAME_GROUP_ID][40 + attrIndex];
                 _charAttrib.calcPrimaryAttrib(_tmpCharPrimaryAttrib);
                 attrValue = _tmpCharPrimaryAttrib.getAttrib(attrIndex);
                 return true;
@@ -689,7 +689,7 @@ public class ItemCharSupporterInfo
                 {
                     if (attrIndex == attrCount)
                     {
-                        attrTitle = attrString = languageString.defLang[0][40 + i];
+                        attrTitle = attrString = languageString.defLang[CharBaseInfo.ATTRIB_NAME_GROUP_ID][40 + i];
                         attrValue = modifierValue;
                         return true;
                     }
@@ -731,15 +731,15 @@ public class ItemCharSupporterInfo
                             string hpFormatString = null;
                             if (skillEvent.para3 != 0)
                             {
-                                hpFormatString = languageString.defLang[0][97];
+                                hpFormatString = languageString.defLang[CharBaseInfo.ATTRIB_NAME_GROUP_ID][97];
                             }
                             else if (skillEvent.para2 != 0)
                             {
-                                hpFormatString = languageString.defLang[0][96];
+                                hpFormatString = languageString.defLang[CharBaseInfo.ATTRIB_NAME_GROUP_ID][96];
                             }
                             else
                             {
-                                hpFormatString = languageString.defLang[0][95];
+                                hpFormatString = languageString.defLang[CharBaseInfo.ATTRIB_NAME_GROUP_ID][95];
                             }
                             attrString = string.Format(hpFormatString, skillEvent.para1, skillEvent.para2);
                             extraFlag = 2;
@@ -762,9 +762,9 @@ public class ItemCharSupporterInfo
                                 if (attrIndex == attrCount)
                                 {
                                     attrTitle = languageString.defLang[15][20];
-                                    attrString = skillEvent.paraBuffInfo.modifierValue.ToString(languageString.defLang[2][(int)skillEvent.paraBuffInfo.modifierType])
+                                    attrString = skillEvent.paraBuffInfo.modifierValue.ToString(languageString.defLang[UnitAttrib.ATTRIB_MODIFIER_NAME_GROUP_ID][(int)skillEvent.paraBuffInfo.modifierType])
                                                         + "\n"
-                                                        + string.Format(languageString.defLang[0][101], (int)skillEvent.paraBuffInfo.duration);
+                                                        + string.Format(languageString.defLang[CharBaseInfo.ATTRIB_NAME_GROUP_ID][101], (int)skillEvent.paraBuffInfo.duration);
 
                                     if (skillInfo.skillCoolDown > 0f)
                                     {
@@ -789,15 +789,15 @@ public class ItemCharSupporterInfo
                                 // otherwise the sign of para1 picks between the other two.
                                 if (skillEvent.para1 < 0 && skillEvent.para2 > 0)
                                 {
-                                    attrString = languageString.defLang[0][100];
+                                    attrString = languageString.defLang[CharBaseInfo.ATTRIB_NAME_GROUP_ID][100];
                                 }
                                 else if (skillEvent.para1 > 0)
                                 {
-                                    attrString = languageString.defLang[0][98];
+                                    attrString = languageString.defLang[CharBaseInfo.ATTRIB_NAME_GROUP_ID][98];
                                 }
                                 else
                                 {
-                                    attrString = languageString.defLang[0][99];
+                                    attrString = languageString.defLang[CharBaseInfo.ATTRIB_NAME_GROUP_ID][99];
                                 }
                                 extraFlag = 2;
                                 return true;
@@ -858,14 +858,14 @@ public class ItemCharSupporterInfo
     /// </summary>
     public static bool canXiangQian(ItemCharSupporterInfo itemCharSupporterInfo)
     {
-        bool canUp = true;
+        bool canSocket = true;
         if (itemCharSupporterInfo == null ||
             (!itemCharSupporterInfo._isItem || itemCharSupporterInfo.ItemData.itemInfo.itemClass != InvItemClass.EQUIP))
         {
-            canUp = false;
+            canSocket = false;
         }
 
-        return canUp;
+        return canSocket;
     }
 
     /// <summary>
@@ -1057,8 +1057,8 @@ public class ItemCharSupporterInfo
                 }
 				
                 // Subclasses 1 and 7 are also ordered by weapon type before the id.
-                if (value1 == 1
-                    || value1 == 7)
+                if (value1 == (int)InvItemSubClass.WEAPON
+                    || value1 == (int)InvItemSubClass.SUPPORTER_WEAPON)
                 {
                     value1 = (int)v1.ItemData.itemInfo.weaponType;
                     value2 = (int)v2.ItemData.itemInfo.weaponType;
