@@ -310,9 +310,9 @@ public class PriroNorRanking : RankingBase, IPriroNorRankingPluginHandler
 		prizeInfo._joinNum = prizeInfoObject.GetField ("joinNum").str;
 		
 		string prizeStatus = prizeInfoObject.GetField ("myPrizeStatus").str;
-		int temp = int.Parse(prizeStatus);
+		int prizeStatusValue = int.Parse(prizeStatus);
 		// The number becomes a PrizeStatus as it is, with no range check.
-		prizeInfo._prizeStatus = (CompetitionPrizeInfo.PrizeStatus)temp;
+		prizeInfo._prizeStatus = (CompetitionPrizeInfo.PrizeStatus)prizeStatusValue;
 		prizeInfo._myPlace = prizeInfoObject.GetField ("myPlace").str;
 		prizeInfo._myScore = prizeInfoObject.GetField ("myScore").str;
 		
