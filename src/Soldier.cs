@@ -38,7 +38,7 @@ public class Soldier : MonoBehaviour {
 	Renderer[] modelRenderers;
 	public AbstractWeaponOnHand meleeWeapon;
 	WeaponOnHandCategory meleeWeaponMotion;
-	Transform[] equipmentAttachment=new Transform[5];
+	Transform[] equipmentAttachment=new Transform[CharAttrib.EQUIP_SLOT_COUNT];
 	public InvItemEnhanceEffectData[] equipEnhanceEffectData;
 	
 	public static Vector3 NEGX=new Vector3(-1,1,1);
@@ -108,8 +108,8 @@ public class Soldier : MonoBehaviour {
 	void Awake(){
 		// Both equipment arrays hold five slots, so equipSlot passed to changeEquipmentAttachment
 		// must be 0 to 4.
-		Array.Resize<Transform>(ref equipmentAttachment,5);
-		equipEnhanceEffectData=new InvItemEnhanceEffectData[5];
+		Array.Resize<Transform>(ref equipmentAttachment,CharAttrib.EQUIP_SLOT_COUNT);
+		equipEnhanceEffectData=new InvItemEnhanceEffectData[CharAttrib.EQUIP_SLOT_COUNT];
 	}
 	
 	void OnDestroy(){
@@ -294,8 +294,8 @@ public class Soldier : MonoBehaviour {
 	/// Resets the animation clock, so versusMain must be reachable (init has set soldierGroup).
 	/// Billboards are enabled if either side has frames; otherwise the 3D model is shown.
 	/// </summary>
-	public void startAnim(AnimEnum actionEnum){
-		curAnim=actionEnum;
+	public void startAnim(AnimEnum animEnum){
+		curAnim=animEnum;
 		lastAnimSimTime=versusMain.time;
 		lastAnimTime=0;
 		bool materialSet=false;
