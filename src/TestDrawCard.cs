@@ -24,21 +24,21 @@ public class TestDrawCard : MonoBehaviour
         const int width = 960;
         const int height = 640;
         Vector3 scale = Vector3.one;
-        Vector3 transform = Vector3.zero;
+        Vector3 offset = Vector3.zero;
         // Compares aspect ratios by cross-multiplying. A screen relatively taller than 960x640
         // fits by width and is letterboxed vertically, otherwise it fits by height and is
         // pillarboxed. For example, 1920x1080 gives scale 1.6875 and an x offset of 150.
         if ((width * Screen.height) >= (Screen.width * height))
         {
             scale.x = scale.y = (1.0f * Screen.width / width);
-            transform.y = (Screen.height - (height * scale.y)) / 2;
+            offset.y = (Screen.height - (height * scale.y)) / 2;
         }
         else
         {
             scale.x = scale.y = (1.0f * Screen.height / height);
-            transform.x = (Screen.width - (width * scale.x)) / 2;
+            offset.x = (Screen.width - (width * scale.x)) / 2;
         }
-        _matrix = Matrix4x4.TRS(transform, Quaternion.identity, scale);
+        _matrix = Matrix4x4.TRS(offset, Quaternion.identity, scale);
         GUI.matrix = _matrix;
 
         Vector2 cardLeftTop = new Vector2(100, 100);
