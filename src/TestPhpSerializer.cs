@@ -19,24 +19,24 @@ public class TestPhpSerializer : MonoBehaviour
 
         public byte[] Serialize()
         {
-            ArrayList al = new ArrayList();
-            al.Add(a);
-            al.Add(b);
-            al.Add(c);
-            al.Add(d);
-            al.Add(e);
-            return PHPSerializer.Serialize(al);
+            ArrayList values = new ArrayList();
+            values.Add(a);
+            values.Add(b);
+            values.Add(c);
+            values.Add(d);
+            values.Add(e);
+            return PHPSerializer.Serialize(values);
         }
-        public void UnSerialize(byte[] ss)
+        public void UnSerialize(byte[] data)
         {
-            ArrayList al = (ArrayList)PHPSerializer.UnSerialize( ss, typeof(ArrayList));
+            ArrayList values = (ArrayList)PHPSerializer.UnSerialize( data, typeof(ArrayList));
             // PHP data gives back a double for b and a one-letter string for e, so those two are
             // converted; the others come back as these runtime types.
-            a = (int)al[0];
-            b = Convert.ToSingle(al[1]);
-            c = (bool)al[2];
-            d = (string)al[3];
-            e = Convert.ToChar(al[4]);
+            a = (int)values[0];
+            b = Convert.ToSingle(values[1]);
+            c = (bool)values[2];
+            d = (string)values[3];
+            e = Convert.ToChar(values[4]);
         }
     }
     void Start()
@@ -48,19 +48,19 @@ public class TestPhpSerializer : MonoBehaviour
         a.d = "d";
         a.e = 'e';
 
-        ArrayList aa = new ArrayList();
+        ArrayList list = new ArrayList();
         // Nests a Serializable object inside the list to exercise nested serialization.
-        aa.Add(a);
-        aa.Add("b");
-        aa.Add("c");
-        Debug.Log(aa is ArrayList);
-        byte[] bb = PHPSerializer.Serialize(aa );
+        list.Add(a);
+        list.Add("b");
+        list.Add("c");
+        Debug.Log(list is ArrayList);
+        byte[] serialized = PHPSerializer.Serialize(list );
 
-        Debug.Log(Encoding.ASCII.GetString(bb));
-        ArrayList cc = (ArrayList)PHPSerializer.UnSerialize(bb,typeof(ArrayList));
-        Debug.Log(cc);
-        Debug.Log(cc[0]);
-        Debug.Log(cc[1]);
+        Debug.Log(Encoding.ASCII.GetString(serialized));
+        ArrayList deserialized = (ArrayList)PHPSerializer.UnSerialize(serialized,typeof(ArrayList));
+        Debug.Log(deserialized);
+        Debug.Log(deserialized[0]);
+        Debug.Log(deserialized[1]);
     }
 
     void Update()
