@@ -484,12 +484,12 @@ public class Unit : MonoBehaviour, IAttacker, IAttacked
             // made in updateAction.
             srcUnit.acceptingBufferedActionFlag = skillInfo != null && skillInfo.initAcceptingBufferedAction ? 1 : 0;
 
-            Vector3 delta = srcUnit.transform.eulerAngles;
+            Vector3 angles = srcUnit.transform.eulerAngles;
             // The facing is only written when it differs by more than 0.5°.
-            if (Mathf.Abs(Mathf.DeltaAngle(delta.y, eulerAngleY)) > 0.5f)
+            if (Mathf.Abs(Mathf.DeltaAngle(angles.y, eulerAngleY)) > 0.5f)
             {
-                delta.y = eulerAngleY;
-                srcUnit.transform.eulerAngles = delta;
+                angles.y = eulerAngleY;
+                srcUnit.transform.eulerAngles = angles;
             }
 
             if (skillInfo != null && skillInfo.weaponPlayAnimation &&
@@ -506,8 +506,8 @@ public class Unit : MonoBehaviour, IAttacker, IAttacked
             {
                 // When endAfterLastEventTime is set, the skill also waits until the time of its
                 // last event has passed.
-                bool flag = !skillInfo.endAfterLastEventTime || srcUnit.curActionPlayedTime >= lastEventTime;
-                return flag && isEndingAnimation && base.isFinish();
+                bool lastEventReached = !skillInfo.endAfterLastEventTime || srcUnit.curActionPlayedTime >= lastEventTime;
+                return lastEventReached && isEndingAnimation && base.isFinish();
             }
 
             return base.isFinish();
@@ -993,8 +993,8 @@ public class Unit : MonoBehaviour, IAttacker, IAttacked
 
         allocActionArray = new Action[18];
         curActionParticles = new Transform[ACTION_PARTICLE_SLOT_COUNT];
-        equipmentAttachment = new Transform[5];
-        equipEnhanceEffectData = new InvItemEnhanceEffectData[5];
+        equipmentAttachment = new Transform[CharAttrib.EQUIP_SLOT_COUNT];
+        equipEnhanceEffectData = new InvItemEnhanceEffectData[CharAttrib.EQUIP_SLOT_COUNT];
 
         targetByList = new List<UnitControllerBase>();
         lastFindPathwayPoint = new NearestPathwayPoint();
@@ -1039,9 +1039,9 @@ public class Unit : MonoBehaviour, IAttacker, IAttacked
             }
         }
 
-        // The layer is masked to 0..31 so that the shift stays within the bits of an int.
-        allUnitsLayerMask |= 1 << (gameObject.layer & 31);
-        IAttackedStatic.allAttackedLayerMask |= 1 << (gameObject.layer & 31);
+        // A layer is always 0..31, so the shift stays within the bits of an int.
+        allUnitsLayerMask |= 1 << gameObject.layer;
+        IAttackedStatic.allAttackedLayerMask |= 1 << gameObject.layer;
         Unit.livingUnits.Add(this);
         IAttackedStatic.livingAttackTargets.Add(this);
         Targetable = true;
@@ -1367,7 +1367,7 @@ public class Unit : MonoBehaviour, IAttacker, IAttacked
         }
     }
 
-    public void setPendingAction(ActionEnum nextAction, Vector3 vector)
+    public void setPendingAction(ActionEnum nextAction, Vector3 velocity)
     {
         if (pendingAction != null && pendingAction.actionEnum == nextAction)
         {
@@ -1387,7 +1387,7 @@ public class Unit : MonoBehaviour, IAttacker, IAttacked
                 {
                     case ActionEnum.WALK:
                         releaseAction(pendingAction);
-                        pendingAction = new ActionMove(this, nextAction, vector);
+                        pendingAction = new ActionMove(this, nextAction, velocity);
                         break;
                     default:
                         Debug.LogError("unknown action class / missing parameter " + nextAction);
@@ -1399,7 +1399,7 @@ public class Unit : MonoBehaviour, IAttacker, IAttacked
 
         if (pendingAction is ActionMove)
         {
-            (pendingAction as ActionMove).velocity = vector;
+            (pendingAction as ActionMove).velocity = velocity;
         }
     }
 
@@ -1537,25 +1537,25 @@ public class Unit : MonoBehaviour, IAttacker, IAttacked
 
     private Action allocAction(ActionEnum actionEnum)
     {
-        Action index;
+        Action action;
         // Each ActionEnum value owns two adjacent pool slots, starting at enum * ALLOC_ACTION.
         // With ALLOC_ACTION = 2, DIE's slots are 2*DIE and 2*DIE+1. The pool array in Awake has 18
         // entries, so every enum value used with the pool must be below 9. A larger value throws
         // IndexOutOfRange here and in releaseAction.
-        int idIx = (int)actionEnum * ALLOC_ACTION;
-        if (allocActionArray[idIx] != null)
+        int slotIndex = (int)actionEnum * ALLOC_ACTION;
+        if (allocActionArray[slotIndex] != null)
         {
-            index = allocActionArray[idIx];
-            allocActionArray[idIx] = null;
-            return index;
+            action = allocActionArray[slotIndex];
+            allocActionArray[slotIndex] = null;
+            return action;
         }
 
-        idIx += 1;
-        if (allocActionArray[idIx] != null)
+        slotIndex += 1;
+        if (allocActionArray[slotIndex] != null)
         {
-            index = allocActionArray[idIx];
-            allocActionArray[idIx] = null;
-            return index;
+            action = allocActionArray[slotIndex];
+            allocActionArray[slotIndex] = null;
+            return action;
         }
         // A null return tells the setPendingAction and setBufferedAction overloads to build a new
         // Action of the matching class.
