@@ -86,11 +86,11 @@ public class UnitPlayer : UnitControllerBase
 		//caculate attack range
 		CharInfo charInfo = unitComponent.unitAttribComponent.getCharInfo();
 		float attackerRadius = charInfo.bodyRadius;
-		float dummyY;
+		float unusedAttackDelay;
 		// The reach counts from the body edge, so the attacker's radius is added to the weapon
 		// range.
 		normalAttackRange = attackerRadius +  
-			unitComponent.calcNormalAttackRange(out isNormalAttackBullet, out dummyY);
+			unitComponent.calcNormalAttackRange(out isNormalAttackBullet, out unusedAttackDelay);
 		
 		isAutoAim = true;
 	}
@@ -111,9 +111,8 @@ public class UnitPlayer : UnitControllerBase
 		bool canUseSkill = false;
 		if(charInfo != null && charInfo.skillAttacks.Length > skillIndex)
 		{
-			SkillInfo skill = charInfo.skillAttacks[skillIndex];
-			skillInfo = skill;
-			if(skill != null && 
+			skillInfo = charInfo.skillAttacks[skillIndex];
+			if(skillInfo != null && 
 				unitComponent.canPaySkillCost(ActionEnum.SKILL_ATTACK, skillInfo, skillIndex))
 			{
 				canUseSkill = true;
@@ -125,19 +124,19 @@ public class UnitPlayer : UnitControllerBase
 		float hAxis = moveJoystick != null ? moveJoystick.GetXAxis() : 0.0f; //水平
 		float vAxis = moveJoystick != null ? moveJoystick.GetYAxis() : 0.0f; //垂直
 		
-		float sqLength1 = hAxis * hAxis + vAxis * vAxis;
+		float stickSqLength = hAxis * hAxis + vAxis * vAxis;
 		
 		//角色移动方向(世界坐标下)
 		Vector3 moveVelocity = Vector3.zero;
 		
 		//有按任何方向
-		if(sqLength1 > 0)
+		if(stickSqLength > 0)
 		{
 			//归一,并乘以与摇杆偏移量相关的系数,最后乘以速度
-			float length1 = Mathf.Sqrt(sqLength1);
+			float stickLength = Mathf.Sqrt(stickSqLength);
 			// Stick deflection reaches full speed at 0.8: a 0.4 push gives half speed, anything
 			// past 0.8 is capped at 1.
-			float moveLength = Mathf.Min(length1 * 1.25f, 1.0f) * unitComponent.CurMoveSpeedW;
+			float moveLength = Mathf.Min(stickLength * 1.25f, 1.0f) * unitComponent.CurMoveSpeedW;
 			
 			//世界坐标下的移动分量计算
 			//计算cos(theta),sin(theta),theta是摄像机Y轴朝向(弧度)
@@ -145,8 +144,8 @@ public class UnitPlayer : UnitControllerBase
 			float cosTheta = Mathf.Cos(rad);
 			float sinTheta = Mathf.Sin(rad);
 			//计算世界坐标下的角色偏移量分量
-			moveVelocity.x = (hAxis * cosTheta + vAxis * sinTheta) * moveLength / length1;
-			moveVelocity.z = (vAxis * cosTheta - hAxis * sinTheta) * moveLength / length1;
+			moveVelocity.x = (hAxis * cosTheta + vAxis * sinTheta) * moveLength / stickLength;
+			moveVelocity.z = (vAxis * cosTheta - hAxis * sinTheta) * moveLength / stickLength;
 		}
 		
 		unitComponent.setMoveVelocity(moveVelocity); //传递消息到UnitBase,设置角色移动方向
@@ -310,8 +309,8 @@ public class UnitPlayer : UnitControllerBase
 		}
 		
 		//没有目标，按摇杆或者当前朝向前进
-		float sqLength1 = hAxis * hAxis + vAxis * vAxis;
-		if(sqLength1 > 0)
+		float stickSqLength = hAxis * hAxis + vAxis * vAxis;
+		if(stickSqLength > 0)
 		{
 			//面向世界下摇杆的偏移方向
 			return Camera.main.transform.eulerAngles.y + Mathf.Atan2(hAxis, vAxis) * Mathf.Rad2Deg;
@@ -345,8 +344,8 @@ public class UnitPlayer : UnitControllerBase
 	float getDashDir(float hAxis, float vAxis)
 	{
 		//面向世界下摇杆的偏移方向
-		float sqLength1 = hAxis * hAxis + vAxis * vAxis;
-		if(sqLength1 > 0)
+		float stickSqLength = hAxis * hAxis + vAxis * vAxis;
+		if(stickSqLength > 0)
 		{
 			return Camera.main.transform.eulerAngles.y + Mathf.Atan2(hAxis, vAxis) * Mathf.Rad2Deg;
 		}
