@@ -70,31 +70,30 @@ public class UnitPreviewer : MonoBehaviour
     /// </summary>
     private static IEnumerator loadChar(CharAttrib clonedCharAttrib, UnitPreviewer destPreviewer, FinishLoadNotify finishNotify)
     {
-        CharAttrib loadingCharAttib = clonedCharAttrib;
-        if (loadingCharAttib.isLoadResInProgress())
+        if (clonedCharAttrib.isLoadResInProgress())
         {
-            Debug.LogError(string.Format("dynload charAttrib of charInfo {0} but in progress",loadingCharAttib.charInfo.name));
+            Debug.LogError(string.Format("dynload charAttrib of charInfo {0} but in progress",clonedCharAttrib.charInfo.name));
             if (finishNotify != null)
                 finishNotify(false);
             if (destPreviewer)
                 destPreviewer.loadingCharInProgress = false;
             yield break;
         }
-        if (!loadingCharAttib.isLoadResFinish())
+        if (!clonedCharAttrib.isLoadResFinish())
         {
-            var charAttribEnumtor = loadingCharAttib.loadRes();
+            var charAttribEnumtor = clonedCharAttrib.loadRes();
             while (charAttribEnumtor.MoveNext())
                 yield return charAttribEnumtor.Current;
         }
-        else if (loadingCharAttib.isLoadResSuccess())
+        else if (clonedCharAttrib.isLoadResSuccess())
         {
             // Resources that are already loaded are shared, so take a reference that the matching
             // freeRes call will release.
-            loadingCharAttib.addLoadResRefCount();
+            clonedCharAttrib.addLoadResRefCount();
         }
-        if (!loadingCharAttib.isLoadResSuccess())
+        if (!clonedCharAttrib.isLoadResSuccess())
         {
-            Debug.LogError(string.Format("dynload charAttrib of charInfo {0} but failed", loadingCharAttib.charInfo.name));
+            Debug.LogError(string.Format("dynload charAttrib of charInfo {0} but failed", clonedCharAttrib.charInfo.name));
             if (finishNotify != null)
                 finishNotify(false);
             if (destPreviewer)
@@ -106,7 +105,7 @@ public class UnitPreviewer : MonoBehaviour
         // released and no unit is spawned.
         if (!destPreviewer || !destPreviewer.gameObject.active || !destPreviewer.enabled)
         {
-            loadingCharAttib.freeRes();
+            clonedCharAttrib.freeRes();
             if (finishNotify != null)
                 finishNotify(false);
             if (destPreviewer)
@@ -116,7 +115,7 @@ public class UnitPreviewer : MonoBehaviour
 
 		Unit newUnit = Instantiate(destPreviewer.playerUnitPrefab, unitPosition, unitRotation) as Unit;
 		CharAttribCPN charAttribCPN = newUnit.gameObject.GetComponent<CharAttribCPN>();
-        charAttribCPN.charAttrib = loadingCharAttib;
+        charAttribCPN.charAttrib = clonedCharAttrib;
         
         // Disables physics and control so the preview unit stays where it is and ignores input.
         newUnit.collider.enabled = false;
@@ -134,7 +133,7 @@ public class UnitPreviewer : MonoBehaviour
         if (!destPreviewer || !destPreviewer.gameObject.active || !destPreviewer.enabled)
         {
             GameObject.Destroy(newUnit.gameObject);
-            loadingCharAttib.freeRes();
+            clonedCharAttrib.freeRes();
             if (finishNotify != null)
                 finishNotify(false);
             if (destPreviewer)
@@ -252,7 +251,7 @@ public class UnitPreviewer : MonoBehaviour
 	{
 		if(equipItemInfo != null)
 		{
-			for(int i = 0; i < 5; i++)
+			for(int i = 0; i < CharAttrib.EQUIP_SLOT_COUNT; i++)
 			{
 				// Stops at whichever of the two arrays is shorter, and at five entries at most.
 				if(i >= pendingChar.equipment.Length || i >= equipItemInfo.Length)
