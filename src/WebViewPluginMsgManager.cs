@@ -61,11 +61,11 @@ public class WebViewPluginMsgManager : MonoBehaviour
 		// A null result reaches the listener as a null dictionary, not an empty one.
 		if (param != null) {
 			resultDic = new Dictionary<string,string>();
-			string[] info = param.Split('&');
-			foreach (string temp in info) {
+			string[] pairs = param.Split('&');
+			foreach (string pair in pairs) {
 				// Each pair needs an '=' and a key seen only once; Dictionary.Add throws on a
 				// repeated key.
-				string[] keyValue = temp.Split('=');
+				string[] keyValue = pair.Split('=');
 				resultDic.Add(keyValue[0],keyValue[1]);
 			}
 		}
