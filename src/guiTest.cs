@@ -6,7 +6,7 @@ public class guiTest : LanguageUI {
 	private LanguageString.LangStringContent _langContent;
 	private Font oldFont;
 
-	bool flag = false;
+	bool _loginDialogShown = false;
 	string _msg = null;
 
 	List<GameCenterCmd> _gameCenterCmdList;
@@ -78,9 +78,9 @@ public class guiTest : LanguageUI {
 		if (GUI.Button(new Rect(210, 0, 200, 50), "login")) {
 			LoginDialog.instance().login();
 		}
-		if (GUI.Button(new Rect(0, 0, 200, 50), flag ? "hide" : "show")) {
-			flag = !flag;
-			if(flag){
+		if (GUI.Button(new Rect(0, 0, 200, 50), _loginDialogShown ? "hide" : "show")) {
+			_loginDialogShown = !_loginDialogShown;
+			if(_loginDialogShown){
 				LoginDialog.instance().show();
 			}
 			else{
