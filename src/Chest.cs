@@ -51,9 +51,9 @@ public class Chest : MonoBehaviour, IAttacked, IUnitAttribCPN
 	}
 
 	void Start() {
-		// Masking with 31 keeps the shift inside the 32-bit int.
-		allChestsLayerMask |= 1 << (gameObject.layer & 31);
-		IAttackedStatic.allAttackedLayerMask |= 1 << (gameObject.layer & 31);
+		// A layer is always 0..31, so the shift stays within the bits of an int.
+		allChestsLayerMask |= 1 << gameObject.layer;
+		IAttackedStatic.allAttackedLayerMask |= 1 << gameObject.layer;
 		// Registered as a target until opened or destroyed. OnDestroy removes it only if openChest
 		// has not already done so.
 		IAttackedStatic.livingAttackTargets.Add(this);
