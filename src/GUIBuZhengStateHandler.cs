@@ -527,7 +527,6 @@ public class GUIBuZhengStateHandler : GUIStateHandler
 	void changeSelected ()
 	{
 		
-		
 		updateEquipButtonIcon (getSelectedCharSupporter ());
 
 		updateModel ();
