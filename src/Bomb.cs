@@ -49,13 +49,10 @@ public class Bomb : MonoBehaviour {
 	}
 
 	void excuteBombEvent(){
-		Vector3 bombPos = transform.position;
 		switch (bombEvent.skillEventType)
 		{
 		case SkillEventEnum.DAMAGE_MULTIPLE:
-			// bombPos is passed as the search dimension, and the search is centred on
-			// transform.position.
-			foreach (IAttacked target in searchAllTargetInArea(bombPos, bombEvent.paraEulerAngles, sourceSkillInfo.targetMask))
+			foreach (IAttacked target in searchAllTargetInArea(bombEvent.paraPos, bombEvent.paraEulerAngles, sourceSkillInfo.targetMask))
 			{
 				damageTarget(target);
 			}
@@ -132,8 +129,9 @@ public class Bomb : MonoBehaviour {
 			target.UnitAttribComponent.addBuff(bombEvent.paraBuffInfo, true);
 		}
 		
-		// The attribute set is taken from the target itself, not from the source.
-		UnitBattleAttrib attackerBattleAttrib = target.UnitAttribComponent.calcBattleAttrib(bombEvent.paraDamageType);
+		// The attack values are the source unit's at the time of the blast; a bomb with no source
+		// unit uses the target's own.
+		UnitBattleAttrib attackerBattleAttrib = ((sourceAttacker as IAttacked) ?? target).UnitAttribComponent.calcBattleAttrib(bombEvent.paraDamageType);
 		DamageResult damageRlt = target.UnitAttribComponent.sufferAttackDamage(sourceAttacker, bombEvent.paraDamageType, attackerBattleAttrib, 
 			bombEvent.para1, bombEvent.para2, bombEvent.para3);
 		if ((damageRlt & DamageResult.HIT) != 0)

@@ -168,6 +168,31 @@ public class BattleTests
 		Assert.Contains("battle: stage 601, programme SurvivalProgramme, start wave 20", output.ToString());
 	}
 
+	// A bomb set by the player in front of an enemy away from the world origin, with the player's
+	// attack raised tenfold: the enemy in its 1 m box falls, the one 5 m behind is not touched.
+	[Fact]
+	public void ABombHitsOnlyItsAreaWithTheAttackOfTheUnitThatSetIt()
+	{
+		Runner runner = Start(new StringWriter());
+		Unit player = BattleMain.findInstance.PlayerUnit;
+		Unit[] enemies = Array.FindAll(UnityEngine.Object.FindObjectsOfType<Unit>(), unit => unit.SideId == Unit.HOSTILE_SIDEID);
+		enemies[1].transform.position = enemies[0].transform.position + new Vector3(0, 0, 5);
+		int farHp = enemies[1].unitAttribComponent.CurHp;
+		BuffInfo buff = EngineHost.NewPrefab("buff").AddComponent<BuffInfo>();
+		buff.modifierType = UnitAttribModifierEnum.PHY_ATK_GAIN;
+		buff.modifierValue = 900;
+		buff.duration = 60;
+		player.unitAttribComponent.addBuff(buff, true);
+
+		Bomb bomb = new GameObject("bomb").AddComponent<Bomb>();
+		bomb.transform.position = enemies[0].transform.position;
+		bomb.bombEvent = new SkillEvent { skillEventType = SkillEventEnum.DAMAGE_MULTIPLE, paraPos = Vector3.one };
+		bomb.init(player, EngineHost.NewPrefab("skill").AddComponent<SkillInfo>());
+		runner.Execute("wait 0.1");
+		Assert.True(enemies[0].unitAttribComponent.IsDead);
+		Assert.Equal(farHp, enemies[1].unitAttribComponent.CurHp);
+	}
+
 	// ---- rules ----------------------------------------------------------------------------------
 
 	static NPCAttribCPN Target(int hp, int def)
