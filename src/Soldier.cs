@@ -219,10 +219,10 @@ public class Soldier : MonoBehaviour {
 				if(destBone!=null){
 					Transform equipment=GameObject.Instantiate(attachModelPrefab) as Transform;
 					equipmentAttachment[equipSlot]=equipment;
+					equipment.parent=destBone;
 					equipment.localPosition=attachModelPrefab.localPosition;
 					equipment.localRotation=attachModelPrefab.localRotation;
 					equipment.localScale=attachModelPrefab.localScale;
-					equipment.parent=destBone;
 				}
 			}
 		}

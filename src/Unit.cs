@@ -2683,10 +2683,10 @@ public class Unit : MonoBehaviour, IAttacker, IAttacked
                 {
                     Transform attachObj = Object.Instantiate(attachModelPrefab) as Transform;
                     equipmentAttachment[equipSlot] = attachObj;
+                    attachObj.parent = targetBone;
                     attachObj.localPosition = attachModelPrefab.localPosition;
                     attachObj.localRotation = attachModelPrefab.localRotation;
                     attachObj.localScale = attachModelPrefab.localScale;
-                    attachObj.parent = targetBone;
                 }
             }
         }

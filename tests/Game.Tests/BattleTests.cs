@@ -193,6 +193,34 @@ public class BattleTests
 		Assert.Equal(farHp, enemies[1].unitAttribComponent.CurHp);
 	}
 
+	// An equipment model keeps its prefab's offset from the bone, on a unit and on a versus
+	// soldier standing away from the world origin.
+	[Fact]
+	public void AnEquipmentModelSitsAtItsOffsetFromTheBone()
+	{
+		Start(new StringWriter());
+		Unit player = BattleMain.findInstance.PlayerUnit;
+		Soldier soldier = new GameObject("soldier").AddComponent<Soldier>();
+		Transform model = new GameObject("model").transform;
+		model.parent = soldier.transform;
+		Transform rootBone = new GameObject(Unit.ROOT_BONE_NAME).transform;
+		rootBone.parent = model;
+		new GameObject("Head").transform.parent = rootBone;
+		Transform prefab = EngineHost.NewPrefab("helmet").transform;
+		prefab.localPosition = new Vector3(0, 0.5f, 0);
+
+		player.transform.position = new Vector3(3, 0, 4);
+		player.changeEquipmentAttachment(0, prefab, "Head");
+		soldier.transform.position = new Vector3(3, 0, 4);
+		soldier.changeEquipmentAttachment(0, prefab, "Head");
+		foreach (Transform owner in new[] { player.transform, soldier.transform })
+		{
+			Transform bone = Unit.FindTransformRecursive(Unit.FindRootBone(owner), "Head");
+			Assert.Equal(1, bone.childCount);
+			Assert.True(Vector3.Distance(prefab.localPosition, bone.GetChild(0).localPosition) < 1e-4f);
+		}
+	}
+
 	// ---- rules ----------------------------------------------------------------------------------
 
 	static NPCAttribCPN Target(int hp, int def)
