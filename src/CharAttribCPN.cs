@@ -200,13 +200,13 @@ public class CharAttribCPN : UnitAttribCPN
 
     public override void gainExp(int expAdd, bool byKillNPC)
     {
-        base.gainExp(expAdd, byKillNPC);
-
         if (byKillNPC)
         {
             // Example: EXP_GAIN_MORE 50 turns 200 into 300; any value of -100 or less makes it 0.
             expAdd = expAdd * Mathf.Max(100 + modifierVector[(int)UnitAttribModifierEnum.EXP_GAIN_MORE], 0) / 100;
         }
+
+        base.gainExp(expAdd, byKillNPC);
     }
 
     public override void absorbMpByKill()
